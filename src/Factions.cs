@@ -1,0 +1,7 @@
+public enum Factions
+{
+    Freemen,
+    Empire,
+    Pirates,
+    Cartel
+}

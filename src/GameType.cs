@@ -1,0 +1,4 @@
+public enum GameType
+{
+    Unknown, Campaign, Tutorial, Multi, Custom
+}

@@ -1,0 +1,20 @@
+public enum IngameGUISounds { 
+    BuildMenu_Buy_Object = 0,
+    BuildMenu_Buy_Shell,
+    BuildMenu_Buy_Taxy,
+    BuildMenu_Buy_Unit,
+    BuildMenu_Buy_Navigate,
+    CannonMode_Select,
+    CannonMode_Deselect,    
+    Confirm_EndTurn,
+    UnitMode_Increase_Unit,
+    UnitMode_Decrease_Unit,
+    UnitMode_Select,
+    UnitMode_Deselect,
+    UnitMode_SetMax,
+    UnitMode_SetMin,
+    Level_Entry,
+    Win,
+    Lose,
+    Tutorial_Task_Complete
+}

@@ -1,0 +1,5 @@
+public enum MoveAISoldierRequirement
+{
+    None,
+    EvacuateFromCriticalTilesInHarvesterRange,
+}

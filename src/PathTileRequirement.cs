@@ -1,0 +1,6 @@
+public enum PathTileRequirement
+{
+    None, 
+    Critical,
+    Owned
+}

@@ -1,0 +1,6 @@
+public enum PiratesCannonEffects
+{
+    Back,
+    Front,
+    Side
+};

@@ -1,0 +1,346 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Seats of the current match. Slot 0 is never filled by the setup methods, so most loops start at
+/// 1.
+/// </summary>
+public static class PlayerInfos
+{
+  public static Player[] Players = new Player[5];
+  public static string NetworkMasterGUID;
+
+  public static Player GetCurrentPlayer()
+  {
+    int activePlayerIndex = WorldState.GetActivePlayerIndex();
+    return Players[activePlayerIndex];
+  }
+
+  public static bool IsCurrentPlayerLocal()
+  {
+    Player currentPlayer = GetCurrentPlayer();
+    if (currentPlayer == null)
+      return false;
+    if (currentPlayer.Id != SystemPlayer.PlayerId)
+      return currentPlayer.IsLocal && !currentPlayer.IsAi;
+    return true;
+  }
+
+  public static Player GetLocalNonSystemPlayer()
+  {
+    List<Player> playerList = new List<Player>();
+    int activePlayerIndex = WorldState.GetActivePlayerIndex();
+    // Expects slots 1 to 4 to be filled; a null slot throws here.
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player = Players[index];
+      if (player.Id != SystemPlayer.PlayerId && player.IsLocal && !player.IsAi)
+      {
+        // The local player whose turn it is comes first; otherwise the lowest seat found is
+        // returned.
+        if (player.Id == activePlayerIndex)
+          return player;
+        playerList.Add(player);
+      }
+    }
+    if (playerList.Count <= 0)
+      return (Player) null;
+    return playerList[0];
+  }
+
+  public static List<Player> GetLocalNonSystemPlayers()
+  {
+    List<Player> playerList = new List<Player>();
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player = Players[index];
+      if (player.Id != SystemPlayer.PlayerId && player.IsLocal && !player.IsAi)
+        playerList.Add(player);
+    }
+    return playerList;
+  }
+
+  public static Player GetNextPlayer()
+  {
+    Player player1 = (Player) null;
+    int num = WorldState.GetActivePlayerIndex() + 1;
+    // Walks all slots once, wrapping with modulo and starting after the active one. Example:
+    // active 4 checks 0, 1, 2, 3, 4.
+    for (int index = num; index < Players.Length + num; ++index)
+    {
+      Player player2 = Players[index % Players.Length];
+      if (player2 != null)
+      {
+        player1 = player2;
+        break;
+      }
+    }
+    return player1;
+  }
+
+  public static Player GetNextLocalPlayer()
+  {
+    Player player = (Player) null;
+    int activePlayerIndex = WorldState.GetActivePlayerIndex();
+    // With no break the last match wins, so this returns the last local human seat in the wrap
+    // order, not the first.
+    for (int index = activePlayerIndex; index < Players.Length + activePlayerIndex; ++index)
+    {
+      Player player1 = Players[index % Players.Length];
+      if (player1 != null && player1.IsLocal && !player1.IsAi)
+        player = player1;
+    }
+    return player;
+  }
+
+  public static Player GetNextAlivePlayer()
+  {
+    Player player = (Player) null;
+    int num = WorldState.GetActivePlayerIndex() + 1;
+    // Only an active index below -1 is caught; -1 starts the scan at slot 0.
+    if (num < 0)
+      return player;
+    for (int index = num; index < Players.Length + num && player == null; ++index)
+    {
+      Player player1 = Players[index % Players.Length];
+      if (player1 != null && player1.IsAlive)
+        player = player1;
+    }
+    return player;
+  }
+
+  public static Player GetNextAliveLocalPlayer()
+  {
+    Player player = (Player) null;
+    int activePlayerIndex = WorldState.GetActivePlayerIndex();
+    if (activePlayerIndex < 0)
+      return player;
+    for (int index = activePlayerIndex; index < Players.Length + activePlayerIndex && player == null; ++index)
+    {
+      Player player1 = Players[index % Players.Length];
+      if (player1 != null && player1.IsLocal && (!player1.IsAi && player1.IsAlive))
+        player = player1;
+    }
+    return player;
+  }
+
+  public static int GetAliveLocalPlayerCount()
+  {
+    int num = 0;
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player = Players[index];
+      if (player != null && player.IsLocal && (player.Id != SystemPlayer.PlayerId && player.IsAlive))
+        ++num;
+    }
+    return num;
+  }
+
+  public static Player FindPlayerByFaction(Factions faction)
+  {
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player = Players[index];
+      if (player.Faction == faction)
+        return player;
+    }
+    return (Player) null;
+  }
+
+  public static int GetNetPlayerCount()
+  {
+    int num = 0;
+    foreach (Player player in Players)
+    {
+      if (player != null && player.IsNetwork)
+        ++num;
+    }
+    return num;
+  }
+
+  public static int GetActiveNetPlayerCount()
+  {
+    int num = 0;
+    foreach (Player player in Players)
+    {
+      if (player != null && player.IsNetwork && player.HasPlayer)
+        ++num;
+    }
+    return num;
+  }
+
+  public static int GetActiveNetPlayerNoSpectatorCount()
+  {
+    int num = 0;
+    foreach (Player player in Players)
+    {
+      if (player != null && player.IsNetwork && (player.HasPlayer && !player.IsSpectator))
+        ++num;
+    }
+    return num;
+  }
+
+  /// <summary>
+  /// skip counts matches, and 0 or 1 both return the first matching seat.
+  /// </summary>
+  public static int GetNextActiveNetPlayer(int skip)
+  {
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player = Players[index];
+      if (player.IsNetwork && player.HasPlayer)
+      {
+        --skip;
+        if (skip <= 0)
+          return index;
+      }
+    }
+    return -1;
+  }
+
+  public static int GetNextFreePlayerPrefIdx()
+  {
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player = Players[index];
+      if (player.IsNetwork && !player.HasPlayer)
+        return index;
+    }
+    return -1;
+  }
+
+  public static int GetPlayerPrefWithConnection(NetworkPlayer conn)
+  {
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player = Players[index];
+      if (player.IsNetwork && player.HasPlayer && player.NetPlayer == conn)
+        return index;
+    }
+    return -1;
+  }
+
+  public static void SetupForCampaign(CampaignMapInfo info)
+  {
+    // If no seat is Human, num is -1 and the faction lookup throws.
+    int num = info.PlayerTypes.FindIndex((Predicate<DifficultyLevel>) (pt => pt == DifficultyLevel.Human));
+    SystemPlayer.PlayerId = num + 1;
+    SystemPlayer.Faction = info.FactionAssignments[num];
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player1 = Players[index] = new Player(index);
+      Factions factions1;
+      // Seats beyond the listed assignments get Freemen and are marked neither played nor alive.
+      if (info.FactionAssignments.Count < index)
+        factions1 = Factions.Freemen;
+      else
+        factions1 = info.FactionAssignments[index - 1];
+      player1.Faction = factions1;
+      Player player2 = Players[index];
+      string str1;
+      if (index != SystemPlayer.PlayerId)
+        str1 = Localizer.Localize("Label_CpuPlayer");
+      else
+        str1 = SystemPlayer.GetName();
+      player2.Name = str1;
+      Player player3 = Players[index];
+      DifficultyLevel difficultyLevel;
+      if (info.PlayerTypes.Count < index)
+        difficultyLevel = DifficultyLevel.Beginner;
+      else
+        difficultyLevel = info.PlayerTypes[index - 1];
+      player3.Difficulty = difficultyLevel;
+      Player player4 = Players[index];
+      string str2;
+      if (index != SystemPlayer.PlayerId)
+        str2 = Localizer.Localize(string.Format("Button_{0}", (object) player4.Difficulty));
+      else
+        str2 = SystemPlayer.GetTitle();
+      player4.Title = str2;
+      Players[index].IsPlayed = info.FactionAssignments.Count >= index;
+      Players[index].IsLocal = true;
+      Players[index].IsNetwork = false;
+      Players[index].IsAlive = info.FactionAssignments.Count >= index;
+      Players[index].IsSpectator = false;
+      Players[index].IsAi = SystemPlayer.PlayerId != index;
+      // Rank 5 sorts after real finishing places.
+      Players[index].Rank = 5;
+    }
+  }
+
+  public static void SetupForTutorial(TutorialMapInfo info)
+  {
+    SystemPlayer.PlayerId = 1;
+    SystemPlayer.Faction = info.FactionAssignments[0];
+    for (int index = 1; index < Players.Length; ++index)
+    {
+      Player player1 = Players[index] = new Player(index);
+      Factions factions1;
+      if (info.FactionAssignments.Count < index)
+        factions1 = Factions.Freemen;
+      else
+        factions1 = info.FactionAssignments[index - 1];
+      player1.Faction = factions1;
+      Player player2 = Players[index];
+      string str1;
+      if (index != SystemPlayer.PlayerId)
+        str1 = Localizer.Localize("Label_CpuPlayer");
+      else
+        str1 = SystemPlayer.GetName();
+      player2.Name = str1;
+      // The system player gets difficulty 3 and the others get 0.
+      Players[index].Difficulty = (DifficultyLevel) (index != SystemPlayer.PlayerId ? 0 : 3);
+      Player player3 = Players[index];
+      string str2;
+      if (index != SystemPlayer.PlayerId)
+        str2 = Localizer.Localize(string.Format("Button_{0}", (object) player3.Difficulty));
+      else
+        str2 = SystemPlayer.GetTitle();
+      player3.Title = str2;
+      Players[index].IsPlayed = info.FactionAssignments.Count >= index;
+      Players[index].IsLocal = true;
+      Players[index].IsNetwork = false;
+      Players[index].IsAlive = info.FactionAssignments.Count >= index;
+      Players[index].IsSpectator = false;
+      Players[index].IsAi = SystemPlayer.PlayerId != index;
+      Players[index].Rank = 5;
+    }
+  }
+
+  public static void SetupForMulti()
+  {
+  }
+
+  /// <summary>
+  /// Seat i is swapped with probability 1 - (0.25 + 0.25·i), so 0.5 for seat 1, 0.25 for seat 2,
+  /// and seats 3 and up never. Ids are reset to match the new slots. Returns the seat holding the
+  /// system faction, or -1.
+  /// </summary>
+  public static int Shuffle(Factions systemPlayerFaction, int count)
+  {
+    float num1 = 0.25f;
+    for (int index1 = 1; index1 < count + 1; ++index1)
+    {
+      num1 += 0.25f;
+      if (UnityEngine.Random.Range(0.0f, 1f) >= (double) num1)
+      {
+        int index3;
+        // Draws again until the target differs from index1; with count 1 this never ends.
+        for (index3 = index1; index3 == index1; index3 = UnityEngine.Random.Range(1, count + 1))
+          ;
+        Player player = Players[index1];
+        Players[index1] = Players[index3];
+        Players[index3] = player;
+        Players[index1].Id = index1;
+        Players[index3].Id = index3;
+      }
+    }
+    for (int index = 1; index < count + 1; ++index)
+    {
+      if (Players[index].Faction == systemPlayerFaction)
+        return index;
+    }
+    return -1;
+  }
+}

@@ -1,0 +1,7 @@
+public enum PlayerTileRequirement
+{
+    None, 
+    NeedsSoldiers,
+    NeedsHarvesterForChainReaction,
+    NeedEnoughSoldiers
+}

@@ -1,0 +1,8 @@
+public enum QueryTypePerTile
+{
+    TilesReachableOnFoot = 0,
+    TilesUnderCannonThreat,
+    TilesUnderCompetingCannonThreat,
+
+    EnumEnd
+};

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+    public enum RatingSearchState
+    {
+        None,
+        RangeAroundRating,
+        OutOfRangeAboveRating,
+        OutOfRangeBelowRating
+    }

@@ -1,0 +1,10 @@
+public enum TileCorner
+{
+    NE, 
+    E, 
+    SE, 
+    SW, 
+    W, 
+    NW,
+    Count
+};

@@ -1,0 +1,7 @@
+public enum TileRangeTargetType
+{
+    Soldier,
+    Taxi,
+    Cannon,
+    Other
+}

@@ -1,0 +1,5 @@
+public enum TileRequirement
+{
+    None,
+    WithAvailableSoldier
+};

@@ -1,0 +1,6 @@
+public enum VisualThemes
+{
+    Grass,
+    Snow,
+    Rocky
+}

@@ -1,0 +1,10 @@
+public enum WarningPopupTypes
+{
+    None,
+    LoseTileToTheEnemy,
+    LoseWalkersDueToEnemyCannon,
+    LoseWalkerDueToHarvesting,
+    BuildArmoryOnCollapsableTile,
+    BuildCannonOnCollapsableTile,
+    CarrierMoveWithInsufficientWalkers
+}

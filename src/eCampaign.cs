@@ -1,0 +1,7 @@
+    public enum eCampaign
+    {
+        freemen,
+        pirates,
+        cartel,
+        empire
+    }

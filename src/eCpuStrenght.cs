@@ -1,0 +1,6 @@
+    public enum eCpuStrenght
+    {
+        beginner = 0,
+        skilled,
+        expert
+    }

@@ -1,0 +1,7 @@
+public enum eGfxPreset
+{
+    Android,
+    Ipad1,
+    Ipad2,
+    OSX
+}

@@ -1,0 +1,5 @@
+    public enum eMatchType
+    {
+        friendly,
+        ranked
+    }

@@ -1,0 +1,7 @@
+    public enum ePlayerTypeSelectButton
+    {
+        clear = 0,
+        computer,
+        local,
+        online
+    }

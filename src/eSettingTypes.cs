@@ -1,0 +1,15 @@
+    public enum eSettingTypes
+    {
+        resolution,
+        shadows,
+        vSync,
+        particles,
+        aAliasing,
+        postEffects,
+        bloom,
+        vignetting,
+        noise,
+        vibration,
+        hudMode,
+        localization
+    }

@@ -1,0 +1,5 @@
+    public enum eSideDir
+    {
+        prev,
+        next
+    }
