@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// Command panel with eight fixed slots; one button per order is built per faction and tracked by
 /// order type so it can be enabled, disabled or torn down.
 /// </summary>
-public class ActionHudPc : MonoBehaviour
+public partial class ActionHudPc : MonoBehaviour
 {
 	/// <summary>
 	/// Per-faction prefab lists are indexed by (int)faction, so each needs one entry per faction

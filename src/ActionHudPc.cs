@@ -1,18 +1,10 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public class ActionHudPc : MonoBehaviour
+public partial class ActionHudPc : MonoBehaviour
 {
     private GameObject hardwareHUDCam;
     private MobileHUDScaler scaler;
-    #region Click definition
-
-    public delegate void dOnActionSelected(ActionTypes action);
-
-    public event dOnActionSelected OnActionSelected;
-
-    #endregion
-
     GameObject enabled;
     GameObject inactive;
     GameObject unavailable;
@@ -127,14 +119,6 @@ public class ActionHudPc : MonoBehaviour
         collisionCheck(info);
     }
 
-    public void setSide(Factions faction)
-    {
-        Label.renderer.material.mainTexture = (Texture2D)Resources.Load("Textures/" + faction.ToString() + "_Actions_pc");
-        enabled.renderer.material.mainTexture = (Texture2D)Resources.Load("Textures/" + faction.ToString() + "_Button_blue");
-        selected.renderer.material.mainTexture = (Texture2D)Resources.Load("Textures/" + faction.ToString() + "_Button_gold");
-        setEnabled();
-    }
-
     private int checkCollision(TouchHandler info)
     {
         Camera c = GameObject.Find("_HardwareHUDCam").camera;
@@ -218,43 +202,12 @@ public class ActionHudPc : MonoBehaviour
         }
     }
 
-    public void setAction(ActionTypes action, bool state)
-    {
-        if (!enabledList.ContainsKey(action))
-            return;
-
-        enabledList[action] = state;
-
-        setEnabled();
-    }
-
-    public void setVisibility(bool isVis)
-    {
-        global_visibility = isVis;
-        actionPcObject.SetActive(isVis);
-    }
-
     public void setAllButtonsUnavailable()
     {
         enabled.renderer.enabled = false;
         selected.renderer.enabled = false;
         unavailable.renderer.enabled = true;
         inactive.renderer.enabled = false;
-    }
-
-    public void Deselect()
-    {
-        setEnabled();
-    }
-
-    public void setCommandText(string text)
-    {
-        GameObject.Find("ActionDesc").GetComponent<TextMesh>().text = Localizer.Localize(text);
-    }
-
-    public void setPrice(int price)
-    {
-        GameObject.Find("ActionCost").GetComponent<TextMesh>().text = Localizer.Number(price);
     }
 
     private void setEnabled()

@@ -287,7 +287,7 @@ public class ActionManager : MonoBehaviour {
 				}
 				// animation wait time to show the name change of active player
 				yield return new WaitForSeconds(0.25f);
-				if (Debug.isDebugBuild && GfxSettings.HudMode == HudModeType.Touch)
+				if (Debug.isDebugBuild && GfxSettings.HudMode == eHudMode.touch)
 				{
 					yield return new WaitForSeconds(1.35f);
 				}
@@ -331,7 +331,7 @@ public class ActionManager : MonoBehaviour {
         map.IngameHUD.PlayerPanels.setPlayerTaxies(PlayerInfos.Players[activePlayerIndex].Faction, state.NumTotalTaxies, state.NumActiveTaxies);
         if (PlayerInfos.IsCurrentPlayerLocal())
         {
-            if (map.HudMode != HudModeType.Touch)
+            if (map.HudMode != eHudMode.touch)
             	map.SetupActionPcButtons();
             else
             	map.buyTaxiButton.setBuyTaxiButtonState(map.CanBuyTaxi());

@@ -69,7 +69,7 @@ public class CameraAnimControl : MonoBehaviour {
 
         // Only this screen size uses a narrower field of view, and only then is AMCam found.
         // Update reads AMCam only under the same check, so it stays null everywhere else.
-        if (GfxSettings.ScreenSize == GfxSettings.eScreenSize.iPhone4s_Ultra)
+        if (GfxSettings.ScreenSize == eSize.iPhone4s_Ultra)
         {
             Camera.mainCamera.fieldOfView = 55;
             AMCam = GetChild(this.transform, "AMCam").gameObject.GetComponent<Camera>();
@@ -133,7 +133,7 @@ public class CameraAnimControl : MonoBehaviour {
 			SetAnimTime(ZoomLevel);
 			if(!cameraPathNode.root.animation.isPlaying) cameraPathNode.root.animation.Play();
 			
-			if(GfxSettings.ScreenSize == GfxSettings.eScreenSize.iPhone4s_Ultra){
+			if(GfxSettings.ScreenSize == eSize.iPhone4s_Ultra){
 				// The field of view follows zoom: ZoomLevel at half of ZoomAnimLength gives 62.5,
 				// between 55 and 70. A ZoomAnimLength of 0 makes the ratio NaN.
 				Camera.mainCamera.fieldOfView = AMCam.fieldOfView = Mathf.Lerp(55,70,ZoomLevel/ZoomAnimLength);

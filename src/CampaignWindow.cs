@@ -28,6 +28,10 @@ public class CampaignWindow : MonoBehaviour {
     public void setMissionName(string missionName) {
         lbl_MissionName.Text = missionName;
     }
+    public void setDescriptionAndOpen(string desc, int faction) {
+        setDesc(desc);
+        gameObject.SetActive(true);
+    }
     #endregion
 
     #region events

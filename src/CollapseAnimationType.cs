@@ -22,5 +22,6 @@ public enum CollapseAnimationType
     Collapse_Asset_SE,
     Collapse_Asset_SW,
     Collapse_Asset_W,
-    Collapse_Asset_NW
+    Collapse_Asset_NW,
+    DisappearAnim_Neutral = Collapse_Asset_0
 }

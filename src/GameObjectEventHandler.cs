@@ -6,7 +6,6 @@ using System;
 /// </summary>
 public delegate void OnAfterActionDelegate(Action action, int prevPlayerIdx, int actPlayerIdx, bool actionResult);
 public delegate bool OnBeforeActionDelegate(Action action, int playerIdx);
-public delegate void OnCameraAnimEndedDelegate(CameraAnimControl sender);
 public delegate void OnClickedOnObjectDelegate(POINTER_INFO ptr, UnityEngine.Transform clickedObj);
 public delegate void OnEndTurnDelegate();
 public delegate void OnInitedDelegate();

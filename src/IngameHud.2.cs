@@ -6,7 +6,7 @@ using System;
 /// Owns the in-game HUD: builds one of three layouts in Awake and mirrors its controls into fields
 /// that other scripts read through the properties below.
 /// </summary>
-public class IngameHud : MonoBehaviour
+public partial class IngameHud : MonoBehaviour
 {
     public List<GameObject> campaignWindows;
     public List<GameObject> campaignEndWindows;

@@ -59,150 +59,8 @@ public partial class IngameHud : MonoBehaviour
 
     #endregion
 
-    #region Cannon Range
-    GameObject buyTaxi;
-    public GameObject BuyTaxi
-    {
-        get
-        {
-            if (buyTaxi == null)
-                buyTaxi = transform.FindChild("buyTaxi").gameObject;
-
-            return buyTaxi;
-        }
-        private set
-        {
-            buyTaxi = value;
-        }
-    }
-    #endregion
-
     #region Resource Counter
     GameObject resCounterMenu;
-    #endregion
-
-    #region Slider / Picker
-    UnitSlider picker;
-
-    public UnitSlider Picker
-    {
-        get
-        {
-            if (!picker)
-            {
-                picker = transform.FindChild("Slider_UnitNumber").GetComponent<UnitSlider>();
-            }
-            return picker;
-        }
-    }
-
-    #endregion
-
-    #region Iconpanels
-    IconPanels iconP;
-
-    public IconPanels iconPanels
-    {
-        get
-        {
-            if (!iconP)
-            {
-                iconP = transform.FindChild("Icons").GetComponent<IconPanels>();
-            }
-            return iconP;
-        }
-    }
-    #endregion
-
-    #region Labels
-    LabelModule labelModuleReference;
-    public LabelModule labelModule
-    {
-        get
-        {
-            if (!labelModuleReference)
-            {
-                labelModuleReference = transform.FindChild("TileLabels").GetComponent<LabelModule>();
-            }
-            return labelModuleReference;
-        }
-    }
-    #endregion
-
-    #region Endturn
-    GameObject endTurnObject;
-    public GameObject EndTurn
-    {
-        get
-        {
-            if (endTurnObject == null)
-            {
-                endTurnObject = transform.FindChild("EndTurn").gameObject;
-            }
-            return endTurnObject;
-        }
-        private set
-        {
-            endTurnObject = value;
-        }
-    }
-
-    #endregion
-
-    #region Menu 
-
-    GameObject actionInfoSimpleObject;
-    ActionInfoSimple actionInfoSimple;
-
-    public ActionInfoSimple ActionInfo
-    {
-        get
-        {
-            if (actionInfoSimpleObject == null)
-            {
-                actionInfoSimpleObject = transform.FindChild("AandCStrip").gameObject;
-            }
-
-            if (actionInfoSimple == null)
-            {
-                actionInfoSimple = actionInfoSimpleObject.GetComponent<ActionInfoSimple>();
-            }
-
-            return actionInfoSimple;
-        }
-    }
-
-    private ActionHudPc actionObject;
-    public ActionHudPc ActionPc
-    {
-        get
-        {
-            if (actionObject == null)
-            {
-                actionObject = transform.FindChild("ActionPC").GetComponent<ActionHudPc>();
-            }
-
-            return actionObject;
-        }
-    }
-
-    private Cancel actionCancelObject;
-    public Cancel Cancel
-    {
-        get
-        {
-            if (actionCancelObject == null)
-            {
-                actionCancelObject = transform.FindChild("ActionModuleCancel").GetComponent<Cancel>();
-            }
-
-            return actionCancelObject;
-        }
-    }
-    #endregion
-
-    #region Pause
-    public GameObject Pause;
     #endregion
 
     #region Result Screens
@@ -212,121 +70,13 @@ public partial class IngameHud : MonoBehaviour
     private GameObject campaignResult;
     private GameObject multiResults;
 
-    private GameObject campaignWindow;
     private GameObject campaignResultsTriumphant;
 
-    public GameObject showCampaignWindow(eCampaign playingFaction, string title, string desc)
-    {
-        if (campaignWindow)
-        {
-            campaignWindow.SetActive(false);
-            Destroy(campaignWindow);
-        }
-
-        campaignWindow = Instantiate(campaignResult, campaignResult.transform.position, campaignResult.transform.rotation) as GameObject;
-        campaignWindow.transform.parent = transform;
-
-        GameObject winTitle = campaignWindow.transform.FindChild("Window_Title").gameObject;
-        winTitle.GetComponent<TextMesh>().text = title;
-
-        GameObject campObject = campaignWindow.transform.FindChild("Campaign_Win_BG").gameObject;
-        campObject.AddComponent<CampaignWindow>();
-        campObject.GetComponent<CampaignWindow>().setDescriptionAndOpen(desc, (int)playingFaction);
-
-        return campaignWindow;
-    }
-
-    public GameObject showCampaignEndWindow(eCampaign playingFaction, string title, string desc)
-    {
-        if (campaignWindow)
-        {
-            campaignWindow.SetActive(false);
-            Destroy(campaignWindow);
-        }
-
-        campaignWindow = Instantiate(campaignResult, campaignResult.transform.position, campaignResult.transform.rotation) as GameObject;
-        campaignWindow.transform.parent = transform;
-
-        GameObject winTitle = campaignWindow.transform.FindChild("Window_Title").gameObject;
-        winTitle.GetComponent<TextMesh>().text = title;
-
-        GameObject campObject = campaignWindow.transform.FindChild("Campaign_Win_BG").gameObject;
-        campObject.AddComponent<CampaignWindow>();
-        campObject.GetComponent<CampaignWindow>().setButtonText("Label_Continue");
-        campObject.GetComponent<CampaignWindow>().setHeader("[FACTION]", (int)playingFaction);
-        campObject.GetComponent<CampaignWindow>().setDescriptionAndOpen(desc, (int)playingFaction);
-
-        return campaignWindow;
-    }
-
-    public GameObject showCampaignResultsTriumphantWindow(eCampaign playingFaction, string lp, string cp, string ep)
-    {
-        if (campaignResultsTriumphant)
-        {
-            campaignResultsTriumphant.SetActive(false);
-            Destroy(campaignResultsTriumphant);
-        }
-
-        campaignResultsTriumphant = Instantiate(campaignResult, campaignResult.transform.position, campaignResult.transform.rotation) as GameObject;
-        campaignResultsTriumphant.transform.parent = transform;
-
-        GameObject campObject = campaignResultsTriumphant.transform.FindChild("Campaign_Win_BG").gameObject;
-        campObject.AddComponent<CampaignWindow>();
-        campObject.GetComponent<CampaignWindow>().setTitleAndOpen("Label_TriumphantResults", (int)playingFaction);
-        campObject.GetComponent<CampaignWindow>().setLastEmoPoints(lp);
-        campObject.GetComponent<CampaignWindow>().setCurrentEmoPoints(cp);
-        campObject.GetComponent<CampaignWindow>().setNewEmoPoints(ep);
-
-        return campaignResultsTriumphant;
-    }
-
-    public GameObject showResult(bool win, string name, string title, eCampaign playingFaction)
-    {
-        if (eliminatedResultObject)
-        {
-            eliminatedResultObject.SetActive(false);
-            Destroy(eliminatedResultObject);
-        }
-
-        string player;
-
-        if (win)
-        {
-            player = name;
-        }
-        else
-        {
-            player = Localizer.Localize("Label_Player") + " " + name;
-        }
-
-        eliminatedResultObject = Instantiate(Resources.Load(eliminatedResult)) as GameObject;
-        eliminatedResultObject.transform.parent = transform;
-
-        GameObject _title = eliminatedResultObject.transform.FindChild("Window_Title").gameObject;
-        _title.GetComponent<TextMesh>().text = title;
-
-        GameObject _bg = eliminatedResultObject.transform.FindChild("Campaign_Win_BG").gameObject;
-
-        _bg.AddComponent<CampaignResult>();
-        _bg.GetComponent<CampaignResult>().setWinValue(win);
-        _bg.GetComponent<CampaignResult>().setPlayerValue(player);
-        _bg.GetComponent<CampaignResult>().setFactionValue((int)playingFaction);
-
-        return eliminatedResultObject;
-    }
-
-    public MultiResults createMultiResults()
-    {
-        multiResults = Instantiate(Resources.Load("Prefabs/MultiResults")) as GameObject;
-        multiResults.transform.parent = transform;
-
-        MultiResults c = multiResults.GetComponent<MultiResults>();
-        c.OnBusy += MultiResultBusy;
-        c.OnPlayAgain += MultiResultPlayAgain;
-        c.OnSpectate += MultiResultSpectate;
-        c.OnBackToMenu += MultiResultBackToMenu;
-        return c;
-    }
+    // Nothing in the HUD subscribes these any more; leaving the results only drops the window.
+    private void MultiResultBusy(MultiResults sender) { }
+    private void MultiResultPlayAgain(MultiResults sender) { destroyMultiResults(); }
+    private void MultiResultSpectate(MultiResults sender) { destroyMultiResults(); }
+    private void MultiResultBackToMenu(MultiResults sender) { destroyMultiResults(); }
 
     public void destroyMultiResults()
     {
@@ -341,11 +91,6 @@ public partial class IngameHud : MonoBehaviour
             Destroy(multiResults);
             multiResults = null;
         }
-    }
-
-    public bool HasMultiResults()
-    {
-        return multiResults != null;
     }
     #endregion
 }

@@ -240,8 +240,8 @@ public class IngameSoundManager : MonoBehaviour
 		AudioSource ingameSource = FindAudioSource(rootNode);
 		
 		ingameSource.loop = false;
-		// Picks one of three consecutive clips starting at SelfCollapse1, e.g. offsets 0, 1 or 2.
-		ingameSource.clip = IngameSounds[(int) IngameEffectSounds.SelfCollapse1 + UnityEngine.Random.Range(0, 3)];
+		// Picks one of three consecutive clips starting at Tile_Broken_SelfCollapse, e.g. offsets 0, 1 or 2.
+		ingameSource.clip = IngameSounds[(int) IngameEffectSounds.Tile_Broken_SelfCollapse + UnityEngine.Random.Range(0, 3)];
 		ingameSource.volume = SoundManager.Instance.EffectsVolume;
 		ingameSource.Play();
 	}
@@ -254,7 +254,7 @@ public class IngameSoundManager : MonoBehaviour
 		AudioSource ingameSource = FindAudioSource(rootNode);
 
 		ingameSource.loop = false;
-		ingameSource.clip = IngameSounds[(int)IngameEffectSounds.SideCollapse1 + UnityEngine.Random.Range (0, 3)];
+		ingameSource.clip = IngameSounds[(int)IngameEffectSounds.Tile_Broken_SideCollapse + UnityEngine.Random.Range (0, 3)];
 		ingameSource.volume = SoundManager.Instance.EffectsVolume;
 		ingameSource.Play();
 	}
@@ -267,8 +267,8 @@ public class IngameSoundManager : MonoBehaviour
 		AudioSource ingameSource = FindAudioSource(rootNode);
 
 		ingameSource.loop = false;
-		// Range(0, 2) gives only TileImpact1 or the clip right after it.
-		ingameSource.clip = IngameSounds[(int)IngameEffectSounds.TileImpact1 + UnityEngine.Random.Range (0, 2)];
+		// Range(0, 2) gives only Tile_Impact_1 or the clip right after it.
+		ingameSource.clip = IngameSounds[(int)IngameEffectSounds.Tile_Impact_1 + UnityEngine.Random.Range (0, 2)];
 		ingameSource.volume = SoundManager.Instance.EffectsVolume;
 		ingameSource.Play();
 	}
@@ -288,15 +288,15 @@ public class IngameSoundManager : MonoBehaviour
 			break;
 		
 		case Factions.Empire:
-			clip = IngameSounds[(int) IngameEffectSounds.EmpireSpawning + (int) effect];
+			clip = IngameSounds[(int) IngameEffectSounds.Empire_Cannon_Fire + (int) effect];
 			break;
 			
 		case Factions.Freemen:
-			clip = IngameSounds[(int) IngameEffectSounds.FreemenSpawning + (int) effect];
+			clip = IngameSounds[(int) IngameEffectSounds.Kangaroo_Cannon_Fire + (int) effect];
 			break;
 			
 		case Factions.Pirates:
-			if (effect == FactionSoundEffects.Spawn)
+			if (effect == FactionSoundEffects.Cannon_Fire)
 			{
 				// Pirates spawn with one of three cannon clips instead of a faction block.
 				PlayPiratesCannonEffect((PiratesCannonEffects) UnityEngine.Random.Range(0, 3), rootNode);
@@ -319,7 +319,7 @@ public class IngameSoundManager : MonoBehaviour
 		if (SoundManager.Instance.EffectsVolume == 0.0f)
 			return;
 			
-		AudioClip clip = IngameSounds[(int) IngameEffectSounds.PiratesCannonEffectStart + (int) effect];
+		AudioClip clip = IngameSounds[(int) IngameEffectSounds.Pirates_Cannon_Fire_Back + (int) effect];
 		
 		AudioSource source = FindAudioSource(rootNode);
 		

@@ -98,7 +98,7 @@ public class Map : MonoBehaviour
             {
                 ShowActiveWalkers(WorldState.GetActivePlayerIndex());
 
-                if (HudMode != eHudMode.mouse)
+                if (HudMode != eHudMode.touch)
                     IngameHUD.ActionPc.setCommandText("Label_TooltipMoveWalker");
             }
 
@@ -376,7 +376,7 @@ public class Map : MonoBehaviour
             }
         }
         IngameHUD.PlayerPanels.initPanels(panels);
-        if (HudMode != eHudMode.mouse)
+        if (HudMode != eHudMode.touch)
         {
             IngameHUD.SetSide(SystemPlayer.Faction);
             IngameHUD.ActionPc.OnActionSelected += OnActionSelected;
@@ -385,7 +385,7 @@ public class Map : MonoBehaviour
             if (NativeWrapper.CurrentGameType == GameType.Tutorial)
                 TutorialManager.CurrentDetector.Manager.tutModule.setVisibility(false);
         }
-        else if (HudMode == eHudMode.mouse)
+        else if (HudMode == eHudMode.touch)
         {
             IngameHUD.ActionInfo.setVisibility(false);
         }
@@ -426,7 +426,7 @@ public class Map : MonoBehaviour
 
     public void DeinitHUD()
     {
-        if (HudMode != eHudMode.mouse)
+        if (HudMode != eHudMode.touch)
             IngameHUD.ActionPc.OnActionSelected -= OnActionSelected;
 
         IngameHUD.Cancel.OnCancelTapped -= OnCancelTapped;
@@ -446,7 +446,7 @@ public class Map : MonoBehaviour
             }
         }
 
-        if (HudMode == eHudMode.mouse)
+        if (HudMode == eHudMode.touch)
             HideActionModule();
     }
 
@@ -463,7 +463,7 @@ public class Map : MonoBehaviour
         if (showCannonRange)
         {
             ActualAction = ActionTypes.EnumEnd;
-            if (HudMode != eHudMode.mouse)
+            if (HudMode != eHudMode.touch)
                 ingameHUD.ActionPc.Deselect();
             else
                 ingameHUD.ActionInfo.Deselect();
@@ -521,7 +521,7 @@ public class Map : MonoBehaviour
 
         OnCancelTapped();
 
-        if (HudMode != eHudMode.mouse)
+        if (HudMode != eHudMode.touch)
         {
             IngameHUD.ActionPc.setVisibility(false);
             if (NativeWrapper.CurrentGameType == GameType.Tutorial)
@@ -1066,23 +1066,23 @@ public class Map : MonoBehaviour
 
     private void ShowBuildBarrack(Tile tile, bool available)
     {
-        IngameHUD.iconPanels.addIcon((available ? eIcons.action_buildArmory_blue : eIcons.action_buildArmory_red), tile.position, tile.TileIndex, available);
+        IngameHUD.iconPanels.addIcon((available ? eIcons.build_armory_highlight : eIcons.build_armory_highlight_red), tile.position, tile.TileIndex, available);
     }
 
     private void ShowBuildAmmo(Tile tile, bool available)
     {
-        IngameHUD.iconPanels.addIcon((available ? eIcons.action_buildAmmo_blue : eIcons.action_buildAmmo_red), tile.position, tile.TileIndex, available);
+        IngameHUD.iconPanels.addIcon((available ? eIcons.build_ammo_highlight : eIcons.build_ammo_highlight_red), tile.position, tile.TileIndex, available);
     }
 
     private void ShowBuildWalker(Tile tile, bool available)
     {
-        IngameHUD.iconPanels.addIcon((available ? eIcons.action_buildWalker_blue : eIcons.action_buildWalker_red), tile.position, tile.TileIndex, available);
+        IngameHUD.iconPanels.addIcon((available ? eIcons.build_walker_highlight : eIcons.build_walker_highlight_red), tile.position, tile.TileIndex, available);
     }
 
     private void ShowCannonRange(Tile tile, bool available)
     {
         IngameHUD.iconPanels.removeIcons();
-        IngameHUD.iconPanels.addIcon((available ? eIcons.action_buildCannonFromAmmoRange_blue : eIcons.action_buildCannonFromAmmoRange_red), tile.position, tile.TileIndex, available);
+        IngameHUD.iconPanels.addIcon((available ? eIcons.build_cannon_highlight : eIcons.build_cannon_highlight_red), tile.position, tile.TileIndex, available);
 
         ResultSet resultSet = WorldStateQuery.GetTilesInCannonRange(tile.TileIndex);
         foreach (int neighbour in resultSet.Results)
@@ -1090,7 +1090,7 @@ public class Map : MonoBehaviour
             Tile neighbourTile;
             if (map.TryGetValue(neighbour, out neighbourTile))
             {
-                IngameHUD.iconPanels.addIcon((available ? eIcons.action_buildCannonFromAmmoBorder_blue : eIcons.action_buildCannonFromAmmoBorder_red), neighbourTile.position, neighbourTile.TileIndex);
+                IngameHUD.iconPanels.addIcon((available ? eIcons.build_cannon_range : eIcons.build_cannon_range_red), neighbourTile.position, neighbourTile.TileIndex);
             }
         }
     }
@@ -1114,11 +1114,11 @@ public class Map : MonoBehaviour
 
     private void ShowHarvesterRange(Tile tile, bool available)
     {
-        IngameHUD.iconPanels.addIcon(available ? eIcons.action_buildHarvester_blue : eIcons.action_buildHarvester_red, tile.position, tile.TileIndex, available);
+        IngameHUD.iconPanels.addIcon(available ? eIcons.build_harvester_highlight : eIcons.build_harvester_highlight_red, tile.position, tile.TileIndex, available);
         List<Tile> neighbours = GetConnectedTiles(tile.TileIndex);
         foreach (Tile neighbour in neighbours)
         {
-            IngameHUD.iconPanels.addIcon(available ? eIcons.action_destruct_blue : eIcons.action_destruct_red, neighbour.position, neighbour.TileIndex);
+            IngameHUD.iconPanels.addIcon(available ? eIcons.build_harvester_range : eIcons.build_harvester_range_red, neighbour.position, neighbour.TileIndex);
         }
     }
 
@@ -1284,7 +1284,7 @@ public class Map : MonoBehaviour
             endTurnButton.setEndTurnButtonState(true);
             buyTaxiButton.setCannonRangeState(true);
             ActualAction = defaultAction;
-            if (HudMode != eHudMode.mouse)
+            if (HudMode != eHudMode.touch)
             {
                 IngameHUD.ActionPc.setSide(activePlayer.Faction);
                 SetupActionPcButtons();
@@ -1436,7 +1436,7 @@ public class Map : MonoBehaviour
             }
         }
 
-        mapCenter = new Vector3((LevelInfo.MaxColumns * levelInfo.TileDistance) / 2F, 0F, (LevelInfo.MaxRows * levelInfo.TileDistance) / 2F);
+        mapCenter = new Vector3((float)(LevelInfo.MaxColumns * levelInfo.TileDistance) / 2F, 0F, (float)(LevelInfo.MaxRows * levelInfo.TileDistance) / 2F);
 
         mapMesh = new Mesh();
 
@@ -1894,7 +1894,7 @@ public class Map : MonoBehaviour
         anim.AnimationType = CollapseAnimationType.Collapse_0;
 
         List<TileCorner> validCorners = new List<TileCorner>();
-        for (int i = 0; i < (int)TileCorner.SIZE; i++)
+        for (int i = 0; i < (int)TileCorner.Count; i++)
         {
             if (IsCornerAvailableForCollapse(tile, (TileCorner)i))
                 validCorners.Add((TileCorner)i);
@@ -2154,7 +2154,7 @@ public class Map : MonoBehaviour
         minFlower = (flowers.Length / 6) * themeMax;
         maxFlower = (flowers.Length / 6) * (themeMax + 1) - 1;
 
-        if (GfxSettings.VegetationType == eVegeType.Low)
+        if (GfxSettings.VegetationType == eQuality.Low)
         {
             minTree += trees.Length / 2;
             maxTree += trees.Length / 2;
@@ -2366,7 +2366,7 @@ public class Map : MonoBehaviour
 
     void OnMoved(POINTER_INFO ptr, Transform clickedObj)
     {
-        if (!hudInited || HudMode == eHudMode.mouse)
+        if (!hudInited || HudMode == eHudMode.touch)
             return;
 
         Tile tile = clickedObj.GetComponent<Tile>();
@@ -2558,7 +2558,7 @@ public class Map : MonoBehaviour
             ShowCannonRange(tile, false);
             return;
         }
-        else if (HudMode == eHudMode.mouse)
+        else if (HudMode == eHudMode.touch)
         {
             HandleTileInput(tile);
         }
@@ -3525,7 +3525,7 @@ public class Map : MonoBehaviour
 
     private void OnCancelTapped()
     {
-        if (HudMode != eHudMode.mouse)
+        if (HudMode != eHudMode.touch)
         {
             ingameHUD.ActionPc.Deselect();
         }
@@ -3580,7 +3580,7 @@ public class Map : MonoBehaviour
 
     public void SetupActionPcButtons()
     {
-        if (HudMode == eHudMode.mouse)
+        if (HudMode == eHudMode.touch)
             return;
 
         int playerIdx = WorldState.GetActivePlayerIndex();

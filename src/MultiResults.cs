@@ -6,6 +6,7 @@ public class MultiResults : MonoBehaviour
     public delegate void dOnSetup(MultiResults sender);
 
     public dOnSetup OnSetup;
+    public event dOnSetup OnBusy, OnPlayAgain, OnSpectate, OnBackToMenu;
 
     public UIButton btn_RtM;
     public UIButton btn_JQ;

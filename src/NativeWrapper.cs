@@ -48,7 +48,7 @@ public static class NativeWrapper
     public static event OnEndTurnDelegate OnEndTurnExecuted;
     public static event OnPlayerWonDelegate OnPlayerWon;
 
-    private static GameType currentGameType = GameType.None;
+    private static GameType currentGameType = GameType.Unknown;
     public static GameType CurrentGameType
     {
         get { return currentGameType; }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using OpenStackNetwork;
 using System.Security.Cryptography;
 using System.Text;
 using System;

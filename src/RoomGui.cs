@@ -1,5 +1,4 @@
 using UnityEngine;
-using LegendaryStrawGames;
 using System.Collections.Generic;
 
 /// <summary>

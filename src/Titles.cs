@@ -1,38 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public enum eTitles
-{
-    Recruit,
-    Chief,
-    Admiral,
-    Baron,
-    Emperor,
-
-    Traveler,
-    Explorer,
-    Navigator,
-
-    General,
-    Colonel,
-    Major,
-    Captain,
-    Lieutenant,
-    Sergeant,
-    Corporal,
-    Private,
-
-    Champion,
-    Hero,
-    President,
-    Minister,
-    Tyrant,
-    Dictator,
-    Crusader,
-
-    Medalist,
-    Veteran
-}
 /// <summary>
 /// Titles are stored as one bit per eTitles value in a single PlayerPrefs int, so the enum order is
 /// the bit order; reordering or inserting values changes which saved titles a player appears to

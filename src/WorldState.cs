@@ -25,6 +25,13 @@ public static class WorldState
     /// <summary> how many seconds have passed since the start of the game </summary>
     [DllImport("libAI")]
     public static extern double GetTimeElapsed();
+
+    /// <summary> ends the active turn the given number of times </summary>
+    public static void ForceEndTurn(int turns)
+    {
+        for (int i = 0; i < turns; i++)
+            NativeWrapper.ExecuteAction(new Action(ActionTypes.EndTurn, 0, 0, 0));
+    }
     #endregion
 
 

@@ -1,4 +1,3 @@
-using OpenStackNetwork;
 using System;
 using System.Runtime.InteropServices;
 

@@ -3,5 +3,6 @@ public enum eGfxPreset
     Android,
     Ipad1,
     Ipad2,
-    OSX
+    OSX,
+    AndroidLow
 }

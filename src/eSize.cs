@@ -1,5 +1,6 @@
     public enum eSize
     {
         Small,
-        Large
+        Large,
+        iPhone4s_Ultra
     }

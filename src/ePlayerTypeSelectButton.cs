@@ -1,7 +1,0 @@
-    public enum ePlayerTypeSelectButton
-    {
-        clear = 0,
-        computer,
-        local,
-        online
-    }

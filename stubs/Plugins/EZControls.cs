@@ -1,0 +1,381 @@
+// Stand-in for the EZ GUI package's controls: button, radio button, state toggle, slider,
+// progress bar, text field, scroll list and its items. Each keeps its value and state and calls
+// its delegates as EZ GUI does; nothing is drawn.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UIButton : AutoSpriteControlBase
+{
+    public enum CONTROL_STATE
+    {
+        NORMAL,
+        OVER,
+        ACTIVE,
+        DISABLED
+    }
+
+    private CONTROL_STATE m_ctrlState;
+
+    public CONTROL_STATE controlState
+    {
+        get { return m_ctrlState; }
+    }
+
+    public override bool controlIsEnabled
+    {
+        get { return m_controlIsEnabled; }
+        set { SetControlState(value ? CONTROL_STATE.NORMAL : CONTROL_STATE.DISABLED); }
+    }
+
+    public void SetControlState(CONTROL_STATE s)
+    {
+        m_ctrlState = s;
+        m_controlIsEnabled = s != CONTROL_STATE.DISABLED;
+        SetState((int)s);
+    }
+
+    protected override void OnPointer(ref POINTER_INFO ptr)
+    {
+        switch (ptr.evt)
+        {
+            case POINTER_INFO.INPUT_EVENT.PRESS:
+            case POINTER_INFO.INPUT_EVENT.DRAG:
+                SetControlState(CONTROL_STATE.ACTIVE);
+                break;
+            case POINTER_INFO.INPUT_EVENT.TAP:
+            case POINTER_INFO.INPUT_EVENT.RELEASE:
+            case POINTER_INFO.INPUT_EVENT.RELEASE_OFF:
+            case POINTER_INFO.INPUT_EVENT.MOVE_OFF:
+                SetControlState(CONTROL_STATE.NORMAL);
+                break;
+        }
+    }
+}
+
+/// <summary>
+/// A radio button: turning one on turns off the others of its group (the same
+/// <see cref="radioGroup"/>, and the same parent when <see cref="useParentForGrouping"/>). States:
+/// 0 on, 1 off.
+/// </summary>
+public class UIRadioBtn : AutoSpriteControlBase
+{
+    private static readonly List<UIRadioBtn> all = new List<UIRadioBtn>();
+
+    public int radioGroup;
+    public bool useParentForGrouping = true;
+
+    private bool btnValue;
+
+    /// <summary>Setting it fires the value-changed delegate when the value changes.</summary>
+    public bool Value
+    {
+        get { return btnValue; }
+        set
+        {
+            Register();
+            bool changed = btnValue != value;
+            btnValue = value;
+            SetState(value ? 0 : 1);
+            if (value)
+            {
+                foreach (UIRadioBtn other in all.ToArray())
+                {
+                    if (other != this && other && other.btnValue && other.radioGroup == radioGroup
+                        && (!useParentForGrouping || other.transform.parent == transform.parent))
+                    {
+                        other.Value = false;
+                    }
+                }
+            }
+            if (changed)
+            {
+                ValueChanged();
+            }
+        }
+    }
+
+    private void Awake()
+    {
+        Register();
+    }
+
+    private void OnDestroy()
+    {
+        all.Remove(this);
+    }
+
+    private void Register()
+    {
+        if (!all.Contains(this))
+        {
+            all.Add(this);
+        }
+    }
+
+    protected override void Activate()
+    {
+        Value = true;
+        InvokeMethod();
+    }
+}
+
+/// <summary>A button that steps through <see cref="stateCount"/> states, one step a tap.</summary>
+public class UIStateToggleBtn : AutoSpriteControlBase
+{
+    public int stateCount = 2;
+
+    private int curStateIndex;
+
+    public int StateNum
+    {
+        get { return curStateIndex; }
+    }
+
+    public void SetToggleState(int s)
+    {
+        curStateIndex = s;
+        SetState(s);
+    }
+
+    public void ToggleState()
+    {
+        SetToggleState((curStateIndex + 1) % Mathf.Max(1, stateCount));
+    }
+
+    protected override void Activate()
+    {
+        ToggleState();
+        base.Activate();
+    }
+}
+
+/// <summary>A slider with a value from 0 to 1; its knob is made on Start.</summary>
+public class UISlider : AutoSpriteControlBase
+{
+    private float m_value;
+    private UIScrollKnob knob;
+
+    /// <summary>Clamped to 0..1; a change calls the method to invoke and the value-changed delegate.</summary>
+    public float Value
+    {
+        get { return m_value; }
+        set
+        {
+            float v = Mathf.Clamp01(value);
+            if (v == m_value)
+            {
+                return;
+            }
+            m_value = v;
+            InvokeMethod();
+            ValueChanged();
+        }
+    }
+
+    public UIScrollKnob GetKnob()
+    {
+        return knob;
+    }
+
+    private void Start()
+    {
+        if (knob == null)
+        {
+            GameObject go = new GameObject(name + " - Knob");
+            go.transform.parent = transform;
+            go.transform.localPosition = Vector3.zero;
+            knob = go.AddComponent<UIScrollKnob>();
+        }
+    }
+
+    /// <summary>A tap alone changes no value: the knob is dragged.</summary>
+    protected override void Activate()
+    {
+    }
+}
+
+public class UIScrollKnob : UIButton
+{
+}
+
+public class UIProgressBar : AutoSpriteControlBase
+{
+    private float m_value;
+
+    public float Value
+    {
+        get { return m_value; }
+        set { m_value = Mathf.Clamp01(value); }
+    }
+
+    /// <summary>A progress bar only shows its value.</summary>
+    protected override void Activate()
+    {
+    }
+}
+
+/// <summary>A text field: a tap gives it the key focus (<see cref="UIManager.FocusObject"/>).</summary>
+public class UITextField : AutoSpriteControlBase, IKeyFocusable
+{
+    public int maxLength;
+
+    [System.NonSerialized] private EZKeyboardCommitDelegate commitDelegate;
+
+    public string Content
+    {
+        get { return Text; }
+    }
+
+    public void SetCommitDelegate(EZKeyboardCommitDelegate del)
+    {
+        commitDelegate = del;
+    }
+
+    /// <summary>Takes the field's new text (cut to maxLength) and fires the value-changed delegate.</summary>
+    public string SetInputText(string inputText, ref int insert)
+    {
+        inputText = inputText ?? "";
+        if (maxLength > 0 && inputText.Length > maxLength)
+        {
+            inputText = inputText.Substring(0, maxLength);
+        }
+        Text = inputText;
+        insert = inputText.Length;
+        ValueChanged();
+        return inputText;
+    }
+
+    /// <summary>The end of input (the Return key): the commit delegate and the method to invoke.</summary>
+    public void Commit()
+    {
+        if (commitDelegate != null)
+        {
+            commitDelegate(this);
+        }
+        InvokeMethod();
+    }
+
+    protected override void Activate()
+    {
+        UIManager.FocusObject = this;
+    }
+}
+
+/// <summary>An entry of a <see cref="UIScrollList"/>.</summary>
+public interface IUIListObject
+{
+    object Data { get; set; }
+    int Index { get; set; }
+    UIScrollList List { get; set; }
+    GameObject gameObject { get; }
+    Transform transform { get; }
+}
+
+/// <summary>A list entry that is a control; a tap selects it in its list.</summary>
+public class UIListItem : AutoSpriteControlBase, IUIListObject
+{
+    public int Index { get; set; }
+    public UIScrollList List { get; set; }
+
+    protected override void Activate()
+    {
+        if (List != null)
+        {
+            List.SetSelectedItem(Index);
+        }
+        base.Activate();
+    }
+}
+
+/// <summary>A list entry that holds other controls as its children.</summary>
+public class UIListItemContainer : MonoBehaviour, IUIListObject
+{
+    [System.NonSerialized] private object data;
+
+    public object Data
+    {
+        get { return data; }
+        set { data = value; }
+    }
+
+    public int Index { get; set; }
+    public UIScrollList List { get; set; }
+}
+
+/// <summary>
+/// A scroll list: keeps its items in order (as children of the list's object), the selected
+/// one, and the scroll position from 0 (top) to 1 (end).
+/// </summary>
+public class UIScrollList : MonoBehaviour
+{
+    private List<IUIListObject> items = new List<IUIListObject>();
+    private IUIListObject selectedItem;
+    private float scrollPos;
+
+    public float ScrollPosition
+    {
+        get { return scrollPos; }
+        set { scrollPos = Mathf.Clamp01(value); }
+    }
+
+    public IUIListObject SelectedItem
+    {
+        get { return selectedItem; }
+    }
+
+    public int Count
+    {
+        get { return items.Count; }
+    }
+
+    public void ScrollListTo(float pos)
+    {
+        ScrollPosition = pos;
+    }
+
+    /// <summary>Adds an object (one made from a prefab) as the last item; an object with no list entry gets a container.</summary>
+    public void AddItem(GameObject itemGO)
+    {
+        IUIListObject item = null;
+        foreach (MonoBehaviour c in itemGO.GetComponents<MonoBehaviour>())
+        {
+            if (c is IUIListObject)
+            {
+                item = (IUIListObject)c;
+                break;
+            }
+        }
+        if (item == null)
+        {
+            item = itemGO.AddComponent<UIListItemContainer>();
+        }
+        itemGO.transform.parent = transform;
+        item.Index = items.Count;
+        item.List = this;
+        items.Add(item);
+    }
+
+    public IUIListObject GetItem(int index)
+    {
+        return index >= 0 && index < items.Count ? items[index] : null;
+    }
+
+    public void SetSelectedItem(int index)
+    {
+        selectedItem = GetItem(index);
+    }
+
+    public void ClearList(bool destroy)
+    {
+        if (destroy)
+        {
+            foreach (IUIListObject item in items)
+            {
+                Destroy(item.gameObject);
+            }
+        }
+        items.Clear();
+        selectedItem = null;
+        scrollPos = 0f;
+    }
+}

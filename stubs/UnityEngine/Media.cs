@@ -1,0 +1,390 @@
+// Stand-in for Unity's sound and animation: AudioSource plays nothing but keeps its clip, volume
+// and isPlaying for the clip's length; Animation plays clips of a given length and, as Unity's
+// animation events do, sends each clip's end events when it ends.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public float length = 1f;
+        public bool isReadyToPlay = true;
+    }
+
+    public class AudioListener : Behaviour
+    {
+        public static float volume = 1f;
+    }
+
+    public enum AudioRolloffMode
+    {
+        Logarithmic,
+        Linear,
+        Custom
+    }
+
+    public class AudioSource : Behaviour
+    {
+        private float endsAt = -1f;
+
+        public AudioRolloffMode rolloffMode;
+        public AudioClip clip;
+        public float volume = 1f;
+        public float pitch = 1f;
+        public bool loop;
+        public bool mute;
+        public bool playOnAwake = true;
+        public float minDistance = 1f;
+        public float maxDistance = 500f;
+
+        public bool isPlaying
+        {
+            get { return endsAt >= 0f && (loop || Time.time < endsAt); }
+        }
+
+        public float time
+        {
+            get { return isPlaying && clip != null ? clip.length - (endsAt - Time.time) : 0f; }
+        }
+
+        public void Play()
+        {
+            endsAt = clip != null ? Time.time + clip.length : -1f;
+        }
+
+        public void Play(ulong delay)
+        {
+            Play();
+        }
+
+        public void Stop()
+        {
+            endsAt = -1f;
+        }
+
+        public void Pause()
+        {
+            endsAt = -1f;
+        }
+
+        public void PlayOneShot(AudioClip oneShot)
+        {
+        }
+
+        public void PlayOneShot(AudioClip oneShot, float volumeScale)
+        {
+        }
+
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
+        {
+        }
+    }
+
+    public enum WrapMode
+    {
+        Default = 0,
+        Once = 1,
+        Clamp = 1,
+        Loop = 2,
+        PingPong = 4,
+        ClampForever = 8
+    }
+
+    public enum PlayMode
+    {
+        StopSameLayer = 0,
+        StopAll = 4
+    }
+
+    public enum QueueMode
+    {
+        CompleteOthers = 0,
+        PlayNow = 2
+    }
+
+    public sealed class AnimationEvent
+    {
+        public string functionName;
+        public float time;
+        public object parameter;
+    }
+
+    public class AnimationClip : Object
+    {
+        public float length = 1f;
+        public WrapMode wrapMode;
+        public readonly List<AnimationEvent> events = new List<AnimationEvent>();
+
+        public void AddEvent(AnimationEvent evt)
+        {
+            events.Add(evt);
+        }
+    }
+
+    public class AnimationState
+    {
+        internal readonly AnimationClip clipValue;
+        internal float lastTime;
+
+        public string name;
+        public float time;
+        public float speed = 1f;
+        public float weight;
+        public bool enabled;
+        public int layer;
+        public WrapMode wrapMode;
+
+        internal AnimationState(string name, AnimationClip clip)
+        {
+            this.name = name;
+            clipValue = clip;
+            wrapMode = clip.wrapMode;
+        }
+
+        public AnimationClip clip
+        {
+            get { return clipValue; }
+        }
+
+        public float length
+        {
+            get { return clipValue.length; }
+        }
+
+        public float normalizedTime
+        {
+            get { return length > 0f ? time / length : 0f; }
+            set { time = value * length; }
+        }
+    }
+
+    public class Animation : Behaviour, IEnumerable
+    {
+        private readonly List<AnimationState> states = new List<AnimationState>();
+
+        public AnimationClip clip;
+        public bool playAutomatically = true;
+        public WrapMode wrapMode;
+
+        public AnimationState this[string name]
+        {
+            get { return states.Find(s => s.name == name); }
+        }
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            states.RemoveAll(s => s.name == newName);
+            states.Add(new AnimationState(newName, clip));
+            if (this.clip == null)
+                this.clip = clip;
+        }
+
+        public void RemoveClip(string clipName)
+        {
+            states.RemoveAll(s => s.name == clipName);
+        }
+
+        public int GetClipCount()
+        {
+            return states.Count;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return states.ToArray().GetEnumerator();
+        }
+
+        public bool isPlaying
+        {
+            get { return states.Exists(s => s.enabled); }
+        }
+
+        public bool IsPlaying(string name)
+        {
+            AnimationState s = this[name];
+            return s != null && s.enabled;
+        }
+
+        public bool Play()
+        {
+            return clip != null && Play(clip.name);
+        }
+
+        public bool Play(string animation)
+        {
+            return Play(animation, PlayMode.StopSameLayer);
+        }
+
+        public bool Play(PlayMode mode)
+        {
+            return Play();
+        }
+
+        public bool Play(string animation, PlayMode mode)
+        {
+            AnimationState s = this[animation];
+            if (s == null)
+                return false;
+            foreach (AnimationState other in states)
+                if (other != s && (mode == PlayMode.StopAll || other.layer == s.layer))
+                    other.enabled = false;
+            if (!s.enabled)
+                s.time = s.speed < 0f ? s.length : 0f;
+            s.lastTime = s.time;
+            s.enabled = true;
+            s.weight = 1f;
+            return true;
+        }
+
+        public void CrossFade(string animation)
+        {
+            Play(animation);
+        }
+
+        public void CrossFade(string animation, float fadeLength)
+        {
+            Play(animation);
+        }
+
+        public void Blend(string animation)
+        {
+            Blend(animation, 1f);
+        }
+
+        public void Blend(string animation, float targetWeight)
+        {
+            AnimationState s = this[animation];
+            if (s == null)
+                return;
+            if (!s.enabled)
+                s.time = 0f;
+            s.lastTime = s.time;
+            s.enabled = true;
+            s.weight = targetWeight;
+        }
+
+        public void Blend(string animation, float targetWeight, float fadeLength)
+        {
+            Blend(animation, targetWeight);
+        }
+
+        public void Stop()
+        {
+            foreach (AnimationState s in states)
+                s.enabled = false;
+        }
+
+        public void Stop(string name)
+        {
+            AnimationState s = this[name];
+            if (s != null)
+                s.enabled = false;
+        }
+
+        public void Rewind()
+        {
+            foreach (AnimationState s in states)
+                s.time = 0f;
+        }
+
+        public void Rewind(string name)
+        {
+            AnimationState s = this[name];
+            if (s != null)
+                s.time = 0f;
+        }
+
+        public void Sample()
+        {
+        }
+
+        /// <summary>Advances the playing clips by one frame and sends the events passed.</summary>
+        internal void Tick()
+        {
+            foreach (AnimationState s in states.ToArray())
+            {
+                if (!s.enabled)
+                    continue;
+                float from = s.time;
+                s.time += Time.deltaTime * s.speed;
+                WrapMode mode = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode;
+                bool ended = s.speed >= 0f ? s.time >= s.length : s.time <= 0f;
+                foreach (AnimationEvent e in s.clip.events)
+                {
+                    bool passed = s.speed >= 0f ? e.time > from && e.time <= s.time || (from == 0f && e.time == 0f) : e.time < from && e.time >= s.time;
+                    if (passed || (ended && e.time >= s.length && s.speed >= 0f && from < e.time))
+                        gameObject.SendMessage(e.functionName, e.parameter, SendMessageOptions.DontRequireReceiver);
+                }
+                if (!ended)
+                    continue;
+                if (mode == WrapMode.Loop)
+                {
+                    s.time = s.speed >= 0f ? s.time - s.length : s.time + s.length;
+                }
+                else if (mode == WrapMode.ClampForever)
+                {
+                    s.time = s.speed >= 0f ? s.length : 0f;
+                }
+                else
+                {
+                    s.time = s.speed >= 0f ? s.length : 0f;
+                    s.enabled = false;
+                }
+            }
+        }
+    }
+
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time;
+        public float value;
+
+        public Keyframe(float time, float value)
+        {
+            this.time = time;
+            this.value = value;
+        }
+    }
+
+    /// <summary>Evaluated by straight lines between its keys.</summary>
+    [Serializable]
+    public class AnimationCurve
+    {
+        public Keyframe[] keys;
+
+        public AnimationCurve(params Keyframe[] keys)
+        {
+            this.keys = keys;
+        }
+
+        public int length
+        {
+            get { return keys.Length; }
+        }
+
+        public float Evaluate(float time)
+        {
+            if (keys == null || keys.Length == 0)
+                return 0f;
+            if (time <= keys[0].time)
+                return keys[0].value;
+            for (int i = 1; i < keys.Length; i++)
+            {
+                if (time <= keys[i].time)
+                {
+                    Keyframe a = keys[i - 1], b = keys[i];
+                    return Mathf.Lerp(a.value, b.value, (time - a.time) / Mathf.Max(b.time - a.time, 1e-6f));
+                }
+            }
+            return keys[keys.Length - 1].value;
+        }
+
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
+        }
+    }
+}

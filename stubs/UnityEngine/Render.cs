@@ -1,0 +1,420 @@
+// Stand-in for Unity's rendering classes: plain holders of what the scripts set (nothing is drawn),
+// and a camera with a simple perspective or orthographic projection.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Shader : Object
+    {
+        public static Shader Find(string name)
+        {
+            return new Shader { name = name };
+        }
+    }
+
+    public class Texture : Object
+    {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+        public FilterMode filterMode;
+        public TextureWrapMode wrapMode;
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp
+    }
+
+    public enum TextureFormat
+    {
+        ARGB32 = 5,
+        RGB24 = 3,
+        RGBA32 = 4
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height)
+        {
+        }
+
+        /// <summary>Keeps the image's size when the bytes are a PNG; the pixels are not decoded.</summary>
+        public bool LoadImage(byte[] data)
+        {
+            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
+                return false;
+            width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
+            height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
+            return true;
+        }
+
+        public void Apply()
+        {
+        }
+    }
+
+    public class Material : Object
+    {
+        private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+
+        public Shader shader;
+        public int renderQueue = 2000;
+        public Vector2 mainTextureOffset;
+        public Vector2 mainTextureScale = Vector2.one;
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader != null ? shader.name : "Material";
+        }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            renderQueue = source.renderQueue;
+            foreach (KeyValuePair<string, Color> kv in source.colors)
+                colors[kv.Key] = kv.Value;
+            foreach (KeyValuePair<string, float> kv in source.floats)
+                floats[kv.Key] = kv.Value;
+            foreach (KeyValuePair<string, Texture> kv in source.textures)
+                textures[kv.Key] = kv.Value;
+        }
+
+        public Color color
+        {
+            get { return GetColor("_Color"); }
+            set { SetColor("_Color", value); }
+        }
+
+        public Texture mainTexture
+        {
+            get { return GetTexture("_MainTex"); }
+            set { SetTexture("_MainTex", value); }
+        }
+
+        public void SetColor(string property, Color value) { colors[property] = value; }
+        public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : Color.white; }
+        public void SetFloat(string property, float value) { floats[property] = value; }
+        public float GetFloat(string property) { float f; return floats.TryGetValue(property, out f) ? f : 0f; }
+        public void SetTexture(string property, Texture value) { textures[property] = value; }
+        public Texture GetTexture(string property) { Texture t; return textures.TryGetValue(property, out t) ? t : null; }
+        public bool HasProperty(string property) { return true; }
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices = new Vector3[0];
+        public Vector3[] normals = new Vector3[0];
+        public Vector4[] tangents = new Vector4[0];
+        public Vector2[] uv = new Vector2[0];
+        public Color[] colors = new Color[0];
+        public int[] triangles = new int[0];
+        public Bounds bounds;
+
+        public int vertexCount
+        {
+            get { return vertices.Length; }
+        }
+
+        public void Clear()
+        {
+            vertices = new Vector3[0];
+            normals = new Vector3[0];
+            uv = new Vector2[0];
+            colors = new Color[0];
+            triangles = new int[0];
+            tangents = new Vector4[0];
+        }
+
+        public void RecalculateBounds()
+        {
+            if (vertices.Length == 0)
+            {
+                bounds = new Bounds();
+                return;
+            }
+            Vector3 min = vertices[0], max = vertices[0];
+            foreach (Vector3 v in vertices)
+            {
+                min = Vector3.Min(min, v);
+                max = Vector3.Max(max, v);
+            }
+            bounds = new Bounds((min + max) * 0.5f, max - min);
+        }
+
+        public void RecalculateNormals()
+        {
+            normals = new Vector3[vertices.Length];
+            for (int i = 0; i < normals.Length; i++)
+                normals[i] = Vector3.up;
+        }
+    }
+
+    public class Renderer : Component
+    {
+        private Material[] shared = new Material[0];
+        private bool instanced;
+
+        public bool enabled = true;
+        public bool castShadows;
+        public bool receiveShadows;
+
+        public Material sharedMaterial
+        {
+            get { return shared.Length > 0 ? shared[0] : null; }
+            set
+            {
+                shared = new[] { value };
+                instanced = false;
+            }
+        }
+
+        public Material[] sharedMaterials
+        {
+            get { return shared; }
+            set
+            {
+                shared = value;
+                instanced = false;
+            }
+        }
+
+        /// <summary>As in Unity, the first read makes the renderer's own copies.</summary>
+        public Material material
+        {
+            get
+            {
+                Instance();
+                if (shared.Length == 0)
+                    shared = new[] { new Material((Shader)null) };
+                return shared[0];
+            }
+            set { sharedMaterial = value; }
+        }
+
+        public Material[] materials
+        {
+            get
+            {
+                Instance();
+                return shared;
+            }
+            set { shared = value; }
+        }
+
+        private void Instance()
+        {
+            if (instanced)
+                return;
+            instanced = true;
+            for (int i = 0; i < shared.Length; i++)
+                if (shared[i] != null)
+                    shared[i] = new Material(shared[i]);
+        }
+
+        public Bounds bounds
+        {
+            get { return new Bounds(transform.position, transform.lossyScale); }
+        }
+
+        public bool isVisible
+        {
+            get { return enabled && gameObject.activeInHierarchy; }
+        }
+    }
+
+    public class MeshRenderer : Renderer
+    {
+    }
+
+    public class SkinnedMeshRenderer : Renderer
+    {
+    }
+
+    public class ParticleRenderer : Renderer
+    {
+    }
+
+    public class ParticleEmitter : Component
+    {
+        public bool emit = true;
+    }
+
+    public class MeshFilter : Component
+    {
+        public Mesh sharedMesh;
+
+        public Mesh mesh
+        {
+            get
+            {
+                if (sharedMesh == null)
+                    sharedMesh = new Mesh();
+                return sharedMesh;
+            }
+            set { sharedMesh = value; }
+        }
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+        public bool isTrigger;
+    }
+
+    public class BoxCollider : Collider
+    {
+        public Vector3 center;
+        public Vector3 size = Vector3.one;
+    }
+
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh;
+    }
+
+    public enum LightShadows
+    {
+        None,
+        Hard,
+        Soft
+    }
+
+    public class Light : Behaviour
+    {
+        public LightShadows shadows;
+        public float shadowStrength = 1f;
+        public float shadowBias = 0.05f;
+        public float shadowSoftness = 4f;
+        public float shadowSoftnessFade = 1f;
+        public float intensity = 1f;
+        public Color color = Color.white;
+        public float range = 10f;
+        public LightType type = LightType.Directional;
+    }
+
+    public enum LightType
+    {
+        Spot,
+        Directional,
+        Point
+    }
+
+    public class TextMesh : Component
+    {
+        public string text = "";
+        public Color color = Color.white;
+        public float characterSize = 1f;
+    }
+
+    public class GUIText : Behaviour
+    {
+        public string text = "";
+        public Material material;
+    }
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView = 60f;
+        public float orthographicSize = 5f;
+        public bool orthographic;
+        public float nearClipPlane = 0.3f;
+        public float farClipPlane = 1000f;
+        public float depth;
+        public int cullingMask = -1;
+        public Color backgroundColor = Color.black;
+        public Rect rect = new Rect(0, 0, 1, 1);
+
+        public static Camera main
+        {
+            get
+            {
+                Camera first = null;
+                foreach (Object o in FindObjectsOfType(typeof(Camera)))
+                {
+                    Camera c = (Camera)o;
+                    if (!c.enabled)
+                        continue;
+                    if (c.gameObject.tag == "MainCamera")
+                        return c;
+                    first = first ?? c;
+                }
+                return first;
+            }
+        }
+
+        public static Camera mainCamera
+        {
+            get { return main; }
+        }
+
+        public float aspect
+        {
+            get { return (float)Screen.width / Screen.height; }
+        }
+
+        private float HalfHeightAt(float depth)
+        {
+            return orthographic ? orthographicSize : depth * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            float h = HalfHeightAt(Mathf.Abs(local.z) < 1e-4f ? 1e-4f : local.z);
+            return new Vector3(0.5f + local.x / (2f * h * aspect), 0.5f + local.y / (2f * h), local.z);
+        }
+
+        public Vector3 ViewportToWorldPoint(Vector3 position)
+        {
+            float h = HalfHeightAt(position.z);
+            Vector3 local = new Vector3((position.x - 0.5f) * 2f * h * aspect, (position.y - 0.5f) * 2f * h, position.z);
+            return transform.position + transform.rotation * local;
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 position)
+        {
+            return ViewportToWorldPoint(ScreenToViewportPoint(position));
+        }
+
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+        {
+            return new Vector3(position.x / Screen.width, position.y / Screen.height, position.z);
+        }
+
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            Vector3 far = ViewportToWorldPoint(new Vector3(position.x, position.y, 1f));
+            return new Ray(orthographic ? far - transform.forward : transform.position, orthographic ? transform.forward : far - transform.position);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position)
+        {
+            return ViewportPointToRay(ScreenToViewportPoint(position));
+        }
+    }
+}
