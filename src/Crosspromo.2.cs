@@ -16,9 +16,9 @@ public class Crosspromo : MonoBehaviour {
     public static int startCount = -1;
 	
     // Info API info
-    private static string crosspromoListURL = "http://crosspromo.publisher.example/promo/add_device/xml/";
+    public static string crosspromoListURL = "http://crosspromo.publisher.example/promo/add_device/xml/";
     private static string crosspromoFirstURL = "/thanks";
-    private static string crosspromoURL = "http://crosspromo.publisher.example/promo/show/game/{0}/device/{1}/platform/{2}/type/{3}/os/{4}/version/{5}";
+    public static string crosspromoURL = "http://crosspromo.publisher.example/promo/show/game/{0}/device/{1}/platform/{2}/type/{3}/os/{4}/version/{5}";
     
     // Game info - 주의 : 서버로 부터 할당받은 정보 !!!
     private static string game_id = "25";

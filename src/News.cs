@@ -347,7 +347,7 @@ public class NewsService : MonoBehaviour
     /// <summary>
     /// The placeholders are abbreviation, size suffix, OS type, and count or "all".
     /// </summary>
-    private const string BaseUrl = "http://news.example/game-news/api/get_news/{0}{1}/{2}/{3}";
+    public static string BaseUrl = "http://news.example/game-news/api/get_news/{0}{1}/{2}/{3}";
     private static NewsService instance;
 
     public static NewsService Instance

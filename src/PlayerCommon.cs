@@ -14,7 +14,7 @@ public static class PlayerCommon
     //PHP Server internal address:
     public const string BririlixBelsoCim = "192.168.125.12";
 
-    public const string MasterServerAddress = "203.0.113.233";
+    public static string MasterServerAddress = "203.0.113.233";
 
     /// <summary>
     /// First place always earns 6; other places depend on player count, e.g. with 4 players second

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 public class ServerCommunication : MonoBehaviour
 {
-    private const string URL = "http://203.0.113.10/greedcorp/commands.php";
+    public static string URL = "http://203.0.113.10/greedcorp/commands.php";
 
     public delegate void Callback(SCResult result, bool hasError);
 

@@ -1,0 +1,229 @@
+// Host: starts the game at its first scene as the built game would, runs Unity's frame loop and
+// feeds it typed input, one command a line:
+//   tap NAME | release NAME | tile N | key KEY | type TEXT | gui LABEL | wait SECONDS | frames N | show | quit
+// Options: --scene NAME, --prefs DIR, --language English|French|German|Spanish, --frame-ms N and
+// the servers' addresses (--stats-url, --master-server, --news-url, --promo-url).
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static partial class Program
+{
+    private static int frameMs = 2;
+
+    public static int Main(string[] args)
+    {
+        string scene = "Logo";
+        PlayerPrefs.Folder = "prefs";
+        // No run reaches the game's fixed addresses: the servers' stand-in on this machine is the default.
+        SetAddress("--stats-url", "http://127.0.0.1:8700/commands.php");
+        SetAddress("--master-server", "127.0.0.1");
+        SetAddress("--news-url", "http://127.0.0.1:8700/news");
+        SetAddress("--promo-url", "http://127.0.0.1:8700/promo");
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            string value = args[i + 1];
+            switch (args[i])
+            {
+                case "--scene": scene = value; break;
+                case "--prefs": PlayerPrefs.Folder = value; break;
+                case "--language": Application.systemLanguage = (SystemLanguage)Enum.Parse(typeof(SystemLanguage), value); break;
+                case "--frame-ms": frameMs = int.Parse(value); break;
+                default:
+                    if (!SetAddress(args[i], value))
+                    {
+                        Console.Error.WriteLine("unknown option " + args[i]);
+                        return 2;
+                    }
+                    break;
+            }
+        }
+        Scenes.Register();
+        Engine.SceneLoaded += name => Console.WriteLine("[scene] " + name);
+        Engine.LoadScene(scene, false);
+        Frames(1);
+        string line;
+        while (!Application.quitRequested && (line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+                continue;
+            Console.WriteLine("> " + line);
+            if (!Run(line))
+                break;
+        }
+        return 0;
+    }
+
+    /// <summary>Sets the game's address settings from the host's options.</summary>
+    private static bool SetAddress(string option, string value)
+    {
+        switch (option)
+        {
+            case "--stats-url": ServerCommunication.URL = value; return true;
+            case "--master-server": PlayerCommon.MasterServerAddress = value; return true;
+            case "--news-url": NewsService.BaseUrl = value.TrimEnd('/') + "/get_news/{0}{1}/{2}/{3}"; return true;
+            case "--promo-url":
+                Crosspromo.crosspromoListURL = value.TrimEnd('/') + "/add_device/xml/";
+                Crosspromo.crosspromoURL = value.TrimEnd('/') + "/show/game/{0}/device/{1}/platform/{2}/type/{3}/os/{4}/version/{5}";
+                return true;
+        }
+        return false;
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n && !Application.quitRequested; i++)
+        {
+            Engine.Frame();
+            if (frameMs > 0)
+                Thread.Sleep(frameMs);
+        }
+    }
+
+    /// <summary>Runs one command; false ends the run.</summary>
+    public static bool Run(string line)
+    {
+        int space = line.IndexOf(' ');
+        string cmd = space < 0 ? line : line.Substring(0, space);
+        string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+        switch (cmd)
+        {
+            case "quit":
+                return false;
+            case "wait":
+                Frames((int)Math.Ceiling(float.Parse(arg, CultureInfo.InvariantCulture) / Time.FrameStep));
+                return true;
+            case "frames":
+                Frames(int.Parse(arg));
+                return true;
+            case "show":
+                Show();
+                return true;
+            case "key":
+                Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+                break;
+            case "type":
+                if (!UIManager.TypeText(arg))
+                    Console.WriteLine("(no text field has the focus)");
+                break;
+            case "gui":
+                GUI.Click(arg);
+                break;
+            case "tap":
+            case "release":
+                AutoSpriteControlBase control = Control(arg);
+                if (control == null)
+                {
+                    Console.WriteLine("(no active control " + arg + ")");
+                    return true;
+                }
+                if (cmd == "tap")
+                    control.Tap();
+                else
+                    control.Send(POINTER_INFO.INPUT_EVENT.RELEASE);
+                break;
+            case "tile":
+                if (!TapTile(int.Parse(arg)))
+                    Console.WriteLine("(no tile " + arg + ")");
+                break;
+            default:
+                Console.WriteLine("(unknown command " + cmd + ")");
+                return true;
+        }
+        Frames(3);
+        return true;
+    }
+
+    /// <summary>The newest active control whose object is named so, or whose path ends so.</summary>
+    private static AutoSpriteControlBase Control(string name)
+    {
+        List<GameObject> all = Engine.Objects();
+        for (int i = all.Count - 1; i >= 0; i--)
+        {
+            GameObject go = all[i];
+            if (!go.activeInHierarchy || (go.name != name && !Path(go).EndsWith("/" + name)))
+                continue;
+            AutoSpriteControlBase c = go.GetComponent<AutoSpriteControlBase>();
+            if (c != null)
+                return c;
+        }
+        return null;
+    }
+
+    private static bool TapTile(int index)
+    {
+        foreach (Object o in Object.FindObjectsOfType(typeof(Tile)))
+        {
+            Tile tile = (Tile)o;
+            if (tile.TileIndex != index)
+                continue;
+            Collider hit = tile.GetComponentInChildren<Collider>();
+            if (hit == null)
+                hit = tile.gameObject.AddComponent<MeshCollider>();
+            Physics.PointerHit = hit;
+            UIManager.instance.Tap(hit);
+            return true;
+        }
+        return false;
+    }
+
+    private static string Path(GameObject go)
+    {
+        string path = go.name;
+        for (Transform t = go.transform.parent; t != null; t = t.parent)
+            path = t.gameObject.name + "/" + path;
+        return path;
+    }
+
+    /// <summary>Prints the active objects that show something, with their texts and states.</summary>
+    private static void Show()
+    {
+        Console.WriteLine("scene " + Engine.CurrentScene);
+        foreach (GameObject go in Engine.Objects())
+        {
+            if (!go.activeInHierarchy)
+                continue;
+            string state = State(go);
+            if (state != null)
+                Console.WriteLine("  " + Path(go) + ": " + state);
+        }
+        foreach (string item in GUI.LastFrame)
+            Console.WriteLine("  gui " + item);
+        ShowGame();
+    }
+
+    private static string State(GameObject go)
+    {
+        StringBuilder sb = new StringBuilder();
+        foreach (Component c in go.GetComponents<Component>())
+        {
+            string s = null;
+            if (c is UIRadioBtn radio)
+                s = "radio \"" + radio.Text + "\"" + (radio.Value ? " on" : " off");
+            else if (c is UIStateToggleBtn toggle)
+                s = "toggle \"" + toggle.Text + "\" state " + toggle.StateNum;
+            else if (c is UITextField field)
+                s = "field \"" + field.Text + "\"";
+            else if (c is AutoSpriteControlBase control)
+                s = c.GetType().Name + " \"" + control.Text + "\"" + (control.controlIsEnabled ? "" : " disabled");
+            else if (c is SpriteText text && !string.IsNullOrEmpty(text.Text) && (go.transform.parent == null || go.transform.parent.GetComponent<AutoSpriteControlBase>() == null))
+                s = "text \"" + text.Text + "\"";
+            else if (c is TextMesh mesh && !string.IsNullOrEmpty(mesh.text))
+                s = "text \"" + mesh.text + "\"";
+            else if (c is WebViewObject web)
+                s = "web view " + web.Url + (web.Visibility ? " visible" : " hidden");
+            if (s != null)
+                sb.Append(sb.Length > 0 ? "; " : "").Append(s);
+        }
+        return sb.Length > 0 ? sb.ToString() : null;
+    }
+
+    /// <summary>The game's state as the map shows it, when a game runs.</summary>
+    static partial void ShowGame();
+}
