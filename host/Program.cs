@@ -20,11 +20,7 @@ public static partial class Program
     {
         string scene = "Logo";
         PlayerPrefs.Folder = "prefs";
-        // No run reaches the game's fixed addresses: the servers' stand-in on this machine is the default.
-        SetAddress("--stats-url", "http://127.0.0.1:8700/commands.php");
-        SetAddress("--master-server", "127.0.0.1");
-        SetAddress("--news-url", "http://127.0.0.1:8700/news");
-        SetAddress("--promo-url", "http://127.0.0.1:8700/promo");
+        UseLocalServers(8700);
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
             string value = args[i + 1];
@@ -58,6 +54,17 @@ public static partial class Program
                 break;
         }
         return 0;
+    }
+
+    /// <summary>No run reaches the game's fixed addresses: the servers' stand-in on this machine
+    /// is the default.</summary>
+    public static void UseLocalServers(int port)
+    {
+        string local = "http://127.0.0.1:" + port;
+        SetAddress("--stats-url", local + "/commands.php");
+        SetAddress("--master-server", "127.0.0.1");
+        SetAddress("--news-url", local + "/news");
+        SetAddress("--promo-url", local + "/promo");
     }
 
     /// <summary>Sets the game's address settings from the host's options.</summary>

@@ -15,10 +15,21 @@ public static partial class Scenes
         Scene("LoadingScreen", () => Build.Go("LoadingScreen", typeof(LoadingScript)));
         Scene("MainMenu", MainMenuScene);
         Assets();
-        RegisterMore();
+        RegisterGame();
+        RegisterMenus();
+        RegisterNews();
+        RegisterCampaign();
+        RegisterTutorials();
+        RegisterOnline();
     }
 
-    static partial void RegisterMore();
+    // Each part of the game registers its scenes and prefabs in its own file.
+    static partial void RegisterGame();
+    static partial void RegisterMenus();
+    static partial void RegisterNews();
+    static partial void RegisterCampaign();
+    static partial void RegisterTutorials();
+    static partial void RegisterOnline();
 
     public static void Scene(string name, System.Action build)
     {
