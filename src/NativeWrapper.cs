@@ -16,9 +16,8 @@ public class ResultSet
         Size = dest[0];
 
         Results = new int[Size];
-        // The address is rebuilt through ToInt32, so it only holds while the pointer fits in 32
-        // bits; the +4 skips the count word.
-        Marshal.Copy(new IntPtr(ptr.ToInt32() + 4), Results, 0, Size);
+        // The +4 skips the count word.
+        Marshal.Copy(IntPtr.Add(ptr, 4), Results, 0, Size);
     }
 
     public int Size
