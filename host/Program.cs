@@ -1,6 +1,6 @@
 // Host: starts the game at its first scene as the built game would, runs Unity's frame loop and
 // feeds it typed input, one command a line:
-//   tap NAME | release NAME | tile N | key KEY | type TEXT | gui LABEL | wait SECONDS | frames N | show | quit
+//   tap NAME[@TEXT] | release NAME[@TEXT] | tile N | key KEY | type TEXT | gui LABEL | wait SECONDS | frames N | show | quit
 // Options: --scene NAME, --prefs DIR, --language English|French|German|Spanish, --frame-ms N and
 // the servers' addresses (--stats-url, --master-server, --news-url, --promo-url).
 using System;
@@ -147,20 +147,38 @@ public static partial class Program
         return true;
     }
 
-    /// <summary>The newest active control whose object is named so, or whose path ends so.</summary>
+    /// <summary>The newest active control whose object is named so, or whose path ends so; with
+    /// NAME@TEXT, the one beside (under the same parent as) something showing TEXT.</summary>
     private static AutoSpriteControlBase Control(string name)
     {
+        string beside = null;
+        int at = name.IndexOf('@');
+        if (at > 0)
+        {
+            beside = name.Substring(at + 1);
+            name = name.Substring(0, at);
+        }
         List<GameObject> all = Engine.Objects();
         for (int i = all.Count - 1; i >= 0; i--)
         {
             GameObject go = all[i];
             if (!go.activeInHierarchy || (go.name != name && !Path(go).EndsWith("/" + name)))
                 continue;
+            if (beside != null && !Shows(go.transform.parent != null ? go.transform.parent : go.transform, beside))
+                continue;
             AutoSpriteControlBase c = go.GetComponent<AutoSpriteControlBase>();
             if (c != null)
                 return c;
         }
         return null;
+    }
+
+    private static bool Shows(Transform root, string text)
+    {
+        foreach (Component c in root.GetComponentsInChildren<Component>())
+            if ((c is SpriteText t && t.Text == text) || (c is AutoSpriteControlBase b && b.Text == text) || (c is TextMesh m && m.text == text))
+                return true;
+        return false;
     }
 
     private static bool TapTile(int index)
@@ -194,7 +212,9 @@ public static partial class Program
         Console.WriteLine("scene " + Engine.CurrentScene);
         foreach (GameObject go in Engine.Objects())
         {
-            if (!go.activeInHierarchy)
+            // The game hides panels by moving them far off the screen.
+            Vector3 at = go.transform.position;
+            if (!go.activeInHierarchy || Mathf.Abs(at.x) >= 5000f || Mathf.Abs(at.y) >= 5000f)
                 continue;
             string state = State(go);
             if (state != null)

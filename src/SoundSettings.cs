@@ -68,17 +68,17 @@ public class SoundSettings : MonoBehaviour {
         lbl_Music.Text = Localizer.Localize("Label_Music");
         lbl_Ambient.Text = Localizer.Localize("Button_Ambient");
 
-        // Snapshot taken before any edits; back() restores it. Casting truncates, so 0.756 is
-        // stored as 75.
-        original_effectsVol = (int)(SoundManager.Instance.EffectsVolume * 100);
-        original_musicVol = (int)(SoundManager.Instance.MusicVolume * 100);
-        original_ambientVol = (int)(IngameSoundManager.AmbientVolume * 100);
+        // Snapshot taken before any edits; back() restores it. Rounded, not truncated: 0.53 times
+        // 100 is 52.99999 in float, which a cast would turn into 52.
+        original_effectsVol = Mathf.RoundToInt(SoundManager.Instance.EffectsVolume * 100);
+        original_musicVol = Mathf.RoundToInt(SoundManager.Instance.MusicVolume * 100);
+        original_ambientVol = Mathf.RoundToInt(IngameSoundManager.AmbientVolume * 100);
 
         // The fields start at 0, so adding the current volume as an amount sets it. This also
         // fills the labels and plays the cursor sound once.
-        changeEffectsVol((int)(SoundManager.Instance.EffectsVolume * 100));
-        changeMusicVol((int)(SoundManager.Instance.MusicVolume * 100));
-        changeAmbientVol((int)(IngameSoundManager.AmbientVolume * 100));
+        changeEffectsVol(Mathf.RoundToInt(SoundManager.Instance.EffectsVolume * 100));
+        changeMusicVol(Mathf.RoundToInt(SoundManager.Instance.MusicVolume * 100));
+        changeAmbientVol(Mathf.RoundToInt(IngameSoundManager.AmbientVolume * 100));
 
         btn_EffPlus.Text = "$";
         btn_EffMinus.Text = "-";
