@@ -223,6 +223,10 @@ public class Crosspromo : MonoBehaviour {
     {
         if (startCount == 0)
         {
+            // The greeting waits for an open popup (the first run's name input) to close.
+            while (CommonPopupManager.Instance.IsPopupOpen)
+                yield return null;
+
             // 웹뷰 열기
             string url = string.Format(crosspromoURL, game_id, device_id, platform_name, platform_type, os_version, game_version);
             url = url + crosspromoFirstURL;
@@ -241,7 +245,10 @@ public class Crosspromo : MonoBehaviour {
             
             // 잠깐 Pause인사!
             Time.timeScale = 0.0f;
-            yield return new WaitForSeconds(3.0f);
+            // Real time: a scaled wait never ends while timeScale is 0.
+            float until = Time.realtimeSinceStartup + 3.0f;
+            while (Time.realtimeSinceStartup < until)
+                yield return null;
 
             OnCloseWebview();
             Time.timeScale = 1.0f;
@@ -250,7 +257,7 @@ public class Crosspromo : MonoBehaviour {
         // 일반 크로스 프로모 실행
         if (IsPaidApp == false && hasCrosspromoList)
         {
-            ShowCrosspromo();
+            StartCoroutine(ShowCrosspromo());
         }
     }
 
@@ -267,6 +274,7 @@ public class Crosspromo : MonoBehaviour {
             Debug.Log(url);
 
             CreateWebView(url);
+            webViewObject.SetVisibility(true);
             isCrosspromoOpen = true;
 
             Time.timeScale = 0.0f;
@@ -292,7 +300,7 @@ public class Crosspromo : MonoBehaviour {
 
     private static bool IsCrosspromoHost(string url)
     {
-        const string promoHost = "crosspromo.publisher.example";
+        string promoHost = new System.Uri(crosspromoListURL).Host;
         System.Uri target;
         if (!System.Uri.TryCreate(url, System.UriKind.Absolute, out target))
         {

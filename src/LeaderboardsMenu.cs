@@ -159,6 +159,10 @@ public class LeaderboardsMenu : MonoBehaviour
   {
     SCR_ListMatchStats res = result as SCR_ListMatchStats;
 
+    // A failed pre-check leaves Next as QueryCB set it.
+    if (hasError || res == null)
+      return;
+
     if (res.results.Count == 0)
     {
       btn_Next.SetControlState(UIButton.CONTROL_STATE.DISABLED);

@@ -22,7 +22,6 @@ public class NewsMain : MonoBehaviour
 	/// </summary>
 	private void Awake()
 	{
-		this.enabled = false;
 		isFirstOpen = false;
 
 
@@ -114,10 +113,13 @@ public class NewsMain : MonoBehaviour
 
 	/// <summary>
 	/// Lines beyond the number of news items are hidden; items beyond the number of lines are not
-	/// shown at all.
+	/// shown at all. A failed request leaves every line hidden.
 	/// </summary>
 	private void NewsCallback(NewsList result, bool hasError)
 	{
+		if (hasError || result == null)
+			return;
+
 		result.OnThumbnailLoaded += new NewsList.OnSingleImageLoadedDelegate(OnThumbnail);
 		result.StartLoadThumbnail();
 

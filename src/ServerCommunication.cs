@@ -29,12 +29,12 @@ public class ServerCommunication : MonoBehaviour
 
         bool hasError = (www.error != null && www.error.Length > 0) || (www.text.Contains("Error"));
         string text = hasError ? string.Empty : www.text;
-        OnRequestDone(cmd, text, callback, hasError);
-        www.Dispose();
-
 		if (hasError)
 			Debug.LogError(string.Format("Error in server communication: {0} text: {1} ",
 				www.error, text));
+
+        OnRequestDone(cmd, text, callback, hasError);
+        www.Dispose();
     }
 
     public static string Serialize(object obj)

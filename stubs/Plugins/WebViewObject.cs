@@ -1,7 +1,11 @@
-// Stand-in for the web view plug-in (WebViewObject): no browser here. It keeps the address it
-// is told to load (and prints it), its visibility, margins and last input, and hands messages
-// from the page back to the callback given to Init (CallFromJS).
+// Stand-in for the web view plug-in (WebViewObject): no browser here. It fetches the address it
+// is told to load (prints it, and the page's status and title when the answer is in), keeps its
+// visibility, margins and last input, and hands messages from the page back to the callback given
+// to Init (CallFromJS).
 using System;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using UnityEngine;
 
 public enum InputActions
@@ -14,7 +18,9 @@ public enum InputActions
 
 public class WebViewObject : MonoBehaviour
 {
+    private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
     [NonSerialized] private Action<string> callback;
+    [NonSerialized] private Task<string> loading;
 
     public string Url { get; private set; }
     public bool Visibility { get; private set; }
@@ -22,6 +28,8 @@ public class WebViewObject : MonoBehaviour
     public int MarginTop { get; private set; }
     public int MarginRight { get; private set; }
     public int MarginBottom { get; private set; }
+    /// <summary>The status and title of the loaded page, or the error; null while loading.</summary>
+    public string Page { get; private set; }
     public InputActions LastInput { get; private set; }
     public Vector2 LastInputPos { get; private set; }
 
@@ -33,7 +41,31 @@ public class WebViewObject : MonoBehaviour
     public void LoadURL(string url)
     {
         Url = url;
+        Page = null;
         Debug.Log("WebViewObject.LoadURL: " + url);
+        loading = Task.Run(async () =>
+        {
+            try
+            {
+                HttpResponseMessage response = await client.GetAsync(url);
+                Match title = Regex.Match(await response.Content.ReadAsStringAsync(), "<title>(.*?)</title>");
+                return (int)response.StatusCode + " " + (title.Success ? title.Groups[1].Value : "");
+            }
+            catch (Exception e)
+            {
+                return "error " + e.Message;
+            }
+        });
+    }
+
+    private void Update()
+    {
+        if (loading != null && loading.IsCompleted)
+        {
+            Page = loading.Result;
+            loading = null;
+            Debug.Log("WebViewObject page: " + Page);
+        }
     }
 
     public void SetMargins(int left, int top, int right, int bottom)
