@@ -1,6 +1,6 @@
 // Host: starts the game at its first scene as the built game would, runs Unity's frame loop and
 // feeds it typed input, one command a line:
-//   tap NAME[@TEXT] | release NAME[@TEXT] | tile N | key KEY | type TEXT | gui LABEL | wait SECONDS | frames N | show | quit
+//   tap NAME[@TEXT] | release NAME[@TEXT] | tile N | drag DX DY | key KEY | type TEXT | gui LABEL | wait SECONDS | frames N | show | quit
 // Options: --scene NAME, --prefs DIR, --language English|French|German|Spanish, --frame-ms N and
 // the servers' addresses (--stats-url, --master-server, --news-url, --promo-url).
 using System;
@@ -93,8 +93,22 @@ public static partial class Program
         }
     }
 
-    /// <summary>Runs one command; false ends the run.</summary>
+    /// <summary>Runs one command; false ends the run. As in Unity, an exception thrown by a
+    /// script's handler is logged and the game goes on.</summary>
     public static bool Run(string line)
+    {
+        try
+        {
+            return Command(line);
+        }
+        catch (Exception e)
+        {
+            Debug.LogException(e);
+            return true;
+        }
+    }
+
+    private static bool Command(string line)
     {
         int space = line.IndexOf(' ');
         string cmd = space < 0 ? line : line.Substring(0, space);
@@ -138,6 +152,9 @@ public static partial class Program
             case "tile":
                 if (!TapTile(int.Parse(arg)))
                     Console.WriteLine("(no tile " + arg + ")");
+                break;
+            case "drag":
+                Drag(arg);
                 break;
             default:
                 Console.WriteLine("(unknown command " + cmd + ")");

@@ -314,9 +314,9 @@ public class ActionManager : MonoBehaviour {
         {
             // EndTurn and Harvest leave the timer paused; every other type resumes it.
             if (actionQueue[0].ActionType != ActionTypes.EndTurn && actionQueue[0].ActionType != ActionTypes.Harvest) TurnTimer.IsPaused = false;
-            // Only action types ordered before Harvest in the enum are sent to NativeWrapper; the
-            // others are only played back.
-            if (actionQueue[0].ActionType < ActionTypes.Harvest)
+            // Only player actions (those before EnumEnd) are sent to NativeWrapper; Wait, Cancel
+            // and Harvest are only played back.
+            if (actionQueue[0].ActionType < ActionTypes.EnumEnd)
             {
                 NativeWrapper.ExecuteAction(actionQueue[0]);
             }

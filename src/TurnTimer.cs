@@ -40,6 +40,9 @@ public class TurnTimer : MonoBehaviour
 			RemainingTime -= Time.deltaTime;
 			if (RemainingTime <= 0)
 			{
+				// The timer holds at zero until the next turn starts it, so a turn that runs out
+				// is ended once and not again every frame while it is not a local player's.
+				IsPaused = true;
 				// Ends the turn locally in non-multiplayer games, or in multiplayer on a server
 				// with no connections or when the current player is local.
 				if (NativeWrapper.CurrentGameType != GameType.Multi || 

@@ -162,7 +162,30 @@ namespace UnityEngine
 
     public class Animation : Behaviour, IEnumerable
     {
-        private readonly List<AnimationState> states = new List<AnimationState>();
+        /// <summary>Instantiate copies this box by reference, so a copy finds its original's
+        /// states here and takes copies of them (clips, times, speeds and whether they play).</summary>
+        private sealed class Origin
+        {
+            internal List<AnimationState> states;
+        }
+
+        private readonly List<AnimationState> ownStates = new List<AnimationState>();
+        private Origin origin;
+
+        private List<AnimationState> states
+        {
+            get
+            {
+                if (origin == null || origin.states != ownStates)
+                {
+                    if (origin != null)
+                        foreach (AnimationState s in origin.states)
+                            ownStates.Add(new AnimationState(s.name, s.clip) { time = s.time, lastTime = s.lastTime, speed = s.speed, weight = s.weight, enabled = s.enabled, layer = s.layer, wrapMode = s.wrapMode });
+                    origin = new Origin { states = ownStates };
+                }
+                return ownStates;
+            }
+        }
 
         public AnimationClip clip;
         public bool playAutomatically = true;
