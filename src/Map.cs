@@ -2565,7 +2565,7 @@ public class Map : MonoBehaviour
         else
             HandleAction(tile);
 
-        if (TutorialManager.CurrentDetector != null)
+        if (NativeWrapper.CurrentGameType == GameType.Tutorial && TutorialManager.CurrentDetector != null)
             TutorialManager.CurrentDetector.NotifyTileSelected(tile);
     }
 
