@@ -64,6 +64,7 @@ public class BattleGui : MonoBehaviour {
 			timeToReady = Mathf.Max(timeToReady - Time.deltaTime, 0);
 			if(timeToReady == 0)
 			{
+				canStartReady = false;
 				Network.Disconnect();
 			}
 			

@@ -689,7 +689,7 @@ public class CreateBattle : MonoBehaviour {
 				Debug.Log("!SystemPlayer.PlayerRatingUpToDate");
 			} else if (SystemPlayer.Rating == null) {
 				Debug.Log(string.Format("SystemPlayer.Rating == null"));
-			} else if (SystemPlayer.Rating.Ratings[networkPlayerCount - 2] == null) {
+			} else if (SystemPlayer.Rating.Ratings[networkPlayerCount - 1] == null) {
 				Debug.Log(string.Format("SystemPlayer.Rating.Ratings[{0}] == null", networkPlayerCount - 1));
 			}
 			// Online matches always run on a 60 limit, the same as the lobby button shows.

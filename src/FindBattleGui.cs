@@ -247,8 +247,8 @@ public class FindBattleGui : MonoBehaviour {
             // Fuller rooms score higher. With 4 slots and 3 joined, 4 - 1 = 3 is added.
             points += 4 - (data.playerLimit - data.connectedPlayers);
 
-            // Checks the host that was last tried, not the host being scored.
-            if (CantConnectToList.Contains(current))
+            // A host that could not be connected to comes last.
+            if (CantConnectToList.Exists(h => h.guid == data.guid))
                 points = 1;
 
             Debug.Log(string.Format("IsGoodMatch - found good host - Level: {0} players: {1} joined: {2}/{3} Points: {4} RatingState: {5}", 

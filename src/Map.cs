@@ -1386,6 +1386,8 @@ public class Map : MonoBehaviour
             if (Network.isServer)
                 RemoveMe();
 
+            // This peer leaves: its own disconnect must not start the resync below.
+            leaving = true;
             Network.Disconnect();
         }
 
@@ -3943,9 +3945,11 @@ public class Map : MonoBehaviour
         }
     }
 
+    bool leaving;
+
     void OnDisconnectedFromServer(NetworkDisconnection disc)
     {
-        if (OriginalGameType != GameType.Multi)
+        if (OriginalGameType != GameType.Multi || leaving)
             return;
 
         Debug.Log(string.Format("OnDisconnectedFromServer: {0} winner: {1}", disc, winner));

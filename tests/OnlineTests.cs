@@ -1,0 +1,305 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>J16 online battle, J17 ranked results: this test process is the game that creates
+/// the room; a second host process (typed input on its standard input) finds and joins it. Both
+/// use one servers' stand-in, whose master server listens on 23466, the port that
+/// PlayerCommon.SetupNetwork fixes.</summary>
+public sealed class OnlineTests : IDisposable
+{
+    private const int MasterPort = 23466;
+    private static readonly string Output = AppContext.BaseDirectory;
+    private readonly List<Process> processes = new List<Process>();
+    private readonly List<string> peerLines = new List<string>();
+    private Process peer;
+    private readonly eHudMode hud = GfxSettings.HudMode;
+    private int port, waitsSent, waitsRun;
+
+    public void Dispose()
+    {
+        Network.Disconnect();
+        FindBattleGui.DestroyMaker();
+        CreateBattle.LastRoomSettings = null;
+        GfxSettings.HudMode = hud;
+        foreach (Process p in processes)
+        {
+            if (!p.HasExited)
+                p.Kill(true);
+            p.WaitForExit();
+        }
+    }
+
+    private static bool Free(int p)
+    {
+        try
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, p);
+            l.Start();
+            l.Stop();
+            return true;
+        }
+        catch (SocketException)
+        {
+            return false;
+        }
+    }
+
+    private Process Start(string dll, IEnumerable<string> args, Action<string> line)
+    {
+        Process p = new Process { StartInfo = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardInput = true, UseShellExecute = false } };
+        p.StartInfo.ArgumentList.Add(dll);
+        foreach (string a in args)
+            p.StartInfo.ArgumentList.Add(a);
+        p.OutputDataReceived += (s, e) =>
+        {
+            if (e.Data != null)
+                line(e.Data);
+        };
+        p.Start();
+        p.BeginOutputReadLine();
+        processes.Add(p);
+        return p;
+    }
+
+    private static int FreePort()
+    {
+        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int p = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        return p;
+    }
+
+    /// <summary>The servers' stand-in on a free port, its master server on 23466 too unless a
+    /// stand-in already holds that port.</summary>
+    private void StartServers()
+    {
+        port = FreePort();
+        List<string> args = new List<string> { "--port", port.ToString() };
+        if (Free(MasterPort))
+            args.AddRange(new[] { "--master-port", MasterPort.ToString() });
+        ManualResetEventSlim ready = new ManualResetEventSlim();
+        DirectoryInfo output = new DirectoryInfo(Output);
+        string servers = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "stubs", "Servers", "bin", output.Parent.Name, output.Name, "Servers.dll");
+        Start(servers, args, l =>
+        {
+            if (l.Contains("listening"))
+                ready.Set();
+        });
+        Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the servers' stand-in did not start");
+    }
+
+    /// <summary>The servers' stand-in, this game in the create battle screen (after its name
+    /// check), and the other game, named Bobby, in the join screen.</summary>
+    private void StartBoth(string name)
+    {
+        StartServers();
+
+        string local = "http://127.0.0.1:" + port;
+        peer = Start(Path.Combine(Output, "Host.dll"), new[] { "--scene", "MainMenu", "--prefs", Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N")),
+            "--frame-ms", "0", "--stats-url", local + "/commands.php", "--news-url", local + "/news", "--promo-url", local + "/promo" }, l =>
+        {
+            lock (peerLines)
+                peerLines.Add(l);
+            if (l == "> wait 0.2")
+                Interlocked.Increment(ref waitsRun);
+        });
+        Crosspromo.startCount = 1;
+        // A rating that an earlier test left in this process is not this new device's.
+        if (SystemPlayer.PlayerRatingUpToDate)
+            SystemPlayer.Rating = new RatingGroup { Ratings = new[] { new PlayerRating(), new PlayerRating(), new PlayerRating() } };
+        Game.Start("MainMenu", port);
+        GfxSettings.HudMode = eHudMode.touch;
+        Game.Do("tap tF_Input", "type " + name, "tap btn_Ok", "tap btn_CreateBattle");
+        Peer("tap tF_Input", "type Bobby", "tap btn_Ok", "tap btn_JoinBattle");
+        Until(() => Engine.CurrentScene == "CreateBattleScreen" && PeerSaid(l => l == "[scene] JoinBattleScene"));
+    }
+
+    private void Peer(params string[] commands)
+    {
+        foreach (string c in commands)
+            peer.StandardInput.WriteLine(c);
+        peer.StandardInput.Flush();
+    }
+
+    private int PeerMark
+    {
+        get
+        {
+            lock (peerLines)
+                return peerLines.Count;
+        }
+    }
+
+    private bool PeerSaid(Func<string, bool> match, int from = 0)
+    {
+        lock (peerLines)
+            return peerLines.Skip(from).Any(match);
+    }
+
+    /// <summary>Runs both games until the condition holds. The other game only runs frames while
+    /// it reads commands: it gets a short wait whenever it has run the one before.</summary>
+    private void Until(Func<bool> condition, int seconds = 60)
+    {
+        Stopwatch watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            Assert.True(watch.Elapsed.TotalSeconds < seconds, "timed out; the other game said:\n" + string.Join("\n", peerLines.Skip(Math.Max(0, PeerMark - 40))));
+            if (waitsSent == Volatile.Read(ref waitsRun))
+            {
+                waitsSent++;
+                Peer("wait 0.2");
+            }
+            Program.Frames(6);
+        }
+    }
+
+    /// <summary>The other game's `show` lines about the map tile.</summary>
+    private string PeerTile(int index)
+    {
+        int mark = PeerMark;
+        Peer("show");
+        Until(() => PeerSaid(l => l.StartsWith("camera:"), mark));
+        lock (peerLines)
+            return peerLines.Skip(mark).LastOrDefault(l => l.StartsWith("  tile " + index + " ")) ?? "";
+    }
+
+    /// <summary>Creates a two-seat online room on the first two-player map, which the other game
+    /// finds with Join Battle; both ready and wait for the game to start.</summary>
+    private void JoinedAndLoaded()
+    {
+        Game.Do("tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Online", "tap rBtn_Map1", "tap btn_JoinQueue");
+        Until(() => Network.isServer && Game.Find("BattleGui") != null);
+        Peer("tap btn_JoinQueue");
+        Until(() => BattleGui.Settings.Players.Any(p => p != null && p.HasPlayer && p.Name == "Bobby") && PeerSaid(l => l == "[RPC] SetMap - players: 2 map: 2p_04"));
+        Assert.Single(Network.connections);
+        Until(() => Game.Find("tBtn_Ready").GetComponent<UIStateToggleBtn>().controlIsEnabled && PeerSaid(l => l.Contains("Found my player")));
+        Game.Do("tap tBtn_Ready");
+        Peer("tap tBtn_Ready");
+        Until(() => Engine.CurrentScene == "CampaignInGame" && Map.actualMap != null && Map.actualMap.IsLoaded() && PeerSaid(l => l.Contains("All Player Loaded")));
+        Assert.Equal("2p_04", TileLoader.SelectedMapInfo.Level);
+    }
+
+    private static int Me
+    {
+        get { return SystemPlayer.PlayerId; }
+    }
+
+    private static List<Tile> Tiles(int seat)
+    {
+        return Object.FindObjectsOfType<Tile>().Where(t => t.FactionIndex == Map.actualMap.factionAssignments[seat]).ToList();
+    }
+
+    /// <summary>Waits for this game's turn; the other game ends its own once its turn has begun
+    /// there (after the peer's line <paramref name="mark"/>).</summary>
+    private void MyTurn(int mark = 0)
+    {
+        Until(() => !Map.actionManager.IsRunning && WorldState.GetActivePlayerIndex() > 0);
+        if (WorldState.GetActivePlayerIndex() != Me)
+        {
+            Until(() => PeerSaid(l => l.StartsWith("OnEndTurnExecuted - activePlayerIdx: " + (3 - Me)), mark));
+            Peer("tap btn_EndTurn", "tap btn_Ok");
+            Until(() => WorldState.GetActivePlayerIndex() == Me && !Map.actionManager.IsRunning);
+        }
+    }
+
+    [Fact]
+    public void ARoomOneGameRegistersIsJoinedByTheOtherItsActionsShowOnBothAndALeaverBecomesAComputerSeat()
+    {
+        StartBoth("Alice");
+        JoinedAndLoaded();
+        int other = 3 - Me;
+        Assert.True(PlayerInfos.Players[other].IsNetwork && !PlayerInfos.Players[other].IsAi);
+
+        MyTurn();
+        Tile site = Tiles(Me).OrderByDescending(t => t.layers).First();
+        Assert.DoesNotContain("harvester", PeerTile(site.TileIndex));
+        Game.Do("tile " + site.TileIndex, "tap BuildHarvester(Clone)", "tile " + site.TileIndex, "wait 1");
+        Assert.True(site.hasHarvester);
+        Until(() => PeerTile(site.TileIndex).Contains("harvester (inactive)"));
+
+        // The other player quits to the main menu: its seat plays on here as a computer.
+        Peer("tap btn_Pause", "tap btn_Quit", "tap Cp_Confirm(Clone)/btn_Ok");
+        Until(() => Network.connections.Length == 0 && PlayerInfos.Players[other].IsAi);
+        Assert.Equal(DifficultyLevel.Skilled, PlayerInfos.Players[other].Difficulty);
+        Game.Do("tap endTurn/btn_EndTurn", "tap endTurn/btn_Ok");
+        Until(() => WorldState.GetActivePlayerIndex() == Me && !Map.actionManager.IsRunning);
+    }
+
+    [Fact]
+    public void WhenARankedGameEndsBothGamesSaveTheirNewRatings()
+    {
+        StartBoth("Alice");
+        JoinedAndLoaded();
+        Assert.Equal(PlayerRatingType.TwoPlayer, BattleGui.Settings.RatingType);
+
+        // Alice harvests her own land away: a harvester on each tile, then power harvests.
+        MyTurn();
+        foreach (Tile t in Tiles(Me))
+            Game.Do("tile " + t.TileIndex, "tap BuildHarvester(Clone)", "tile " + t.TileIndex, "wait 1");
+        int mark = PeerMark;
+        Game.Do("tap endTurn/btn_EndTurn", "tap endTurn/btn_Ok");
+        MyTurn(mark);
+        while (Tiles(Me).Count > 0)
+        {
+            Tile t = Tiles(Me).First(x => x.activeHarvester);
+            Game.Do("tile " + t.TileIndex, "tap PowerHarvest(Clone)", "tile " + t.TileIndex, "wait 1");
+            Until(() => !Map.actionManager.IsRunning);
+        }
+
+        SCR_ListMatchStats list = null;
+        Until(() =>
+        {
+            if (list != null && list.results.Count == 2)
+                return true;
+            SystemPlayer.Communicator.ListMatchStats(SystemPlayer.GetUniqueId(), PlayerRatingType.TwoPlayer, 0, (r, e) => list = (SCR_ListMatchStats)r);
+            Program.Frames(30);
+            return false;
+        });
+        Assert.Equal(new[] { "1 Bobby 1010 81 1", "2 Alice 990 81 1" }, list.results.Select(r => r.rank + " " + r.name + " " + r.elo + " " + r.conf + " " + r.cnt));
+    }
+
+    [Fact]
+    public void ARoomThatCouldNotBeJoinedIsTriedAfterTheOthers()
+    {
+        StartServers();
+        // Two rooms: the fuller one refuses connections, the other one listens.
+        TcpListener open = new TcpListener(IPAddress.Loopback, 0);
+        open.Start();
+        int openPort = ((IPEndPoint)open.LocalEndpoint).Port, deadPort = FreePort();
+        using HttpClient http = new HttpClient();
+        try
+        {
+            foreach ((int at, int joined) in new[] { (deadPort, 1), (openPort, 0) })
+                http.PostAsync("http://127.0.0.1:" + MasterPort + "/master/register", new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    { "gameType", "GreedCorp" }, { "gameName", "2p_04;2;friendly;1000;1" }, { "ip", "127.0.0.1" }, { "port", at.ToString() },
+                    { "connectedPlayers", joined.ToString() }, { "playerLimit", "2" }
+                })).Result.EnsureSuccessStatusCode();
+            Game.Start("JoinBattleScene", port);
+            Game.Do("tap btn_JoinQueue");
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!open.Pending())
+            {
+                Assert.True(watch.Elapsed.TotalSeconds < 20, "the listening room was never tried");
+                Program.Frames(6);
+            }
+        }
+        finally
+        {
+            open.Stop();
+            foreach (int at in new[] { deadPort, openPort })
+                http.PostAsync("http://127.0.0.1:" + MasterPort + "/master/unregister", new FormUrlEncodedContent(new Dictionary<string, string> { { "guid", "127.0.0.1:" + at } })).Wait();
+        }
+    }
+}
