@@ -19,6 +19,7 @@ public static partial class Scenes
         Scene("CreateBattleScreen", CreateBattleScene);
         Scene("CampaignInGame", GameScene);
         Scene("IngamePlayerScene", SoundScene);
+        Build.Asset("MultiResults", MultiResultsPrefab);
     }
 
     // ---------------------------------------------------------------- small parts
@@ -332,8 +333,10 @@ public static partial class Scenes
     {
         FloatingNumberPicker picker = Child("picker", parent).AddComponent<FloatingNumberPicker>();
         picker.sL_Picker = Child("sL_Picker", picker.transform, typeof(UIScrollList)).GetComponent<UIScrollList>();
-        picker.pPickerItem = Build.Prefab("PickerItem", go => go.AddComponent<UIListItem>(), typeof(MeshRenderer));
-        picker.pPickerItemEmpty = Build.Prefab("PickerItemEmpty", typeof(MeshRenderer));
+        // Three numbers, 50 units each, show at a time: a drag of 50 moves the count by one.
+        picker.sL_Picker.viewableArea = new Vector2(150f, 50f);
+        picker.pPickerItem = Build.Prefab("PickerItem", go => go.AddComponent<UIListItem>().width = 50f, typeof(MeshRenderer));
+        picker.pPickerItemEmpty = Build.Prefab("PickerItemEmpty", go => go.AddComponent<PackedSprite>().width = 50f, typeof(MeshRenderer));
         return picker;
     }
 
@@ -445,6 +448,28 @@ public static partial class Scenes
         panels.pActiveTaxi = Build.Prefab("ActiveTaxi", go => Anim(go, null, WrapMode.Once, taxiAnim, 0.3f), typeof(MeshRenderer));
         panels.pInactiveTaxi = Build.Prefab("InactiveTaxi", go => Anim(go, null, WrapMode.Once, taxiAnim, 0.3f), typeof(MeshRenderer));
         Build.Fill(panels, 0);
+    }
+
+    // ---------------------------------------------------------------- the end of a game
+
+    /// <summary>The results of a custom or online game (IngameHud.createMultiResults): return to
+    /// menu, play again (or spectate), four slots for a MultiResultElement each.</summary>
+    private static GameObject MultiResultsPrefab()
+    {
+        return Build.Prefab("MultiResults", go =>
+        {
+            MultiResults results = go.GetComponent<MultiResults>();
+            results.lSlots = Children(go.transform, "slot", 4);
+            results.pMRE = Build.Prefab("MultiResultElement", e =>
+            {
+                MultiResultElement element = e.GetComponent<MultiResultElement>();
+                element.pPs_Winner = SpritePrefab("Winner");
+                element.pPs_SideCartel = SpritePrefab("Cartel");
+                element.pPs_SideEmpire = SpritePrefab("Empire");
+                element.pPs_SideFreemen = SpritePrefab("Freemen");
+                element.pPs_SidePirates = SpritePrefab("Pirates");
+            }, typeof(MultiResultElement));
+        }, typeof(MultiResults));
     }
 
     // ---------------------------------------------------------------- the map and its prefabs
@@ -584,12 +609,20 @@ public static partial class Scenes
 
 public static partial class Program
 {
-    /// <summary>A drag on the map by DX DY pixels: a press on nothing, the pointer moving over five
-    /// frames, a release.</summary>
+    /// <summary>A drag by DX DY pixels: a press, the pointer moving over five frames, a release. On the
+    /// map the press is on nothing; with `drag DX DY NAME` it is on the control NAME (one on the
+    /// screen), which gets the drag's events as EZ GUI gives them to the control pressed, e.g. a
+    /// picker's item that scrolls its list.</summary>
     private static void Drag(string arg)
     {
-        string[] p = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        string[] p = arg.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         Vector3 step = new Vector3(float.Parse(p[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(p[1], System.Globalization.CultureInfo.InvariantCulture), 0f) / 5f;
+        AutoSpriteControlBase control = p.Length > 2 ? Control(p[2]) : null;
+        if (p.Length > 2 && (control == null || Mathf.Abs(control.transform.position.x) >= 5000f || Mathf.Abs(control.transform.position.y) >= 5000f))
+        {
+            Console.WriteLine("(no control " + p[2] + " on the screen)");
+            return;
+        }
         if (UIManager.instance == null)
         {
             Console.WriteLine("(nothing to drag)");
@@ -597,7 +630,14 @@ public static partial class Program
         }
         Physics.PointerHit = null;
         POINTER_INFO ptr = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, active = true, isTap = true, devicePos = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f) };
-        UIManager.instance.DispatchPointer(ptr);
+        System.Action<POINTER_INFO> send = e =>
+        {
+            if (control != null)
+                control.OnInput(ref e);
+            else
+                UIManager.instance.DispatchPointer(e);
+        };
+        send(ptr);
         ptr.isTap = false;
         for (int i = 0; i < 5; i++)
         {
@@ -605,18 +645,43 @@ public static partial class Program
             ptr.evt = POINTER_INFO.INPUT_EVENT.DRAG;
             ptr.inputDelta = step;
             ptr.devicePos += step;
-            UIManager.instance.DispatchPointer(ptr);
+            send(ptr);
         }
         Frames(1);
         ptr.evt = POINTER_INFO.INPUT_EVENT.RELEASE;
         ptr.active = false;
         ptr.inputDelta = Vector3.zero;
-        UIManager.instance.DispatchPointer(ptr);
+        send(ptr);
+    }
+
+    private static object Hidden(object o, string name)
+    {
+        return o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(o);
+    }
+
+    /// <summary>The order being given on the map: its kind, source and target, the count picker
+    /// while it shows, the cannon-range view and the tapped tile's height.</summary>
+    private static void ShowOrder(Map map)
+    {
+        string line = "order: " + map.GetType().GetProperty("ActualAction", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
+        foreach (string end in new[] { "sourceTile", "targetTile" })
+            if (Hidden(map, end) is Tile t && t)
+                line += ", " + end.Replace("Tile", "") + " tile " + t.TileIndex;
+        FloatingNumberPicker picker = map.IngameHUD.Picker;
+        if (picker != null && (bool)Hidden(picker, "isVisible"))
+            line += "; picker 1.." + (picker.sL_Picker.Count - 2) + " at " + picker.SelectedNumber;
+        if ((bool)Hidden(map, "showCannonRange"))
+            line += "; cannon range view";
+        TaxiCannonTileMenu menu = map.buyTaxiButton;
+        if (menu != null && menu.pS_TileHeight.CurAnimIndex > 0)
+            line += "; tile height " + menu.pS_TileHeight.CurAnimIndex;
+        Console.WriteLine(line);
     }
 
     /// <summary>The battle setup's slots, map and time limit; in a game the seats with their credits
     /// and carriers (active/total), each standing Tile with its owner, layers, walkers (active/total),
-    /// buildings and the HUD's walker label, and the camera's node and zoom.</summary>
+    /// buildings, the HUD's walker and shell labels, the height it shows and the icon on it; the
+    /// order being given; and the camera's node and zoom.</summary>
     static partial void ShowGame()
     {
         CreateBattle setup = Object.FindObjectOfType(typeof(CreateBattle)) as CreateBattle;
@@ -656,6 +721,7 @@ public static partial class Program
         }
         IDictionary<int, TileInfo> labels = map.IngameHUD.labelModule == null ? null
             : typeof(TileInfosModule).GetField("dTileInfos", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map.IngameHUD.labelModule) as IDictionary<int, TileInfo>;
+        IDictionary<int, GameObject> icons = map.IngameHUD.iconPanels == null ? null : Hidden(map.IngameHUD.iconPanels, "dIconInstances") as IDictionary<int, GameObject>;
         foreach (Tile t in Object.FindObjectsOfType(typeof(Tile)).Cast<Tile>().OrderBy(t => t.TileIndex))
         {
             int seat = map.factionAssignments.Where(a => a.Value == t.FactionIndex).Select(a => a.Key).DefaultIfEmpty(0).First();
@@ -668,11 +734,19 @@ public static partial class Program
                 line += ", armory" + (t.activeBarrack ? "" : " (inactive)");
             if (t.hasCannon)
                 line += ", cannon" + (t.activeCannon ? "" : " (inactive)") + " shells " + t.activeShells + "/" + t.shells;
-            TileInfo info;
+            TileInfo info = null;
             if (labels != null && labels.TryGetValue(t.TileIndex, out info) && info && info.lbl_WalkerInfo.Text.Length > 0)
                 line += "; label \"" + info.lbl_WalkerInfo.Text + "\"";
+            if (info && info.lbl_ShellInfo.Text.Length > 0)
+                line += "; shells label \"" + info.lbl_ShellInfo.Text + "\"";
+            if (info && info.pS_TileHeight.gameObject.activeSelf)
+                line += "; height " + info.pS_TileHeight.CurAnimIndex;
+            GameObject icon;
+            if (icons != null && icons.TryGetValue(t.TileIndex, out icon) && icon)
+                line += "; icon " + icon.name.Replace("(Clone)", "");
             Console.WriteLine(line);
         }
+        ShowOrder(map);
         CameraAnimControl cam = CameraAnimControl.Instance;
         if (cam != null && cam)
             Console.WriteLine("camera: node at " + cam.transform.parent.position + ", zoom " + cam.ZoomLevel.ToString("0.00") + " of " + cam.ZoomAnimLength.ToString("0.00")

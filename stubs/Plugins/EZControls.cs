@@ -271,11 +271,19 @@ public interface IUIListObject
     Transform transform { get; }
 }
 
-/// <summary>A list entry that is a control; a tap selects it in its list.</summary>
+/// <summary>A list entry that is a control; a tap selects it in its list, a drag on it scrolls the list.</summary>
 public class UIListItem : AutoSpriteControlBase, IUIListObject
 {
     public int Index { get; set; }
     public UIScrollList List { get; set; }
+
+    protected override void OnPointer(ref POINTER_INFO ptr)
+    {
+        if (ptr.evt == POINTER_INFO.INPUT_EVENT.DRAG && !ptr.isTap && List != null)
+        {
+            List.ListDragged(ptr);
+        }
+    }
 
     protected override void Activate()
     {
@@ -303,14 +311,26 @@ public class UIListItemContainer : MonoBehaviour, IUIListObject
 }
 
 /// <summary>
-/// A scroll list: keeps its items in order (as children of the list's object), the selected
-/// one, and the scroll position from 0 (top) to 1 (end).
+/// A scroll list: keeps its items in order (as children of the list's object, laid out one after
+/// the other by their sprites' width or height), the selected one, and the scroll position from
+/// 0 (top) to 1 (end). A drag moves the position by the distance over the length that does not
+/// fit in the viewable area.
 /// </summary>
 public class UIScrollList : MonoBehaviour
 {
+    public enum ORIENTATION
+    {
+        HORIZONTAL,
+        VERTICAL
+    }
+
+    public ORIENTATION orientation;
+    public Vector2 viewableArea;
+
     private List<IUIListObject> items = new List<IUIListObject>();
     private IUIListObject selectedItem;
     private float scrollPos;
+    private float contentLength;
 
     public float ScrollPosition
     {
@@ -350,6 +370,10 @@ public class UIScrollList : MonoBehaviour
             item = itemGO.AddComponent<UIListItemContainer>();
         }
         itemGO.transform.parent = transform;
+        AutoSpriteBase sprite = itemGO.GetComponent<AutoSpriteBase>();
+        bool across = orientation == ORIENTATION.HORIZONTAL;
+        itemGO.transform.localPosition = across ? new Vector3(contentLength, 0f, 0f) : new Vector3(0f, -contentLength, 0f);
+        contentLength += sprite == null ? 0f : across ? sprite.width : sprite.height;
         item.Index = items.Count;
         item.List = this;
         items.Add(item);
@@ -377,5 +401,17 @@ public class UIScrollList : MonoBehaviour
         items.Clear();
         selectedItem = null;
         scrollPos = 0f;
+        contentLength = 0f;
+    }
+
+    /// <summary>A drag on an item: dragging left (or up) scrolls toward the end.</summary>
+    public void ListDragged(POINTER_INFO ptr)
+    {
+        bool across = orientation == ORIENTATION.HORIZONTAL;
+        float play = contentLength - (across ? viewableArea.x : viewableArea.y);
+        if (play > 0f)
+        {
+            ScrollPosition += (across ? -ptr.inputDelta.x : ptr.inputDelta.y) / play;
+        }
     }
 }
