@@ -1,6 +1,6 @@
 // Host: starts the game at its first scene as the built game would, runs Unity's frame loop and
 // feeds it typed input, one command a line:
-//   tap NAME[@TEXT] | release NAME[@TEXT] | tile N | drag DX DY | key KEY | type TEXT | gui LABEL | wait SECONDS | frames N | show | quit
+//   tap NAME[@TEXT] | press NAME[@TEXT] | release NAME[@TEXT] | tile N | drag DX DY [NAME] | key KEY | type TEXT | gui LABEL | wait SECONDS | frames N | show | quit
 // Options: --scene NAME, --prefs DIR, --language English|French|German|Spanish, --frame-ms N and
 // the servers' addresses (--stats-url, --master-server, --news-url, --promo-url).
 using System;
@@ -137,6 +137,7 @@ public static partial class Program
                 GUI.Click(arg);
                 break;
             case "tap":
+            case "press":
             case "release":
                 AutoSpriteControlBase control = Control(arg);
                 if (control == null)
@@ -147,7 +148,7 @@ public static partial class Program
                 if (cmd == "tap")
                     control.Tap();
                 else
-                    control.Send(POINTER_INFO.INPUT_EVENT.RELEASE);
+                    control.Send(cmd == "press" ? POINTER_INFO.INPUT_EVENT.PRESS : POINTER_INFO.INPUT_EVENT.RELEASE);
                 break;
             case "tile":
                 if (!TapTile(int.Parse(arg)))
