@@ -44,7 +44,7 @@ public static partial class Program
         Engine.LoadScene(scene, false);
         Frames(1);
         string line;
-        while (!Application.quitRequested && (line = Console.ReadLine()) != null)
+        while (!Application.quitRequested && (line = NextLine()) != null)
         {
             line = line.Trim();
             if (line.Length == 0 || line.StartsWith("#"))
@@ -54,6 +54,35 @@ public static partial class Program
                 break;
         }
         return 0;
+    }
+
+    private static System.Collections.Concurrent.BlockingCollection<string> typed;
+
+    /// <summary>The next command. Typed at a terminal, the game runs on in real time while it
+    /// waits for one, as a player's game does; piped input runs frames only when told.</summary>
+    private static string NextLine()
+    {
+        if (Console.IsInputRedirected)
+            return Console.ReadLine();
+        if (typed == null)
+        {
+            typed = new System.Collections.Concurrent.BlockingCollection<string>();
+            new Thread(() =>
+            {
+                string l;
+                while ((l = Console.ReadLine()) != null)
+                    typed.Add(l);
+                typed.CompleteAdding();
+            }) { IsBackground = true }.Start();
+        }
+        string next;
+        while (!typed.TryTake(out next, (int)(Time.FrameStep * 1000)))
+        {
+            if (typed.IsCompleted || Application.quitRequested)
+                return null;
+            Engine.Frame();
+        }
+        return next;
     }
 
     /// <summary>No run reaches the game's fixed addresses: the servers' stand-in on this machine

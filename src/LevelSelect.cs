@@ -53,6 +53,11 @@ public class LevelSelect : MonoBehaviour
 		if (value >= 0) //Value >= 0 for Clicked //-1 Ignored //<0 Error!
 		{
 			level = Levels[value];
+			// The level's seats (factions, the human seat, computer levels) are those of its first campaign map.
+			CampaignMapInfo seats = new GameInfoLoader<CampaignMapInfo>(((TextAsset)Resources.Load("campaign_info")).text, "campaign_map").Infos.Find(m => m.Level == level.name);
+			TileLoader.SelectedMapInfo = seats;
+			PlayerInfos.SetupForCampaign(seats);
+			TurnTimer.TargetTime = TimeLimits.Unlimited;
 			Application.LoadLevel("CampaignInGame");
 			// Hides the grid after loading, since this object survives the scene change.
 			show = false;
