@@ -295,7 +295,9 @@ public static partial class Program
             if (s != null)
                 sb.Append(sb.Length > 0 ? "; " : "").Append(s);
         }
-        return sb.Length > 0 ? sb.ToString() : null;
+        // EZ GUI draws a colour tag such as RGBA(1.000, 0.000, 0.000, 1.000) as the colour of the
+        // text after it, not as text.
+        return sb.Length > 0 ? System.Text.RegularExpressions.Regex.Replace(sb.ToString(), @"RGBA\([^)]*\)", "") : null;
     }
 
     /// <summary>The game's state as the map shows it, when a game runs.</summary>

@@ -76,26 +76,24 @@ public class NewsTests
     }
 
     [Fact]
-    public void PickingALevelSetsItAndLoadsTheGameScene()
+    public void PickingALevelStartsAGameOnItWithItsSeats()
     {
+        NativeWrapper.CurrentGameType = GameType.Unknown;   // as when the picker is started directly
         Game.Start("LevelSelect");
-        Engine.Scenes.TryGetValue("CampaignInGame", out System.Action game);
-        Engine.Scenes["CampaignInGame"] = () => { };
         LevelSelect picker = UnityEngine.Object.FindObjectOfType<LevelSelect>();
         try
         {
             Game.Do("frames 1");
             Assert.Contains("grid: 2p_04", GUI.LastFrame);
-            Game.Do("gui 2p_04");
-            Assert.Equal(("2p_04", "CampaignInGame"), (picker.level.name, Engine.CurrentScene));
+            Game.Do("gui 2p_04", "wait 10");
+            Assert.Equal(("2p_04", "CampaignInGame", 46), (picker.level.name, Engine.CurrentScene, UnityEngine.Object.FindObjectsOfType<Tile>().Length));
+            Assert.Equal("2p_04", Map.actualMap.GetComponent<TileLoader>().LevelInfo.Name);
             Assert.DoesNotContain("grid: 2p_04", GUI.LastFrame);
+            Player seat = PlayerInfos.GetCurrentPlayer();
+            Assert.Equal((SystemPlayer.PlayerId, true, false, true), (seat.Id, seat.IsLocal, seat.IsAi, PlayerInfos.Players[2].IsAi));
         }
         finally
         {
-            if (game != null)
-                Engine.Scenes["CampaignInGame"] = game;
-            else
-                Engine.Scenes.Remove("CampaignInGame");
             UnityEngine.Object.DestroyImmediate(picker.gameObject);
         }
     }
