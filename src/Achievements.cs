@@ -18,12 +18,12 @@ public class Achievements : MonoBehaviour
     static Achievements() { LoadAchievements(); }
     public static void InitIngameAchievements()
     {
-        // Stays true only when every non-null slot is either a Skilled or Expert AI or the local
-        // system player.
+        // Stays true only when every played slot is either a Skilled or Expert AI or the local
+        // system player; the placeholders of unplayed slots do not count.
         bool aiDifficulty = true;
         foreach (Player item in PlayerInfos.Players)
         {
-            if (item == null)
+            if (item == null || !item.IsPlayed)
             {
                 continue;
             }

@@ -123,6 +123,8 @@ public class Map : MonoBehaviour
 
     private List<int> killedPlayers = new List<int>();
     private Dictionary<int, PlayerState> killedPlayersStates = new Dictionary<int, PlayerState>();
+    // The standing tiles each eliminated seat left to the active seat, for the loot panel.
+    private Dictionary<int, int> lootedTiles = new Dictionary<int, int>();
     private int[] alives;
     private PlayerState[] PlayerStates = new PlayerState[5];
     public bool eliminatedWindowOn = false;
@@ -563,7 +565,7 @@ public class Map : MonoBehaviour
                     {
                         killedPlayers.Add(i);
                         if (actAlives[PlayerInfos.GetCurrentPlayer().Id] != 0)
-                            PlayerStates[i].NumActiveTaxies = LootTiles(factionAssignments[PlayerInfos.GetCurrentPlayer().Id], factionAssignments[i]);
+                            lootedTiles[i] = LootTiles(factionAssignments[PlayerInfos.GetCurrentPlayer().Id], factionAssignments[i]);
                         killedPlayersStates.Add(i, PlayerStates[i]);
                         eliminated++;
                     }
@@ -707,7 +709,9 @@ public class Map : MonoBehaviour
 
         if (winner <= 0)
         {
-            ingameHUD.LootPanel.setInfosAndPLay(killedState.NumCredits, killedState.NumTotalTaxies, killedState.NumActiveTaxies);
+            int tiles;
+            lootedTiles.TryGetValue(killedPlayers[0], out tiles);
+            ingameHUD.LootPanel.setInfosAndPLay(killedState.NumCredits, killedState.NumTotalTaxies, tiles);
             if (NativeWrapper.CurrentGameType == GameType.Custom
                 && SystemPlayer.PlayerId == WorldState.GetActivePlayerIndex()
                 && killedState.NumCredits > 0
@@ -802,8 +806,9 @@ public class Map : MonoBehaviour
         VisibilityManager.Instance.VisibilityMask = VisibilityManager.vINGAME_HUD;
         bool playerWon = (SystemPlayer.PlayerId == playerIdx || (winningPlayer.IsLocalPlayer() && (playerIdx != -1)));
 
-        //We are in campaign and laser or pirate nuke killed us
-        if (NativeWrapper.CurrentGameType == GameType.Campaign && playerIdx != -1 && playerIdx != SystemPlayer.PlayerId)
+        // A defeat shows us on the eliminated screen, not the winner (in campaign also when a laser
+        // or pirate nuke killed us)
+        if (!playerWon && playerIdx != -1)
             winningPlayer = SystemPlayer.GetPlayerInfo();
 
         if (NativeWrapper.CurrentGameType == GameType.Campaign && playerIdx == SystemPlayer.PlayerId)

@@ -38,7 +38,7 @@ public class TurnTimer : MonoBehaviour
 		{
 			float old = RemainingTime;
 			RemainingTime -= Time.deltaTime;
-			if (RemainingTime <= 0)
+			if (old > 0 && RemainingTime <= 0)
 			{
 				// The timer holds at zero until the next turn starts it, so a turn that runs out
 				// is ended once and not again every frame while it is not a local player's.

@@ -105,8 +105,9 @@ public class GameTests
         int round = WorldState.GetNumRound();
         Game.Do("wait " + (left - 2f).ToString(System.Globalization.CultureInfo.InvariantCulture));
         Assert.Equal(Me, WorldState.GetActivePlayerIndex());
-        Game.Do("wait 8");
-        // The computer seat may already have played its turn back.
+        // The harvest plays before the end turn; the computer seat may then play its turn back.
+        for (int i = 0; i < 20 && WorldState.GetActivePlayerIndex() == Me && WorldState.GetNumRound() == round; i++)
+            Game.Do("wait 1");
         Assert.True(WorldState.GetActivePlayerIndex() != Me || WorldState.GetNumRound() > round);
     }
 
