@@ -245,7 +245,7 @@ public static partial class Program
         return false;
     }
 
-    private static string Path(GameObject go)
+    public static string Path(GameObject go)
     {
         string path = go.name;
         for (Transform t = go.transform.parent; t != null; t = t.parent)
@@ -295,9 +295,14 @@ public static partial class Program
             if (s != null)
                 sb.Append(sb.Length > 0 ? "; " : "").Append(s);
         }
-        // EZ GUI draws a colour tag such as RGBA(1.000, 0.000, 0.000, 1.000) as the colour of the
-        // text after it, not as text.
-        return sb.Length > 0 ? System.Text.RegularExpressions.Regex.Replace(sb.ToString(), @"RGBA\([^)]*\)", "") : null;
+        return sb.Length > 0 ? Shown(sb.ToString()) : null;
+    }
+
+    /// <summary>A text as the player sees it: EZ GUI draws a colour tag such as
+    /// RGBA(1.000, 0.000, 0.000, 1.000) as the colour of the text after it, not as text.</summary>
+    public static string Shown(string text)
+    {
+        return System.Text.RegularExpressions.Regex.Replace(text, @"RGBA\([^)]*\)", "");
     }
 
     /// <summary>The game's state as the map shows it, when a game runs.</summary>

@@ -744,7 +744,7 @@ public static partial class Program
             GameObject icon;
             if (icons != null && icons.TryGetValue(t.TileIndex, out icon) && icon)
                 line += "; icon " + icon.name.Replace("(Clone)", "");
-            Console.WriteLine(System.Text.RegularExpressions.Regex.Replace(line, @"RGBA\([^)]*\)", ""));
+            Console.WriteLine(Program.Shown(line));
         }
         ShowOrder(map);
         CameraAnimControl cam = CameraAnimControl.Instance;

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>J6–J11, every action of the human seat: tile taps and the HUD (the touch layout's radial
 /// action module or the pc layout's command buttons, the count picker, the carrier menu) in, played
@@ -14,11 +15,6 @@ public class ActionsTests
     // Alice's tiles at the start: the armory tile (5 walkers), a 3-layer tile (2 walkers) and a
     // 2-layer tile (1 walker); the seats are drawn at random, so they are found at the start.
     private int armory, field, low;
-
-    private static int Me
-    {
-        get { return SystemPlayer.PlayerId; }
-    }
 
     private static int Credits
     {
@@ -32,7 +28,7 @@ public class ActionsTests
         Game.Do("tap tF_Input", "type Alice", "tap btn_Ok", "tap btn_CreateBattle",
             "tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Comp", "tap rBtn_Expert", "tap btn_C",
             "tap rBtn_Map1", "tap rBtn_Unlimited", "tap btn_JoinQueue", "wait 8");
-        WaitForTurn();
+        WaitForTurn(Me);
         List<Tile> mine = Tiles(Me);
         armory = mine.Single(t => t.hasBarrack).TileIndex;
         field = mine.Single(t => !t.hasBarrack && t.layers == 3).TileIndex;
@@ -63,18 +59,10 @@ public class ActionsTests
         Assert.False(Map.actionManager.IsRunning);
     }
 
-    /// <summary>Waits until Alice plays and nothing is being played back.</summary>
-    private static void WaitForTurn()
-    {
-        for (int i = 0; i < 90 && (WorldState.GetActivePlayerIndex() != Me || Map.actionManager.IsRunning); i++)
-            Game.Do("wait 1");
-        Assert.Equal(Me, WorldState.GetActivePlayerIndex());
-    }
-
     private static void EndTurn()
     {
         Game.Do("tap endTurn/btn_EndTurn", "tap endTurn/btn_Ok", "wait 3");
-        WaitForTurn();
+        WaitForTurn(Me);
     }
 
     private static Tile T(int index)

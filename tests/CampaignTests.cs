@@ -1,25 +1,11 @@
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>J3 campaign: from the main menu to a mission, its story, its result and the unlocks.</summary>
 public class CampaignTests
 {
-    /// <summary>The label so named under the newest active object on the path.</summary>
-    private static string Label(string path)
-    {
-        GameObject go = Engine.Objects().Last(o => o.activeInHierarchy && Path(o).EndsWith(path));
-        return go.GetComponent<SpriteText>().Text;
-    }
-
-    private static string Path(GameObject go)
-    {
-        string path = go.name;
-        for (Transform t = go.transform.parent; t != null; t = t.parent)
-            path = t.gameObject.name + "/" + path;
-        return path;
-    }
-
     /// <summary>Browses to the faction's map; the screen opens at the faction played last.</summary>
     private static void ShowSide(string side)
     {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>J13 the computer player, J14 elimination, victory, results and achievements: custom
 /// battles of Alice (Freemen) against computer seats, started from the main menu.</summary>
@@ -46,19 +47,6 @@ public class EndGameTests
         Assert.Equal(cpus.Length + 1, PlayerInfos.Players.Count(p => p != null && p.IsPlayed));
     }
 
-    private static int Me
-    {
-        get { return SystemPlayer.PlayerId; }
-    }
-
-    /// <summary>Waits until the seat plays and no action is being played back.</summary>
-    private static void WaitForTurn(int seat)
-    {
-        for (int i = 0; i < 120 && (WorldState.GetActivePlayerIndex() != seat || Map.actionManager.IsRunning); i++)
-            Game.Do("wait 1");
-        Assert.Equal(seat, WorldState.GetActivePlayerIndex());
-    }
-
     [Fact]
     public void ComputerSeatsOfEachStrengthPlayLegalMovesAndEndTheirTurnsWithTwoThreeAndFourSeats()
     {
@@ -101,26 +89,6 @@ public class EndGameTests
         {
             NativeWrapper.OnAfterActionExecuted -= record;
         }
-    }
-
-    private static List<Tile> Tiles(int seat)
-    {
-        return Object.FindObjectsOfType<Tile>().Where(t => t.FactionIndex == Map.actualMap.factionAssignments[seat]).OrderBy(t => t.TileIndex).ToList();
-    }
-
-    /// <summary>The label so named under the newest active object whose path ends so.</summary>
-    private static string Label(string path)
-    {
-        GameObject go = Engine.Objects().LastOrDefault(o => o.activeInHierarchy && Path(o).EndsWith(path));
-        return go == null ? null : go.GetComponent<SpriteText>().Text;
-    }
-
-    private static string Path(GameObject go)
-    {
-        string path = go.name;
-        for (Transform t = go.transform.parent; t != null; t = t.parent)
-            path = t.gameObject.name + "/" + path;
-        return path;
     }
 
     /// <summary>Alice's last move: three carriers land on the seat's tiles, each with as many

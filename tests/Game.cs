@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -43,5 +46,32 @@ public static class Game
     public static string Text(string name)
     {
         return Find(name).GetComponent<AutoSpriteControlBase>().Text;
+    }
+
+    /// <summary>The text of the newest active label so named, or whose path ends so.</summary>
+    public static string Label(string path)
+    {
+        GameObject go = Engine.Objects().LastOrDefault(o => o.activeInHierarchy && (o.name == path || Program.Path(o).EndsWith("/" + path)));
+        return go == null ? null : go.GetComponent<SpriteText>().Text;
+    }
+
+    /// <summary>The local player's seat.</summary>
+    public static int Me
+    {
+        get { return SystemPlayer.PlayerId; }
+    }
+
+    /// <summary>Waits until the seat plays and no action is being played back.</summary>
+    public static void WaitForTurn(int seat)
+    {
+        for (int i = 0; i < 120 && (WorldState.GetActivePlayerIndex() != seat || Map.actionManager.IsRunning); i++)
+            Do("wait 1");
+        Assert.Equal(seat, WorldState.GetActivePlayerIndex());
+    }
+
+    /// <summary>The seat's tiles, by index.</summary>
+    public static List<Tile> Tiles(int seat)
+    {
+        return Object.FindObjectsOfType<Tile>().Where(t => t.FactionIndex == Map.actualMap.factionAssignments[seat]).OrderBy(t => t.TileIndex).ToList();
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>J5 custom battle setup, J12 end turn, harvest, income and the turn timer, J15 the in-game
 /// menu and the camera: a battle against one computer seat, played from the main menu.</summary>
@@ -16,24 +17,6 @@ public class GameTests
         Game.Do("tap tF_Input", "type Alice", "tap btn_Ok", "tap btn_CreateBattle",
             "tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Comp", "tap rBtn_Expert", "tap btn_C",
             "tap " + map, "tap " + time, "tap btn_JoinQueue", "wait 8");
-    }
-
-    private static int Me
-    {
-        get { return SystemPlayer.PlayerId; }
-    }
-
-    /// <summary>Waits until the seat plays and no action is being played back.</summary>
-    private static void WaitForTurn(int seat)
-    {
-        for (int i = 0; i < 90 && (WorldState.GetActivePlayerIndex() != seat || Map.actionManager.IsRunning); i++)
-            Game.Do("wait 1");
-        Assert.Equal(seat, WorldState.GetActivePlayerIndex());
-    }
-
-    private static List<Tile> Tiles(int seat)
-    {
-        return Object.FindObjectsOfType<Tile>().Where(t => t.FactionIndex == Map.actualMap.factionAssignments[seat]).ToList();
     }
 
     [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 using Object = UnityEngine.Object;
 
 /// <summary>J18 progress, J19 settings, J20 how to play and credits, from the main menu.</summary>
@@ -24,11 +25,6 @@ public class MenusTests : IDisposable
     private static SpriteText[] Shown()
     {
         return Object.FindObjectsOfType(typeof(SpriteText)).Cast<SpriteText>().Where(t => t.gameObject.activeInHierarchy).ToArray();
-    }
-
-    private static string Label(string name)
-    {
-        return Game.Find(name).GetComponent<SpriteText>().Text;
     }
 
     [Fact]

@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static Game;
 using Object = UnityEngine.Object;
 
 /// <summary>J16 online battle, J17 ranked results: this test process is the game that creates
@@ -188,16 +189,6 @@ public sealed class OnlineTests : IDisposable
         Peer("tap tBtn_Ready");
         Until(() => Engine.CurrentScene == "CampaignInGame" && Map.actualMap != null && Map.actualMap.IsLoaded() && PeerSaid(l => l.Contains("All Player Loaded")));
         Assert.Equal("2p_04", TileLoader.SelectedMapInfo.Level);
-    }
-
-    private static int Me
-    {
-        get { return SystemPlayer.PlayerId; }
-    }
-
-    private static List<Tile> Tiles(int seat)
-    {
-        return Object.FindObjectsOfType<Tile>().Where(t => t.FactionIndex == Map.actualMap.factionAssignments[seat]).ToList();
     }
 
     /// <summary>Waits for this game's turn; the other game ends its own once its turn has begun

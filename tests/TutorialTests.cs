@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 /// <summary>J4 tutorials: the screen, each tutorial's map, panels and scripted computer turns, the
 /// completion bits and ticks, and the chain to the next tutorial.</summary>
@@ -21,16 +22,6 @@ public class TutorialTests
     {
         GameObject node = Game.Find("TutorialNode");
         return node != null && node.transform.localPosition.x > -5000f && Game.Find("TutorialPanel(Clone)") != null;
-    }
-
-    private static string Label(string path)
-    {
-        return Engine.Objects().Last(o => o.activeInHierarchy && (o.name == path || Path(o).EndsWith("/" + path))).GetComponent<SpriteText>().Text;
-    }
-
-    private static string Path(GameObject go)
-    {
-        return go.transform.parent == null ? go.name : Path(go.transform.parent.gameObject) + "/" + go.name;
     }
 
     /// <summary>Waits for the player's turn with the first panel up, then reads the panels with OK.</summary>

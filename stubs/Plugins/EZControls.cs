@@ -14,13 +14,6 @@ public class UIButton : AutoSpriteControlBase
         DISABLED
     }
 
-    private CONTROL_STATE m_ctrlState;
-
-    public CONTROL_STATE controlState
-    {
-        get { return m_ctrlState; }
-    }
-
     public override bool controlIsEnabled
     {
         get { return m_controlIsEnabled; }
@@ -29,7 +22,6 @@ public class UIButton : AutoSpriteControlBase
 
     public void SetControlState(CONTROL_STATE s)
     {
-        m_ctrlState = s;
         m_controlIsEnabled = s != CONTROL_STATE.DISABLED;
         SetState((int)s);
     }

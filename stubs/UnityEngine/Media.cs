@@ -10,7 +10,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length = 1f;
-        public bool isReadyToPlay = true;
     }
 
     public class AudioListener : Behaviour
@@ -34,10 +33,6 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         public bool loop;
-        public bool mute;
-        public bool playOnAwake = true;
-        public float minDistance = 1f;
-        public float maxDistance = 500f;
 
         public bool isPlaying
         {
@@ -77,9 +72,6 @@ namespace UnityEngine
         {
         }
 
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position)
-        {
-        }
     }
 
     public enum WrapMode
@@ -96,12 +88,6 @@ namespace UnityEngine
     {
         StopSameLayer = 0,
         StopAll = 4
-    }
-
-    public enum QueueMode
-    {
-        CompleteOthers = 0,
-        PlayNow = 2
     }
 
     public sealed class AnimationEvent
@@ -123,9 +109,10 @@ namespace UnityEngine
         }
     }
 
+    [Serializable]
     public class AnimationState
     {
-        internal readonly AnimationClip clipValue;
+        internal AnimationClip clipValue;
         internal float lastTime;
 
         public string name;
@@ -135,6 +122,10 @@ namespace UnityEngine
         public bool enabled;
         public int layer;
         public WrapMode wrapMode;
+
+        private AnimationState()
+        {
+        }
 
         internal AnimationState(string name, AnimationClip clip)
         {
@@ -153,39 +144,13 @@ namespace UnityEngine
             get { return clipValue.length; }
         }
 
-        public float normalizedTime
-        {
-            get { return length > 0f ? time / length : 0f; }
-            set { time = value * length; }
-        }
     }
 
     public class Animation : Behaviour, IEnumerable
     {
-        /// <summary>Instantiate copies this box by reference, so a copy finds its original's
-        /// states here and takes copies of them (clips, times, speeds and whether they play).</summary>
-        private sealed class Origin
-        {
-            internal List<AnimationState> states;
-        }
-
-        private readonly List<AnimationState> ownStates = new List<AnimationState>();
-        private Origin origin;
-
-        private List<AnimationState> states
-        {
-            get
-            {
-                if (origin == null || origin.states != ownStates)
-                {
-                    if (origin != null)
-                        foreach (AnimationState s in origin.states)
-                            ownStates.Add(new AnimationState(s.name, s.clip) { time = s.time, lastTime = s.lastTime, speed = s.speed, weight = s.weight, enabled = s.enabled, layer = s.layer, wrapMode = s.wrapMode });
-                    origin = new Origin { states = ownStates };
-                }
-                return ownStates;
-            }
-        }
+        /// <summary>Instantiate gives a copy its own states (clips, times, speeds and whether
+        /// they play).</summary>
+        private List<AnimationState> states = new List<AnimationState>();
 
         public AnimationClip clip;
         public bool playAutomatically = true;
@@ -204,11 +169,6 @@ namespace UnityEngine
                 this.clip = clip;
         }
 
-        public void RemoveClip(string clipName)
-        {
-            states.RemoveAll(s => s.name == clipName);
-        }
-
         public int GetClipCount()
         {
             return states.Count;
@@ -222,12 +182,6 @@ namespace UnityEngine
         public bool isPlaying
         {
             get { return states.Exists(s => s.enabled); }
-        }
-
-        public bool IsPlaying(string name)
-        {
-            AnimationState s = this[name];
-            return s != null && s.enabled;
         }
 
         public bool Play()
@@ -317,10 +271,6 @@ namespace UnityEngine
             AnimationState s = this[name];
             if (s != null)
                 s.time = 0f;
-        }
-
-        public void Sample()
-        {
         }
 
         /// <summary>Advances the playing clips by one frame and sends the events passed.</summary>

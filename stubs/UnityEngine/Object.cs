@@ -23,13 +23,6 @@ namespace UnityEngine
 
         public virtual string name { get; set; }
 
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID()
-        {
-            return instanceId;
-        }
-
         public override string ToString()
         {
             return name + " (" + GetType().Name + ")";
@@ -144,17 +137,6 @@ namespace UnityEngine
         {
             return FindObjectsOfType(type);
         }
-    }
-
-    [Flags]
-    public enum HideFlags
-    {
-        None = 0,
-        HideInHierarchy = 1,
-        HideInInspector = 2,
-        DontSave = 4,
-        NotEditable = 8,
-        HideAndDontSave = 13
     }
 
     public enum SendMessageOptions
@@ -427,20 +409,6 @@ namespace UnityEngine
             return null;
         }
 
-        public static GameObject FindWithTag(string tag)
-        {
-            GameObject[] all = FindGameObjectsWithTag(tag);
-            return all.Length > 0 ? all[0] : null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> found = new List<GameObject>();
-            foreach (GameObject go in Engine.Objects())
-                if (go.tag == tag && go.activeInHierarchy)
-                    found.Add(go);
-            return found.ToArray();
-        }
     }
 
     public class Component : Object
@@ -533,8 +501,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal readonly List<Engine.Invocation> invocations = new List<Engine.Invocation>();
 
-        public bool useGUILayout = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             Coroutine c = new Coroutine(this, routine);
@@ -570,20 +536,9 @@ namespace UnityEngine
                 routine.done = true;
         }
 
-        public void StopAllCoroutines()
-        {
-            foreach (Coroutine c in coroutines)
-                c.done = true;
-        }
-
         public void Invoke(string methodName, float time)
         {
-            invocations.Add(new Engine.Invocation { method = methodName, due = Time.time + time, repeat = -1f });
-        }
-
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            invocations.Add(new Engine.Invocation { method = methodName, due = Time.time + time, repeat = repeatRate });
+            invocations.Add(new Engine.Invocation { method = methodName, due = Time.time + time });
         }
 
         public void CancelInvoke()
@@ -594,11 +549,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName)
         {
             invocations.RemoveAll(i => i.method == methodName);
-        }
-
-        public bool IsInvoking(string methodName)
-        {
-            return invocations.Exists(i => i.method == methodName);
         }
 
         public static void print(object message)

@@ -17,15 +17,7 @@ namespace UnityEngine
     {
         public int width { get; protected set; }
         public int height { get; protected set; }
-        public FilterMode filterMode;
         public TextureWrapMode wrapMode;
-    }
-
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
     }
 
     public enum TextureWrapMode
@@ -76,8 +68,6 @@ namespace UnityEngine
 
         public Shader shader;
         public int renderQueue = 2000;
-        public Vector2 mainTextureOffset;
-        public Vector2 mainTextureScale = Vector2.one;
 
         public Material(Shader shader)
         {
@@ -116,7 +106,6 @@ namespace UnityEngine
         public float GetFloat(string property) { float f; return floats.TryGetValue(property, out f) ? f : 0f; }
         public void SetTexture(string property, Texture value) { textures[property] = value; }
         public Texture GetTexture(string property) { Texture t; return textures.TryGetValue(property, out t) ? t : null; }
-        public bool HasProperty(string property) { return true; }
     }
 
     public class Mesh : Object
@@ -160,12 +149,6 @@ namespace UnityEngine
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
 
-        public void RecalculateNormals()
-        {
-            normals = new Vector3[vertices.Length];
-            for (int i = 0; i < normals.Length; i++)
-                normals[i] = Vector3.up;
-        }
     }
 
     public class Renderer : Component
@@ -174,8 +157,6 @@ namespace UnityEngine
         private bool instanced;
 
         public bool enabled = true;
-        public bool castShadows;
-        public bool receiveShadows;
 
         public Material sharedMaterial
         {
@@ -183,16 +164,6 @@ namespace UnityEngine
             set
             {
                 shared = new[] { value };
-                instanced = false;
-            }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return shared; }
-            set
-            {
-                shared = value;
                 instanced = false;
             }
         }
@@ -245,14 +216,6 @@ namespace UnityEngine
     {
     }
 
-    public class SkinnedMeshRenderer : Renderer
-    {
-    }
-
-    public class ParticleRenderer : Renderer
-    {
-    }
-
     public class ParticleEmitter : Component
     {
         public bool emit = true;
@@ -277,7 +240,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true;
-        public bool isTrigger;
     }
 
     public class BoxCollider : Collider
@@ -336,12 +298,8 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float orthographicSize = 5f;
         public bool orthographic;
-        public float nearClipPlane = 0.3f;
-        public float farClipPlane = 1000f;
         public float depth;
-        public int cullingMask = -1;
         public Color backgroundColor = Color.black;
-        public Rect rect = new Rect(0, 0, 1, 1);
 
         public static Camera main
         {
@@ -412,9 +370,5 @@ namespace UnityEngine
             return new Ray(orthographic ? far - transform.forward : transform.position, orthographic ? transform.forward : far - transform.position);
         }
 
-        public Ray ScreenPointToRay(Vector3 position)
-        {
-            return ViewportPointToRay(ScreenToViewportPoint(position));
-        }
     }
 }

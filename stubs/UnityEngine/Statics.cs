@@ -17,7 +17,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static int frameCount { get; private set; }
 
         internal static void Advance()
@@ -31,9 +30,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 
@@ -51,69 +48,42 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
-        private static readonly bool[] mouseHeld = new bool[3];
-        private static readonly bool[] mouseDown = new bool[3];
-        private static readonly bool[] mouseUp = new bool[3];
+        private static readonly Dictionary<KeyCode, int> releaseAfter = new Dictionary<KeyCode, int>();
 
         public static Vector3 mousePosition;
 
-        /// <summary>The host's key input: pressed now, released at the end of the next frame.</summary>
+        /// <summary>The host's key input: down in the next frame, held in the one after, then up.</summary>
         public static void PressKey(KeyCode key)
         {
             held.Add(key);
             down.Add(key);
-        }
-
-        public static void ReleaseKey(KeyCode key)
-        {
-            if (held.Remove(key))
-                up.Add(key);
-        }
-
-        /// <summary>The host's mouse input.</summary>
-        public static void SetMouseButton(int button, bool pressed)
-        {
-            if (pressed && !mouseHeld[button])
-                mouseDown[button] = true;
-            if (!pressed && mouseHeld[button])
-                mouseUp[button] = true;
-            mouseHeld[button] = pressed;
+            releaseAfter[key] = Time.frameCount + 2;
         }
 
         internal static void EndFrame()
         {
-            foreach (KeyCode k in down)
-                if (!up.Contains(k))
-                    pendingRelease.Add(k);
             down.Clear();
             up.Clear();
-            foreach (KeyCode k in releaseNow)
-                ReleaseKey(k);
-            releaseNow.Clear();
-            releaseNow.AddRange(pendingRelease);
-            pendingRelease.Clear();
-            for (int i = 0; i < 3; i++)
-                mouseDown[i] = mouseUp[i] = false;
+            foreach (KeyValuePair<KeyCode, int> k in new List<KeyValuePair<KeyCode, int>>(releaseAfter))
+            {
+                if (k.Value > Time.frameCount)
+                    continue;
+                releaseAfter.Remove(k.Key);
+                held.Remove(k.Key);
+                up.Add(k.Key);
+            }
         }
-
-        private static readonly List<KeyCode> pendingRelease = new List<KeyCode>();
-        private static readonly List<KeyCode> releaseNow = new List<KeyCode>();
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-        public static bool GetMouseButton(int button) { return mouseHeld[button]; }
-        public static bool GetMouseButtonDown(int button) { return mouseDown[button]; }
-        public static bool GetMouseButtonUp(int button) { return mouseUp[button]; }
+
+        // The host presses no mouse button: its taps and drags go to the EZ GUI controls.
+        public static bool GetMouseButtonDown(int button) { return false; }
 
         public static bool anyKey
         {
-            get { return held.Count > 0 || Array.IndexOf(mouseHeld, true) >= 0; }
-        }
-
-        public static bool anyKeyDown
-        {
-            get { return down.Count > 0 || Array.IndexOf(mouseDown, true) >= 0; }
+            get { return held.Count > 0; }
         }
 
         /// <summary>A desktop has no touches.</summary>
@@ -191,16 +161,6 @@ namespace UnityEngine
 
         /// <summary>Set when the game calls Quit; the host stops.</summary>
         public static bool quitRequested;
-
-        public static string loadedLevelName
-        {
-            get { return Engine.CurrentScene; }
-        }
-
-        public static int loadedLevel
-        {
-            get { return Engine.SceneOrder.IndexOf(Engine.CurrentScene); }
-        }
 
         public static void LoadLevel(string name)
         {
@@ -316,8 +276,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void SetInt(string key, int value) { Set(key, value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, value.ToString("R", CultureInfo.InvariantCulture)); }
         public static void SetString(string key, string value) { Set(key, value); }
@@ -463,9 +421,6 @@ namespace UnityEngine
             Console.WriteLine("Exception: " + exception);
         }
 
-        public static void DrawLine(Vector3 start, Vector3 end, Color color)
-        {
-        }
     }
 
     public static class Random
@@ -539,8 +494,6 @@ namespace UnityEngine
     {
         public static string operatingSystem = Environment.OSVersion.ToString();
         public static string graphicsDeviceVersion = "OpenGL 2.1 (stand-in)";
-        public static string deviceUniqueIdentifier = "stand-in-device";
-        public static string deviceModel = "PC";
     }
 
     public static class QualitySettings
@@ -552,7 +505,6 @@ namespace UnityEngine
     {
         public static Color ambientLight = Color.gray;
         public static Color fogColor = Color.gray;
-        public static bool fog;
     }
 
     public static class Handheld

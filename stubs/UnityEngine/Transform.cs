@@ -81,20 +81,6 @@ namespace UnityEngine
             return Find(name);
         }
 
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.parentValue)
-                if (t == other)
-                    return true;
-            return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray())
-                c.parent = null;
-        }
-
         public IEnumerator GetEnumerator()
         {
             return children.ToArray().GetEnumerator();
@@ -137,12 +123,6 @@ namespace UnityEngine
             set { rotation = Quaternion.Euler(value); }
         }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
@@ -168,11 +148,6 @@ namespace UnityEngine
             Vector3 s = lossyScale;
             Vector3 q = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : q.x / s.x, s.y == 0 ? 0 : q.y / s.y, s.z == 0 ? 0 : q.z / s.z);
-        }
-
-        public Vector3 TransformDirection(Vector3 d)
-        {
-            return rotation * d;
         }
 
         public void Translate(Vector3 translation)

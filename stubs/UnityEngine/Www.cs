@@ -102,11 +102,6 @@ namespace UnityEngine
             }
         }
 
-        public void LoadImageIntoTexture(Texture2D tex)
-        {
-            tex.LoadImage(bytes);
-        }
-
         public AudioClip GetAudioClip(bool threeD, bool stream)
         {
             return new AudioClip { name = url };
