@@ -53,6 +53,7 @@ public static partial class Program
             if (!Run(line))
                 break;
         }
+        Engine.Quit();
         return 0;
     }
 
@@ -145,6 +146,7 @@ public static partial class Program
         switch (cmd)
         {
             case "quit":
+                Engine.Quit();
                 return false;
             case "wait":
                 Frames((int)Math.Ceiling(float.Parse(arg, CultureInfo.InvariantCulture) / Time.FrameStep));
@@ -206,10 +208,11 @@ public static partial class Program
             name = name.Substring(0, at);
         }
         List<GameObject> all = Engine.Objects();
+        eater = all.LastOrDefault(o => o.name == "btn_InputEater" && Visible(o));
         for (int i = all.Count - 1; i >= 0; i--)
         {
             GameObject go = all[i];
-            if (!go.activeInHierarchy || (go.name != name && !Path(go).EndsWith("/" + name)))
+            if ((go.name != name && !Path(go).EndsWith("/" + name)) || !Reachable(go))
                 continue;
             if (beside != null && !Shows(go.transform.parent != null ? go.transform.parent : go.transform, beside))
                 continue;
@@ -218,6 +221,42 @@ public static partial class Program
                 return c;
         }
         return null;
+    }
+
+    private static GameObject eater;
+
+    /// <summary>What the player sees: active, not parked far off the screen and not behind its
+    /// panel's background (btn_Bgr), where the news lines and article hide.</summary>
+    private static bool Visible(GameObject go)
+    {
+        Vector3 at = go.transform.position;
+        if (!go.activeInHierarchy || Mathf.Abs(at.x) >= 5000f || Mathf.Abs(at.y) >= 5000f)
+            return false;
+        for (Transform t = go.transform; t.parent != null; t = t.parent)
+        {
+            Transform background = t.parent.Find("btn_Bgr");
+            if (background != null && t.localPosition.z > background.localPosition.z)
+                return false;
+        }
+        return true;
+    }
+
+    /// <summary>What a tap reaches: a visible control that neither the newest open popup's input
+    /// eater nor a shown web view (below its header margin) covers.</summary>
+    private static bool Reachable(GameObject go)
+    {
+        if (!Visible(go))
+            return false;
+        Transform t = go.transform;
+        while (eater != null && t != null && t != eater.transform.parent)
+            t = t.parent;
+        if (eater != null && t == null)
+            return false;
+        Camera gui = UIManager.instance != null ? UIManager.instance.GetComponent<Camera>() : null;
+        foreach (Object o in Object.FindObjectsOfType(typeof(WebViewObject)))
+            if (((WebViewObject)o).Visibility && gui != null && gui.WorldToScreenPoint(go.transform.position).y < Screen.height - ((WebViewObject)o).MarginTop)
+                return false;
+        return true;
     }
 
     private static bool Shows(Transform root, string text)
@@ -259,9 +298,7 @@ public static partial class Program
         Console.WriteLine("scene " + Engine.CurrentScene);
         foreach (GameObject go in Engine.Objects())
         {
-            // The game hides panels by moving them far off the screen.
-            Vector3 at = go.transform.position;
-            if (!go.activeInHierarchy || Mathf.Abs(at.x) >= 5000f || Mathf.Abs(at.y) >= 5000f)
+            if (!Visible(go))
                 continue;
             string state = State(go);
             if (state != null)
@@ -279,7 +316,7 @@ public static partial class Program
         {
             string s = null;
             if (c is UIRadioBtn radio)
-                s = "radio \"" + radio.Text + "\"" + (radio.Value ? " on" : " off");
+                s = "radio \"" + radio.Text + "\"" + (radio.CurAnimIndex == 0 ? " on" : " off");
             else if (c is UIStateToggleBtn toggle)
                 s = "toggle \"" + toggle.Text + "\" state " + toggle.StateNum;
             else if (c is UITextField field)

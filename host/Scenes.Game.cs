@@ -290,6 +290,9 @@ public static partial class Scenes
             GameObject buyTaxi = BuyTaxi(t);
             GameObject endTurn = Build.Go("endTurn", t, typeof(EndTurn));
             Anim(endTurn.GetComponent<EndTurn>().OkCancel, null, WrapMode.Once, "Anim_EndTurnOkCancelSlide", 0.3f);
+            // The confirm waits, out of play, until End Turn slides it in and enables it.
+            endTurn.GetComponent<EndTurn>().btn_Ok.SetControlState(UIButton.CONTROL_STATE.DISABLED);
+            endTurn.GetComponent<EndTurn>().btn_Cancel.SetControlState(UIButton.CONTROL_STATE.DISABLED);
             GameObject pause = Build.Go("pause", t, typeof(Pause));
             if (touch)
             {

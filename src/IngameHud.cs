@@ -72,7 +72,7 @@ public partial class IngameHud : MonoBehaviour
 
     private GameObject campaignResultsTriumphant;
 
-    // Nothing in the HUD subscribes these any more; leaving the results only drops the window.
+    // The results window's events: busy changes nothing, the others close the window.
     private void MultiResultBusy(MultiResults sender) { }
     private void MultiResultPlayAgain(MultiResults sender) { destroyMultiResults(); }
     private void MultiResultSpectate(MultiResults sender) { destroyMultiResults(); }

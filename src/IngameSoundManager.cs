@@ -298,7 +298,7 @@ public class IngameSoundManager : MonoBehaviour
 		case Factions.Pirates:
 			if (effect == FactionSoundEffects.Cannon_Fire)
 			{
-				// Pirates spawn with one of three cannon clips instead of a faction block.
+				// Pirates fire with one of three cannon clips instead of a faction block.
 				PlayPiratesCannonEffect((PiratesCannonEffects) UnityEngine.Random.Range(0, 3), rootNode);
 				return;
 			}

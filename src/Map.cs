@@ -123,8 +123,6 @@ public class Map : MonoBehaviour
 
     private List<int> killedPlayers = new List<int>();
     private Dictionary<int, PlayerState> killedPlayersStates = new Dictionary<int, PlayerState>();
-    // The standing tiles each eliminated seat left to the active seat, for the loot panel.
-    private Dictionary<int, int> lootedTiles = new Dictionary<int, int>();
     private int[] alives;
     private PlayerState[] PlayerStates = new PlayerState[5];
     public bool eliminatedWindowOn = false;
@@ -565,7 +563,7 @@ public class Map : MonoBehaviour
                     {
                         killedPlayers.Add(i);
                         if (actAlives[PlayerInfos.GetCurrentPlayer().Id] != 0)
-                            lootedTiles[i] = LootTiles(factionAssignments[PlayerInfos.GetCurrentPlayer().Id], factionAssignments[i]);
+                            PlayerStates[i].NumActiveTaxies = LootTiles(factionAssignments[PlayerInfos.GetCurrentPlayer().Id], factionAssignments[i]);
                         killedPlayersStates.Add(i, PlayerStates[i]);
                         eliminated++;
                     }
@@ -709,9 +707,7 @@ public class Map : MonoBehaviour
 
         if (winner <= 0)
         {
-            int tiles;
-            lootedTiles.TryGetValue(killedPlayers[0], out tiles);
-            ingameHUD.LootPanel.setInfosAndPLay(killedState.NumCredits, killedState.NumTotalTaxies, tiles);
+            ingameHUD.LootPanel.setInfosAndPLay(killedState.NumCredits, killedState.NumTotalTaxies, killedState.NumActiveTaxies);
             if (NativeWrapper.CurrentGameType == GameType.Custom
                 && SystemPlayer.PlayerId == WorldState.GetActivePlayerIndex()
                 && killedState.NumCredits > 0
@@ -806,9 +802,8 @@ public class Map : MonoBehaviour
         VisibilityManager.Instance.VisibilityMask = VisibilityManager.vINGAME_HUD;
         bool playerWon = (SystemPlayer.PlayerId == playerIdx || (winningPlayer.IsLocalPlayer() && (playerIdx != -1)));
 
-        // A defeat shows us on the eliminated screen, not the winner (in campaign also when a laser
-        // or pirate nuke killed us)
-        if (!playerWon && playerIdx != -1)
+        //We are in campaign and laser or pirate nuke killed us
+        if (NativeWrapper.CurrentGameType == GameType.Campaign && playerIdx != -1 && playerIdx != SystemPlayer.PlayerId)
             winningPlayer = SystemPlayer.GetPlayerInfo();
 
         if (NativeWrapper.CurrentGameType == GameType.Campaign && playerIdx == SystemPlayer.PlayerId)

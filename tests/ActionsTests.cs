@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static Game;
 
-/// <summary>J6–J11, every action of the human seat: tile taps and the HUD (the touch layout's radial
+/// <summary>Every action of the human seat: tile taps and the HUD (the touch layout's radial
 /// action module or the pc layout's command buttons, the count picker, the carrier menu) in, played
 /// by ActionManager and executed by libAI at the animation's end; libAI's state and the HUD out. A
 /// custom battle on 2p_04 (Alice, Freemen, starts on three tiles, one with an armory) against a
@@ -25,7 +25,7 @@ public class ActionsTests
     {
         Game.Start("MainMenu");
         GfxSettings.HudMode = hud;
-        Game.Do("tap tF_Input", "type Alice", "tap btn_Ok", "tap btn_CreateBattle",
+        Game.Do("tap btn_CreateBattle",
             "tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Comp", "tap rBtn_Expert", "tap btn_C",
             "tap rBtn_Map1", "tap rBtn_Unlimited", "tap btn_JoinQueue", "wait 8");
         WaitForTurn(Me);
@@ -102,7 +102,7 @@ public class ActionsTests
     }
 
     [Fact]
-    public void J6BuildingACannonAHarvesterAndAnArmoryPaysThePriceAndEachWorksFromTheNextOwnTurn()
+    public void BuildingACannonAHarvesterAndAnArmoryPaysThePriceAndEachWorksFromTheNextOwnTurn()
     {
         try
         {
@@ -137,7 +137,7 @@ public class ActionsTests
     }
 
     [Fact]
-    public void J7ThePickerBuysWalkersUpTo8ATurnAnd16ATileShellsUpTo9AndTheMenuUpTo3Carriers()
+    public void ThePickerBuysWalkersUpTo8ATurnAnd16ATileShellsUpTo9AndTheMenuUpTo3Carriers()
     {
         try
         {
@@ -189,7 +189,7 @@ public class ActionsTests
     }
 
     [Fact]
-    public void J8WalkersMoveOntoAnOwnTileAndCaptureANeutralOneAndCancelDropsAnOrder()
+    public void WalkersMoveOntoAnOwnTileAndCaptureANeutralOneAndCancelDropsAnOrder()
     {
         StartBattle(eHudMode.pc);
         Play(Tap(armory), Tap(field), "drag -100 0 PickerItem(Clone)", Tap(field));
@@ -210,7 +210,7 @@ public class ActionsTests
     }
 
     [Fact]
-    public void J9CarriersFlyWalkersOutOfWalkingReachWhereTheLargerSideWinsAndACaptureLeavesTheBuildingsInactive()
+    public void CarriersFlyWalkersOutOfWalkingReachWhereTheLargerSideWinsAndACaptureLeavesTheBuildingsInactive()
     {
         try
         {
@@ -253,7 +253,7 @@ public class ActionsTests
     }
 
     [Fact]
-    public void J10ShellsHitATileInRangeAndAtItsLastLayerItCollapsesWithItsChainAndTheRangeViewShowsTheRange()
+    public void ShellsHitATileInRangeAndAtItsLastLayerItCollapsesWithItsChainAndTheRangeViewShowsTheRange()
     {
         StartBattle(eHudMode.pc);
         Play("release cmd_BuildCannon(Clone)", Tap(field), Tap(field));
@@ -287,7 +287,7 @@ public class ActionsTests
     }
 
     [Fact]
-    public void J11SelfDestructCollapsesTheHarvesterTileAndItsNeighboursDropALayerAndTheTileHeightViewShowsHeights()
+    public void SelfDestructCollapsesTheHarvesterTileAndItsNeighboursDropALayerAndTheTileHeightViewShowsHeights()
     {
         try
         {

@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using static Game;
 
-/// <summary>J3 campaign: from the main menu to a mission, its story, its result and the unlocks.</summary>
+/// <summary>The campaign: from the main menu to a mission, its story, its result and the unlocks.</summary>
 public class CampaignTests
 {
     /// <summary>Browses to the faction's map; the screen opens at the faction played last.</summary>
@@ -17,16 +17,17 @@ public class CampaignTests
     }
 
     [Fact]
-    public void TheFirstMissionLoadsItsSeatsAndAWinStoresItsPointsAndUnlocksTheNext()
+    public void AWinStoresItsPointsAndUnlocksTheNextMissionsAndAPiratesMissionSeatsThePlayerSecondWithNinetySecondTurns()
     {
         Game.Start("MainMenu");
         // The other seven two-seat maps are won already: this win completes the eighth.
         foreach (string map in new[] { "pirates_1", "pirates_2", "cartel_1", "cartel_2", "empire_1", "empire_2", "freemen_2" })
             PlayerPrefs.SetInt(map, 6);
+        PlayerPrefs.SetInt("Emo", 6);
         Game.Do("tap btn_Campaign");
         ShowSide("Freemen");
-        Assert.Equal("Points needed: 6", Label("Mission2/Labels/lbl_Score"));
-        Game.Do("tap Mission2/btn_TouchArea", "tap Mission1/btn_TouchArea", "wait 3");
+        Assert.Equal("Points needed: 12", Label("Mission3/Labels/lbl_Score"));
+        Game.Do("tap Mission3/btn_TouchArea", "tap Mission1/btn_TouchArea", "wait 3");
 
         Assert.Equal("CampaignInGame", Engine.CurrentScene);
         Assert.Equal("freemen_1", TileLoader.SelectedMapInfo.Id);
@@ -53,31 +54,22 @@ public class CampaignTests
         Game.Do("tap btn_Continue");
         Assert.Equal("0/6", Label("lbl_BeforeAmount"));
         Assert.Equal("6/6", Label("lbl_NowAmount"));
-        Assert.Equal("6", Label("lbl_CurrentCpAmount"));
+        Assert.Equal("12", Label("lbl_CurrentCpAmount"));
         Assert.Equal(6, PlayerPrefs.GetInt("freemen_1"));
-        Assert.Equal(6, PlayerPrefs.GetInt("Emo"));
+        Assert.Equal(12, PlayerPrefs.GetInt("Emo"));
         Assert.Contains(eTitles.Traveler, Titles.GetPlayerTitles());
 
         Game.Do("tap btn_Continue");
         Assert.Equal("CampaignScreen", Engine.CurrentScene);
-        Assert.Equal("6", Label("lbl_ConquestPointsAmount"));
+        Assert.Equal("12", Label("lbl_ConquestPointsAmount"));
         Assert.Equal("Points: 6/6", Label("Mission1/Labels/lbl_Score"));
-        Assert.Equal("Points: 6/6", Label("Mission2/Labels/lbl_Score"));
-        Assert.Equal("Points needed: 12", Label("Mission3/Labels/lbl_Score"));
-    }
+        Assert.Equal("Points: 0/6", Label("Mission3/Labels/lbl_Score"));
 
-    [Fact]
-    public void APiratesMissionSeatsThePlayerSecondWithNinetySecondTurnsAndThePirateStory()
-    {
-        Game.Start("MainMenu");
-        PlayerPrefs.SetInt("Emo", 12);
-        Game.Do("tap btn_Campaign");
+        // The 12 points open the Pirates' first mission: the player sits second, with 90 second turns.
         ShowSide("Pirates");
         Assert.Equal("90 seconds", Label("lbl_TurnTimeLenght"));
-        Assert.Equal("Points: 0/6", Label("Mission1/Labels/lbl_Score"));
         Assert.Equal("Points needed: 18", Label("Mission2/Labels/lbl_Score"));
         Game.Do("tap Mission1/btn_TouchArea", "wait 3");
-
         Assert.Equal("pirates_1", TileLoader.SelectedMapInfo.Id);
         Assert.Equal(TimeLimits.Limit90, TurnTimer.TargetTime);
         Assert.Equal(2, SystemPlayer.PlayerId);

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static Game;
 
-/// <summary>J13 the computer player, J14 elimination, victory, results and achievements: custom
+/// <summary>The computer player, elimination, victory, results and achievements: custom
 /// battles of Alice (Freemen) against computer seats, started from the main menu.</summary>
 public class EndGameTests
 {
@@ -18,7 +18,7 @@ public class EndGameTests
         PlayerPrefs.SetInt("Achievements", trophiesOwned);
         Achievements.ListenedAchievments.Clear();
         Achievements.LoadAchievements();
-        Game.Do("tap tF_Input", "type Alice", "tap btn_Ok", "tap btn_CreateBattle");
+        Game.Do("tap btn_CreateBattle");
     }
 
     /// <summary>Alice against the computer seats given as "Strength Side" (e.g. "Expert C"), in
@@ -156,8 +156,9 @@ public class EndGameTests
                 Game.Do("tap endTurn/btn_EndTurn", "tap endTurn/btn_Ok");
             Game.Do("wait 1");
         }
+        // The defeat shows the winner.
         Assert.Equal(Localizer.Localize("Label_Eliminated"), Label("EliminatedScreen(Clone)/lbl_Result"));
-        Assert.Equal("Alice", Label("EliminatedScreen(Clone)/lbl_Name"));
+        Assert.Equal("Computer", Label("EliminatedScreen(Clone)/lbl_Name"));
         Assert.Equal(cpu, WorldStateQuery.GetWinnerPlayerIndex());
         Assert.Empty(Tiles(Me));
         Assert.False(PlayerInfos.Players[Me].IsAlive);
@@ -174,7 +175,7 @@ public class EndGameTests
     }
 
     [Fact]
-    public void AliceTakingTheLastTilesOfOneOfTwoComputerSeatsLootsItEarnsUseItWiselyAndTheGameGoesOn()
+    public void AliceTakingTheLastTilesOfOneOfTwoComputerSeatsLootsItWithNoTilesLeftSoNoUseItWiselyAndTheGameGoesOn()
     {
         // Alice plays first; the last seat holds a carrier from the start.
         Open();
@@ -198,14 +199,13 @@ public class EndGameTests
         Assert.Equal(credits + loot, WorldState.GetPlayerState(Me).NumCredits);
 
         // After the screen, the loot panel: the credits and carriers that came with the win and
-        // the tiles that were left (none: Alice took them all). Taking a seat that held credits and
-        // a carrier earns UseItWisely.
+        // the tiles that were left (none: Alice took them all). UseItWisely wants looted tiles too.
         Game.Do("wait 5");
         Assert.Null(Label("EliminatedScreen(Clone)/lbl_Result"));
         Assert.Equal(loot.ToString(), Label("lootPc/lbl_Money"));
         Assert.Equal("1x", Label("lootPc/lbl_Taxies"));
         Assert.Equal("0x", Label("lootPc/lbl_Tiles"));
-        Assert.True(Achievements.GetAchievementState(eAchievementType.UseItWisely));
+        Assert.False(Achievements.GetAchievementState(eAchievementType.UseItWisely));
         Assert.Equal(VisibilityManager.vINGAME_HUD, VisibilityManager.Instance.VisibilityMask);
 
         // The next turns pass the eliminated seat by.

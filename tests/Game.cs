@@ -13,8 +13,9 @@ public static class Game
 {
     private static bool registered;
 
-    /// <summary>Port 1 refuses at once: no outside server answers unless a test starts one.</summary>
-    public static void Start(string scene, int serversPort = 1)
+    /// <summary>Port 1 refuses at once: no outside server answers unless a test starts one. The
+    /// player has a stored name unless name is null, so the first run's name popup stays away.</summary>
+    public static void Start(string scene, int serversPort = 1, string name = "Alice")
     {
         if (!registered)
         {
@@ -23,6 +24,8 @@ public static class Game
         }
         Program.UseLocalServers(serversPort);
         PlayerPrefs.Folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        if (name != null)
+            PlayerPrefs.SetString("Name", name);
         Engine.LoadScene(scene, false);
         Program.Frames(1);
     }

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static Game;
 
-/// <summary>J5 custom battle setup, J12 end turn, harvest, income and the turn timer, J15 the in-game
+/// <summary>The custom battle setup, the end turn, harvest, income and the turn timer, the in-game
 /// menu and the camera: a battle against one computer seat, played from the main menu.</summary>
 public class GameTests
 {
@@ -14,7 +14,7 @@ public class GameTests
     {
         Game.Start("MainMenu");
         GfxSettings.HudMode = hud;
-        Game.Do("tap tF_Input", "type Alice", "tap btn_Ok", "tap btn_CreateBattle",
+        Game.Do("tap btn_CreateBattle",
             "tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Comp", "tap rBtn_Expert", "tap btn_C",
             "tap " + map, "tap " + time, "tap btn_JoinQueue", "wait 8");
     }

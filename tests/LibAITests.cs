@@ -249,7 +249,7 @@ public class LibAITests
     }
 
     [Fact]
-    public void SeatsWithoutLandOrMeansAreOutAndTheLastOneWins()
+    public void SeatsWithoutLandOrMeansAreOutAndTheLastOneWinsAndEndsTheGame()
     {
         // Seat 3's only tile 26 lies by seat 1's harvester; seat 4 has land but no walker, no armory, 11 credits.
         Start(T(24, 3, 1, 4, bar: 1), T(27, 3, 1, harv: 1), T(26, 1, 3, 1), T(36, 2, 2, 2), T(40, 2, 2, 1, bar: 1), T(60, 2, 4));
@@ -270,6 +270,9 @@ public class LibAITests
         Assert.True(Do(ActionTypes.UseTaxi, 3, 24, 40));
         Assert.Equal("0,1,0,0,0", Alive());
         Assert.Equal(1, WorldStateQuery.GetWinnerPlayerIndex());
+        Assert.False(Do(ActionTypes.BuildSoldiers, 1, 24));     // a won game takes no more actions
+        Assert.False(Do(ActionTypes.EndTurn, 1));
+        Assert.Equal(new[] { 1, 3 }, new[] { WorldState.GetActivePlayerIndex(), WorldState.GetNumRound() });
 
         // The last two fall together in seat 1's harvest: the seat whose turn it is wins.
         Start(T(24, 1, 1, 0, harv: 1), T(25, 1, 2, 1));

@@ -5,7 +5,7 @@ using Xunit;
 using static Game;
 using Object = UnityEngine.Object;
 
-/// <summary>J18 progress, J19 settings, J20 how to play and credits, from the main menu.</summary>
+/// <summary>Progress, settings, how to play and credits, from the main menu.</summary>
 public class MenusTests : IDisposable
 {
     public void Dispose()
@@ -39,6 +39,9 @@ public class MenusTests : IDisposable
         TapRow("Baron", "rBtn_Item");
         Assert.Equal((int)eTitles.Baron, PlayerPrefs.GetInt("TitleIdx"));
         Assert.Equal("Baron", SystemPlayer.GetTitle());
+        // Opened again, the list shows the stored title chosen.
+        Game.Do("tap btn_Back", "tap btn_Titles");
+        Assert.Equal(new[] { "Baron" }, Shown().Where(t => t.name == "lbl_Title" && t.transform.parent.Find("rBtn_Item").GetComponent<UIRadioBtn>().CurAnimIndex == 0).Select(t => t.Text));
 
         Game.Do("tap btn_Back", "tap btn_Achievments");
         AchItem[] items = Object.FindObjectsOfType(typeof(AchItem)).Cast<AchItem>().ToArray();

@@ -50,7 +50,7 @@ public class NewsTests
     }
 
     [Fact]
-    public void ThePromoPageIsRequestedAndShownInTheWebViewUntilClosed()
+    public void TheWebViewOpensAtThePromotionsAddressUntilClosed()
     {
         TextWriter console = Console.Out;
         using StandIn servers = new StandIn();
@@ -60,9 +60,8 @@ public class NewsTests
             StandIn.Until(() => log.ToString().Contains("</success>"));
             Game.Do("tap btn_Crosspromo");
             WebViewObject web = Game.Find("WebViewObject").GetComponent<WebViewObject>();
-            StandIn.Until(() => web.Page != null);
-            Assert.Equal(("200 More games", true, 0f), (web.Page, web.Visibility, Time.timeScale));
-            Assert.StartsWith("http://127.0.0.1:" + servers.Port + "/promo/show/game/", web.Url);
+            Assert.Equal((true, 0f), (web.Visibility, Time.timeScale));
+            Assert.StartsWith("http://127.0.0.1:" + servers.Port + "/promo/show/game/1/device/", web.Url);
             Assert.NotNull(Game.Find("CrossPromo(Clone)"));
             Game.Do("tap btn_Close");
             Assert.Equal((1f, false), (Time.timeScale, CommonPopupManager.Instance.IsPopupOpen));

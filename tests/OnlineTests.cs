@@ -12,7 +12,7 @@ using Xunit;
 using static Game;
 using Object = UnityEngine.Object;
 
-/// <summary>J16 online battle, J17 ranked results: this test process is the game that creates
+/// <summary>The online battle and its ranked results: this test process is the game that creates
 /// the room; a second host process (typed input on its standard input) finds and joins it. Both
 /// use one servers' stand-in, whose master server listens on 23466, the port that
 /// PlayerCommon.SetupNetwork fixes.</summary>
@@ -119,7 +119,7 @@ public sealed class OnlineTests : IDisposable
         // A rating that an earlier test left in this process is not this new device's.
         if (SystemPlayer.PlayerRatingUpToDate)
             SystemPlayer.Rating = new RatingGroup { Ratings = new[] { new PlayerRating(), new PlayerRating(), new PlayerRating() } };
-        Game.Start("MainMenu", port);
+        Game.Start("MainMenu", port, null);
         GfxSettings.HudMode = eHudMode.touch;
         Game.Do("tap tF_Input", "type " + name, "tap btn_Ok", "tap btn_CreateBattle");
         Peer("tap tF_Input", "type Bobby", "tap btn_Ok", "tap btn_JoinBattle");
@@ -228,6 +228,20 @@ public sealed class OnlineTests : IDisposable
     }
 
     [Fact]
+    public void WhenTheRoomsCreatorClosesItsGameTheOtherPlaysOnWithThatSeatAsAComputer()
+    {
+        StartBoth("Alice");
+        JoinedAndLoaded();
+        Game.Do("quit");
+        Until(() => PeerSaid(l => l.StartsWith("[RPC] Remove Player")));
+        int mark = PeerMark;
+        Peer("show");
+        Until(() => PeerSaid(l => l.StartsWith("camera:"), mark));
+        Assert.True(PeerSaid(l => l.Contains("\"Alice\" computer Skilled"), mark));
+        Assert.False(PeerSaid(l => l.Contains("Lost connection")));
+    }
+
+    [Fact]
     public void WhenARankedGameEndsBothGamesSaveTheirNewRatings()
     {
         StartBoth("Alice");
@@ -260,6 +274,51 @@ public sealed class OnlineTests : IDisposable
         Assert.Equal(new[] { "1 Bobby 1010 81 1", "2 Alice 990 81 1" }, list.results.Select(r => r.rank + " " + r.name + " " + r.elo + " " + r.conf + " " + r.cnt));
     }
 
+    /// <summary>Hears this process's requests over HTTP, for the game type of the master server's list.</summary>
+    private sealed class Requests : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>, IDisposable
+    {
+        private readonly List<IDisposable> subscriptions = new List<IDisposable>();
+        private volatile string gameType;
+
+        public Requests()
+        {
+            subscriptions.Add(DiagnosticListener.AllListeners.Subscribe(this));
+        }
+
+        public string GameType()
+        {
+            return gameType;
+        }
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                lock (subscriptions)
+                    subscriptions.Add(listener.Subscribe(this));
+        }
+
+        public void OnNext(KeyValuePair<string, object> e)
+        {
+            Uri uri = (e.Value?.GetType().GetProperty("Request")?.GetValue(e.Value) as HttpRequestMessage)?.RequestUri;
+            if (uri != null && uri.AbsolutePath == "/master/list")
+                gameType = Uri.UnescapeDataString(uri.Query.Substring("?gameType=".Length));
+        }
+
+        public void OnCompleted()
+        {
+        }
+
+        public void OnError(Exception error)
+        {
+        }
+
+        public void Dispose()
+        {
+            lock (subscriptions)
+                subscriptions.ForEach(s => s.Dispose());
+        }
+    }
+
     [Fact]
     public void ARoomThatCouldNotBeJoinedIsTriedAfterTheOthers()
     {
@@ -269,17 +328,25 @@ public sealed class OnlineTests : IDisposable
         open.Start();
         int openPort = ((IPEndPoint)open.LocalEndpoint).Port, deadPort = FreePort();
         using HttpClient http = new HttpClient();
+        Requests requests = new Requests();
         try
         {
-            foreach ((int at, int joined) in new[] { (deadPort, 1), (openPort, 0) })
-                http.PostAsync("http://127.0.0.1:" + MasterPort + "/master/register", new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    { "gameType", "GreedCorp" }, { "gameName", "2p_04;2;friendly;1000;1" }, { "ip", "127.0.0.1" }, { "port", at.ToString() },
-                    { "connectedPlayers", joined.ToString() }, { "playerLimit", "2" }
-                })).Result.EnsureSuccessStatusCode();
+            // The rooms are registered under the game type that the search asks the master server for.
             Game.Start("JoinBattleScene", port);
             Game.Do("tap btn_JoinQueue");
             Stopwatch watch = Stopwatch.StartNew();
+            string gameType;
+            while ((gameType = requests.GameType()) == null)
+            {
+                Assert.True(watch.Elapsed.TotalSeconds < 20, "the search never asked for the rooms");
+                Program.Frames(6);
+            }
+            foreach ((int at, int joined) in new[] { (deadPort, 1), (openPort, 0) })
+                http.PostAsync("http://127.0.0.1:" + MasterPort + "/master/register", new FormUrlEncodedContent(new Dictionary<string, string>
+                {
+                    { "gameType", gameType }, { "gameName", "2p_04;2;friendly;1000;1" }, { "ip", "127.0.0.1" }, { "port", at.ToString() },
+                    { "connectedPlayers", joined.ToString() }, { "playerLimit", "2" }
+                })).Result.EnsureSuccessStatusCode();
             while (!open.Pending())
             {
                 Assert.True(watch.Elapsed.TotalSeconds < 20, "the listening room was never tried");
@@ -288,6 +355,7 @@ public sealed class OnlineTests : IDisposable
         }
         finally
         {
+            requests.Dispose();
             open.Stop();
             foreach (int at in new[] { deadPort, openPort })
                 http.PostAsync("http://127.0.0.1:" + MasterPort + "/master/unregister", new FormUrlEncodedContent(new Dictionary<string, string> { { "guid", "127.0.0.1:" + at } })).Wait();

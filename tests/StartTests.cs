@@ -6,7 +6,7 @@ public class StartTests
     [Fact]
     public void LogoFadesThroughTheIntroToTheLocalizedMainMenu()
     {
-        Game.Start("Logo");
+        Game.Start("Logo", name: null);
         Game.Do("wait 4");
         Assert.Equal("Logo", Engine.CurrentScene);
         Game.Do("wait 8");
@@ -18,7 +18,7 @@ public class StartTests
     [Fact]
     public void AShortNameGetsTheErrorAndTheInputAgainAndALongerOneIsStored()
     {
-        Game.Start("Logo");
+        Game.Start("Logo", name: null);
         Game.Do("key Space", "wait 1", "tap tF_Input", "type ab", "tap btn_Ok");
         Assert.NotNull(Game.Find("Cp_Error(Clone)"));
         Assert.False(PlayerPrefs.HasKey("Name"));

@@ -82,7 +82,7 @@ public class StatsTests
     {
         using StandIn servers = new StandIn("{\"stats\":[" + StandIn.Row("other", 0, "Player", 1200, 5) + "]}");
         Crosspromo.startCount = 1;
-        Game.Start("MainMenu", servers.Port);
+        Game.Start("MainMenu", servers.Port, null);
         Game.Do("tap btn_Cancel", "tap btn_CreateBattle");
         StandIn.Until(() => Game.Find("Cp_Error(Clone)") != null);
         Assert.StartsWith("This name is too short or already taken", Game.Find("lbl_Desc").GetComponent<SpriteText>().Text);

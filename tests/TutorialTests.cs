@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 using static Game;
 
-/// <summary>J4 tutorials: the screen, each tutorial's map, panels and scripted computer turns, the
+/// <summary>The tutorials: the screen, each tutorial's map, panels and scripted computer turns, the
 /// completion bits and ticks, and the chain to the next tutorial.</summary>
 public class TutorialTests
 {
@@ -123,12 +123,13 @@ public class TutorialTests
     public void EachTutorialLoadsItsMapAndItsComputerSeatPlaysTheScriptedFirstTurn()
     {
         Game.Start("MainMenu");
-        // What each detector's first computer turn leaves on the map (the Introduction has none).
+        // What each detector's first computer turn leaves on the map (the Introduction has none; the
+        // harvester one is played in its own test).
         var firstTurns = new Dictionary<TutorialIDs, Func<bool>>
         {
-            { TutorialIDs.MoveWalker, () => true },
+            // Lone walkers never leave their tiles: the computer only ends its turn.
+            { TutorialIDs.MoveWalker, () => At(45).NumTotalSoldiers == 1 && At(55).NumTotalSoldiers == 1 },
             { TutorialIDs.MoveWalkersWithCarrier, () => WorldState.GetPlayerState(1).NumActiveTaxies == 3 },
-            { TutorialIDs.BuildHarvester, () => At(26).NumTotalHarvesters == 1 && At(26).NumTotalSoldiers == 3 },
             { TutorialIDs.Undermine, () => At(46).NumTotalSoldiers + At(47).NumTotalSoldiers + At(56).NumTotalSoldiers == 13 },
             { TutorialIDs.SelfDestruct, () => At(41).NumTotalHarvesters == 1 && At(61).NumTotalSoldiers == 9 && At(71).NumTotalSoldiers == 7 },
             { TutorialIDs.BuildArmory, () => At(95).NumTotalSoldiers == 4 && At(104).NumTotalSoldiers == 0 },
@@ -141,7 +142,7 @@ public class TutorialTests
         foreach (var tutorial in firstTurns)
         {
             TutorialScreen.LoadTutorial(tutorial.Key);
-            ReadPanels(tutorial.Key == TutorialIDs.MoveWalker ? 3 : tutorial.Key == TutorialIDs.BuildHarvester ? 2 : 1);
+            ReadPanels(tutorial.Key == TutorialIDs.MoveWalker ? 3 : 1);
             Assert.Equal("tut" + System.Text.RegularExpressions.Regex.Replace(tutorial.Key.ToString(), "[A-Z]", m => "_" + m.Value.ToLower()), TileLoader.SelectedMapInfo.Id);
             EndTurnAndLetTheComputerPlay();
             Assert.True(tutorial.Value(), tutorial.Key + "'s first computer turn");

@@ -166,6 +166,8 @@ int World::cost(const Action& a)
 
 bool World::valid(const Action& a) const
 {
+    if (winner != -1)
+        return false;   // a finished game takes no more actions
     if (a.type == EndTurn)
         return true;
     if (a.type < 0 || a.type > EndTurn || active < 1)

@@ -89,6 +89,7 @@ public class UIRadioBtn : AutoSpriteControlBase
     private void Awake()
     {
         Register();
+        SetState(btnValue ? 0 : 1);
     }
 
     private void OnDestroy()
@@ -196,7 +197,6 @@ public class UIProgressBar : AutoSpriteControlBase
 
     public float Value
     {
-        get { return m_value; }
         set { m_value = Mathf.Clamp01(value); }
     }
 
@@ -211,16 +211,14 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 {
     public int maxLength;
 
-    [System.NonSerialized] private EZKeyboardCommitDelegate commitDelegate;
-
     public string Content
     {
         get { return Text; }
     }
 
+    /// <summary>The delegate would get the end of input (the Return key), which never reaches a field here.</summary>
     public void SetCommitDelegate(EZKeyboardCommitDelegate del)
     {
-        commitDelegate = del;
     }
 
     /// <summary>Takes the field's new text (cut to maxLength) and fires the value-changed delegate.</summary>
@@ -236,17 +234,6 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
         ValueChanged();
         return inputText;
     }
-
-    /// <summary>The end of input (the Return key): the commit delegate and the method to invoke.</summary>
-    public void Commit()
-    {
-        if (commitDelegate != null)
-        {
-            commitDelegate(this);
-        }
-        InvokeMethod();
-    }
-
     protected override void Activate()
     {
         UIManager.FocusObject = this;
@@ -276,15 +263,6 @@ public class UIListItem : AutoSpriteControlBase, IUIListObject
             List.ListDragged(ptr);
         }
     }
-
-    protected override void Activate()
-    {
-        if (List != null)
-        {
-            List.SetSelectedItem(Index);
-        }
-        base.Activate();
-    }
 }
 
 /// <summary>A list entry that holds other controls as its children.</summary>
@@ -303,24 +281,15 @@ public class UIListItemContainer : MonoBehaviour, IUIListObject
 }
 
 /// <summary>
-/// A scroll list: keeps its items in order (as children of the list's object, laid out one after
-/// the other by their sprites' width or height), the selected one, and the scroll position from
-/// 0 (top) to 1 (end). A drag moves the position by the distance over the length that does not
-/// fit in the viewable area.
+/// A scroll list: keeps its items in order (as children of the list's object, laid out left to
+/// right by their sprites' width) and the scroll position from 0 (start) to 1 (end). A drag moves
+/// the position by the distance over the length that does not fit in the viewable area.
 /// </summary>
 public class UIScrollList : MonoBehaviour
 {
-    public enum ORIENTATION
-    {
-        HORIZONTAL,
-        VERTICAL
-    }
-
-    public ORIENTATION orientation;
     public Vector2 viewableArea;
 
     private List<IUIListObject> items = new List<IUIListObject>();
-    private IUIListObject selectedItem;
     private float scrollPos;
     private float contentLength;
 
@@ -328,11 +297,6 @@ public class UIScrollList : MonoBehaviour
     {
         get { return scrollPos; }
         set { scrollPos = Mathf.Clamp01(value); }
-    }
-
-    public IUIListObject SelectedItem
-    {
-        get { return selectedItem; }
     }
 
     public int Count
@@ -363,9 +327,8 @@ public class UIScrollList : MonoBehaviour
         }
         itemGO.transform.parent = transform;
         AutoSpriteBase sprite = itemGO.GetComponent<AutoSpriteBase>();
-        bool across = orientation == ORIENTATION.HORIZONTAL;
-        itemGO.transform.localPosition = across ? new Vector3(contentLength, 0f, 0f) : new Vector3(0f, -contentLength, 0f);
-        contentLength += sprite == null ? 0f : across ? sprite.width : sprite.height;
+        itemGO.transform.localPosition = new Vector3(contentLength, 0f, 0f);
+        contentLength += sprite == null ? 0f : sprite.width;
         item.Index = items.Count;
         item.List = this;
         items.Add(item);
@@ -376,9 +339,9 @@ public class UIScrollList : MonoBehaviour
         return index >= 0 && index < items.Count ? items[index] : null;
     }
 
+    /// <summary>Nothing reads the selection here.</summary>
     public void SetSelectedItem(int index)
     {
-        selectedItem = GetItem(index);
     }
 
     public void ClearList(bool destroy)
@@ -391,19 +354,17 @@ public class UIScrollList : MonoBehaviour
             }
         }
         items.Clear();
-        selectedItem = null;
         scrollPos = 0f;
         contentLength = 0f;
     }
 
-    /// <summary>A drag on an item: dragging left (or up) scrolls toward the end.</summary>
+    /// <summary>A drag on an item: dragging left scrolls toward the end.</summary>
     public void ListDragged(POINTER_INFO ptr)
     {
-        bool across = orientation == ORIENTATION.HORIZONTAL;
-        float play = contentLength - (across ? viewableArea.x : viewableArea.y);
+        float play = contentLength - viewableArea.x;
         if (play > 0f)
         {
-            ScrollPosition += (across ? -ptr.inputDelta.x : ptr.inputDelta.y) / play;
+            ScrollPosition -= ptr.inputDelta.x / play;
         }
     }
 }

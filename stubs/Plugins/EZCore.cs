@@ -44,7 +44,6 @@ public interface IUIObject
     string name { get; set; }
     void OnInput(ref POINTER_INFO ptr);
     void SetInputDelegate(EZInputDelegate del);
-    void AddInputDelegate(EZInputDelegate del);
     void RemoveInputDelegate(EZInputDelegate del);
     void SetValueChangedDelegate(EZValueChangedDelegate del);
 }
@@ -55,7 +54,6 @@ public interface IKeyFocusable
     string Content { get; }
     /// <summary>Replaces the whole text; <paramref name="insert"/> gets the caret after it.</summary>
     string SetInputText(string inputText, ref int insert);
-    void Commit();
 }
 
 /// <summary>Keeps the mouse/touch pointer listeners, the drag thresholds and the key focus.</summary>
@@ -264,11 +262,6 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
     public void SetInputDelegate(EZInputDelegate del)
     {
         inputDelegate = del;
-    }
-
-    public void AddInputDelegate(EZInputDelegate del)
-    {
-        inputDelegate += del;
     }
 
     public void RemoveInputDelegate(EZInputDelegate del)

@@ -1,7 +1,6 @@
 // Stand-in for the web view plug-in (WebViewObject): no browser here. It fetches the address it
-// is told to load (prints it, and the page's status and title when the answer is in), keeps its
-// visibility, margins and last input, and hands messages from the page back to the callback given
-// to Init (CallFromJS).
+// is told to load (prints it, and the page's status and title when the answer is in), and keeps
+// its visibility and top margin.
 using System;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -19,23 +18,17 @@ public enum InputActions
 public class WebViewObject : MonoBehaviour
 {
     private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
-    [NonSerialized] private Action<string> callback;
     [NonSerialized] private Task<string> loading;
 
     public string Url { get; private set; }
     public bool Visibility { get; private set; }
-    public int MarginLeft { get; private set; }
     public int MarginTop { get; private set; }
-    public int MarginRight { get; private set; }
-    public int MarginBottom { get; private set; }
     /// <summary>The status and title of the loaded page, or the error; null while loading.</summary>
     public string Page { get; private set; }
-    public InputActions LastInput { get; private set; }
-    public Vector2 LastInputPos { get; private set; }
 
+    /// <summary>No page runs here, so nothing calls back.</summary>
     public void Init(Action<string> cb = null)
     {
-        callback = cb;
     }
 
     public void LoadURL(string url)
@@ -70,10 +63,7 @@ public class WebViewObject : MonoBehaviour
 
     public void SetMargins(int left, int top, int right, int bottom)
     {
-        MarginLeft = left;
         MarginTop = top;
-        MarginRight = right;
-        MarginBottom = bottom;
     }
 
     public void SetVisibility(bool v)
@@ -86,18 +76,8 @@ public class WebViewObject : MonoBehaviour
     {
     }
 
+    /// <summary>No page here to take the pointer.</summary>
     public void SendInput(InputActions action, int x, int y)
     {
-        LastInput = action;
-        LastInputPos = new Vector2(x, y);
-    }
-
-    /// <summary>A message from the page (a link tapped in it): goes to the Init callback.</summary>
-    public void CallFromJS(string message)
-    {
-        if (callback != null)
-        {
-            callback(message);
-        }
     }
 }

@@ -4,13 +4,13 @@
 //
 // dotnet run --project stubs/Servers -- --port N [--data FILE] [--master-port M]
 //   --data FILE      keeps stats rows and claimed names in a JSON file (read at start, written on
-//                    every change; "videoUrl" may be set there); without it all is in memory.
+//                    every change); without it all is in memory.
 //   --master-port M  also listens on M (e.g. 23466, the port PlayerCommon.SetupNetwork sets).
 // Any path prefix is accepted before the route names below, so the game's addresses only need
 // their scheme and host changed to http://127.0.0.1:N. Replies containing "Error" are errors to
 // the game (its own test); every failure here answers 400/404 with "Error: ...".
 //
-// Stats service: POST .../commands.php, form fields, cmd = 1..6, JSON replies as LitJson reads.
+// Stats service: POST .../commands.php, form fields, cmd = 1..4, JSON replies as LitJson reads.
 //   1 SaveMatchStats devID name mt elo conf cs -> "OK". cs must be chars 10..19 of the lowercase
 //     md5 hex of (mt*100000 + elo + conf).ToString(). Stores the row (devID, mt), raises its cnt,
 //     and gives the device's other rows the name too.
@@ -19,23 +19,19 @@
 //   3 GetStat devID mt -> one such row; a device without a row: rank 0, elo 1000, conf 80, cnt 0.
 //   4 CheckName devID name -> {"found":true} when another device saved or claimed the name
 //     (trimmed, any case); else {"found":false} and the name becomes this device's claim.
-//   5 GetPos devID mt mp m -> {"pos":P}: the rank among rows with at least m matches; 0 when the
-//     device has no such row or P > mp.
-//   6 GetVideoUrl devID -> {"url":U}: the data file's "videoUrl", else {base}/page/video.
 //   mt is PlayerRatingType: 0 two, 1 three, 2 four players, 4 combined (the "Overall" filter).
 //
-// Master server (instead of Unity's own protocol; POST fields form-urlencoded or a JSON object):
+// Master server (instead of Unity's own protocol; POST fields form-urlencoded):
 //   POST /master/register gameType gameName comment ip port connectedPlayers playerLimit useNat guid
 //     -> {"ok":true,"guid":G}. Adds the room, or replaces the one with the same guid (default
 //     "ip:port", ip defaults to the caller's address); register again to update the counts.
-//   POST /master/unregister guid (or ip and port) -> {"ok":true,"removed":n}
+//   POST /master/unregister guid -> {"ok":true,"removed":n}
 //   GET  /master/list?gameType=T -> {"hosts":[{gameType,gameName,comment,ip,port,
 //     connectedPlayers,playerLimit,useNat,guid},...]}: rooms of exactly that type, oldest first.
 //   Rooms live until unregistered or until this program ends.
 //
 // News (NewsService): GET .../get_news/{feed}/{os}/{all|N} -> news.xml (its first N items) with
-//   {base} = http://127.0.0.1:N; GET .../news/img/{name} -> a 1x1 white PNG;
-//   GET .../page/{name} -> a small HTML page (the news links point here).
+//   {base} = http://127.0.0.1:N; GET .../news/img/{name} -> a 1x1 white PNG.
 // Cross promotion (Crosspromo): POST .../promo/add_device/xml/ device_id game_name ... ->
 //   <success><game>ID</game><has_list>1</has_list></success>, ID numbering game names as first
 //   seen; GET .../promo/show/game/ID/device/D/platform/P/type/T/os/O/version/V[/thanks] -> the
@@ -62,7 +58,6 @@ public class Store
 {
     public List<Row> stats = new List<Row>();
     public Dictionary<string, string> claims = new Dictionary<string, string>();
-    public string videoUrl;
 }
 
 public class Room
@@ -141,11 +136,14 @@ public static class Servers
             lock (Gate)
             {
                 if (path.EndsWith("commands.php"))
-                    text = Command(f, baseUrl);
+                    text = Command(f);
                 else if (path.EndsWith("/master/register"))
                     text = Register(f, req.RemoteEndPoint.Address.ToString());
                 else if (path.EndsWith("/master/unregister"))
-                    text = Unregister(f, req.RemoteEndPoint.Address.ToString());
+                {
+                    string guid = Need(f, "guid");
+                    text = Serialize(new { ok = true, removed = rooms.RemoveAll(r => r.guid == guid) });
+                }
                 else if (path.EndsWith("/master/list"))
                 {
                     string gameType = Need(f, "gameType");
@@ -155,8 +153,6 @@ public static class Servers
                     (type, text) = ("text/xml; charset=utf-8", News(m.Groups[1].Value, baseUrl));
                 else if (path.Contains("/news/img/"))
                     (type, body) = ("image/png", Png);
-                else if ((m = Regex.Match(path, "/page/([^/]+)$")).Success)
-                    (type, text) = ("text/html; charset=utf-8", Html(WebUtility.HtmlEncode(m.Groups[1].Value), "Page served by the servers' stand-in."));
                 else if (path.EndsWith("/promo/add_device/xml") || path.EndsWith("/promo/add_device/xml/"))
                     (type, text) = ("text/xml; charset=utf-8", PromoAdd(f));
                 else if ((m = Regex.Match(path, "/promo/show/game/([^/]*)/device/([^/]*)/platform/[^/]*/type/[^/]*/os/[^/]*/version/[^/]*(/thanks)?/?$")).Success)
@@ -187,7 +183,7 @@ public static class Servers
     }
 
     /// <summary>
-    /// The query string's fields, then the body's: a JSON object or a urlencoded form.
+    /// The query string's fields, then the body's (a urlencoded form).
     /// </summary>
     static Dictionary<string, string> Fields(HttpListenerRequest req)
     {
@@ -196,18 +192,10 @@ public static class Servers
             if (k != null)
                 f[k] = req.QueryString[k];
         string body = new StreamReader(req.InputStream, Encoding.UTF8).ReadToEnd();
-        if (body.TrimStart().StartsWith("{"))
-        {
-            foreach (JsonProperty p in JsonDocument.Parse(body).RootElement.EnumerateObject())
-                f[p.Name] = p.Value.ValueKind == JsonValueKind.String ? p.Value.GetString() : p.Value.GetRawText();
-        }
-        else if (body.Length > 0)
-        {
-            var form = HttpUtility.ParseQueryString(body);
-            foreach (string k in form)
-                if (k != null)
-                    f[k] = form[k];
-        }
+        var form = HttpUtility.ParseQueryString(body);
+        foreach (string k in form)
+            if (k != null)
+                f[k] = form[k];
         return f;
     }
 
@@ -240,7 +228,7 @@ public static class Servers
 
     // ---- stats service ----
 
-    static string Command(Dictionary<string, string> f, string baseUrl)
+    static string Command(Dictionary<string, string> f)
     {
         string dev = Need(f, "devID");
         switch (Need(f, "cmd"))
@@ -293,14 +281,6 @@ public static class Servers
                 }
                 return Serialize(new { found });
             }
-            case "5":
-            {
-                int mp = Int(f, "mp"), matches = Int(f, "m");
-                int pos = Ranked(Int(f, "mt")).FindAll(r => r.cnt >= matches).FindIndex(r => r.devID == dev) + 1;
-                return Serialize(new { pos = pos > mp ? 0 : pos });
-            }
-            case "6":
-                return Serialize(new { url = store.videoUrl ?? baseUrl + "/page/video" });
             default:
                 throw new HttpError(400, "unknown cmd");
         }
@@ -349,23 +329,6 @@ public static class Servers
         else
             rooms.Add(room);
         return Serialize(new { ok = true, room.guid });
-    }
-
-    static string Unregister(Dictionary<string, string> f, string caller)
-    {
-        string guid = f.GetValueOrDefault("guid");
-        int removed;
-        if (!string.IsNullOrEmpty(guid))
-        {
-            removed = rooms.RemoveAll(r => r.guid == guid);
-        }
-        else
-        {
-            string ip = string.IsNullOrEmpty(f.GetValueOrDefault("ip")) ? caller : f["ip"];
-            int port = Int(f, "port");
-            removed = rooms.RemoveAll(r => r.ip == ip && r.port == port);
-        }
-        return Serialize(new { ok = true, removed });
     }
 
     // ---- news and cross promotion ----

@@ -16,7 +16,8 @@ namespace UnityEngine
         /// <summary>What OnGUI drew in the last frame.</summary>
         public static List<string> LastFrame { get; private set; } = new List<string>();
 
-        /// <summary>The host's click: the next button drawn with this label returns true.</summary>
+        /// <summary>The host's click: a button drawn with this label in the next frame returns
+        /// true; a click that no control took is dropped at the frame's end.</summary>
         public static void Click(string label)
         {
             pendingClick = label;
@@ -29,6 +30,7 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
+            pendingClick = null;
             LastFrame = drawing;
         }
 

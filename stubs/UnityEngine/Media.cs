@@ -39,11 +39,6 @@ namespace UnityEngine
             get { return endsAt >= 0f && (loop || Time.time < endsAt); }
         }
 
-        public float time
-        {
-            get { return isPlaying && clip != null ? clip.length - (endsAt - Time.time) : 0f; }
-        }
-
         public void Play()
         {
             endsAt = clip != null ? Time.time + clip.length : -1f;
@@ -55,11 +50,6 @@ namespace UnityEngine
         }
 
         public void Stop()
-        {
-            endsAt = -1f;
-        }
-
-        public void Pause()
         {
             endsAt = -1f;
         }
@@ -353,11 +343,6 @@ namespace UnityEngine
                 }
             }
             return keys[keys.Length - 1].value;
-        }
-
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
         }
     }
 }

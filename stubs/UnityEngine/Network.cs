@@ -78,13 +78,6 @@ namespace UnityEngine
         HostListReceived
     }
 
-    public enum NetworkStateSynchronization
-    {
-        Off,
-        ReliableDeltaCompressed,
-        Unreliable
-    }
-
     public struct NetworkPlayer
     {
         internal int index;
@@ -99,10 +92,6 @@ namespace UnityEngine
         }
 
         public string ipAddress { get { return address ?? "127.0.0.1"; } }
-        public int port { get { return portValue; } }
-        public string guid { get { return index.ToString(); } }
-        public string externalIP { get { return ipAddress; } }
-        public int externalPort { get { return portValue; } }
 
         public static bool operator ==(NetworkPlayer a, NetworkPlayer b) { return a.index == b.index; }
         public static bool operator !=(NetworkPlayer a, NetworkPlayer b) { return a.index != b.index; }
@@ -114,8 +103,6 @@ namespace UnityEngine
     public struct NetworkViewID
     {
         internal int id;
-
-        public static NetworkViewID unassigned { get { return new NetworkViewID(); } }
 
         public override string ToString() { return "AllocatedID: " + id; }
     }
@@ -129,13 +116,8 @@ namespace UnityEngine
 
     public class NetworkView : Behaviour
     {
-        private int setId;
         [NonSerialized]
         private int pathId;
-
-        public Component observed;
-        public NetworkStateSynchronization stateSynchronization;
-        public int group;
 
         public void RPC(string name, RPCMode mode, params object[] args)
         {
@@ -147,18 +129,9 @@ namespace UnityEngine
             Network.Send(this, name, -1, target.index, args);
         }
 
-        /// <summary>An id set here is kept (and copied to clones); otherwise it comes from the
-        /// hierarchy path the first time it is asked for.</summary>
-        public NetworkViewID viewID
-        {
-            get { return new NetworkViewID { id = Id() }; }
-            set { setId = value.id; }
-        }
-
+        /// <summary>The view's id: from its hierarchy path, the first time it is asked for.</summary>
         internal int Id()
         {
-            if (setId != 0)
-                return setId;
             if (pathId != 0)
                 return pathId;
             string path = gameObject.name;
@@ -196,7 +169,6 @@ namespace UnityEngine
 
         public static bool isServer { get { return peer == NetworkPeerType.Server; } }
         public static bool isClient { get { return peer == NetworkPeerType.Client; } }
-        public static NetworkPeerType peerType { get { return peer; } }
         internal static int Port { get { return listenPort; } }
         internal static int MaxConnections { get { return maxConnections; } }
 
@@ -678,7 +650,6 @@ namespace UnityEngine
         public int playerLimit;
         public string[] ip;
         public int port;
-        public bool passwordProtected;
         public string comment;
         public string guid;
     }

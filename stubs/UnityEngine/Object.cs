@@ -239,10 +239,8 @@ namespace UnityEngine
         public Animation animation { get { return GetComponent<Animation>(); } }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
-        public Light light { get { return GetComponent<Light>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
         public NetworkView networkView { get { return GetComponent<NetworkView>(); } }
-        public GUIText guiText { get { return GetComponent<GUIText>(); } }
         public ParticleEmitter particleEmitter { get { return GetComponent<ParticleEmitter>(); } }
 
         public Component AddComponent(Type type)
@@ -334,21 +332,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component
         {
             return Array.ConvertAll(GetComponentsInChildren(typeof(T), includeInactive), c => (T)c);
-        }
-
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, object value)
-        {
-            SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        }
-
-        public void SendMessage(string methodName, SendMessageOptions options)
-        {
-            SendMessage(methodName, null, options);
         }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -452,10 +435,8 @@ namespace UnityEngine
         public Animation animation { get { return owner.animation; } }
         public AudioSource audio { get { return owner.audio; } }
         public Camera camera { get { return owner.camera; } }
-        public Light light { get { return owner.light; } }
         public Collider collider { get { return owner.collider; } }
         public NetworkView networkView { get { return owner.networkView; } }
-        public GUIText guiText { get { return owner.guiText; } }
 
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T GetComponent<T>() where T : Component { return owner.GetComponent<T>(); }
@@ -467,10 +448,6 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return owner.GetComponentsInChildren(type, includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component { return owner.GetComponentsInChildren<T>(includeInactive); }
 
-        public void SendMessage(string methodName) { owner.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, SendMessageOptions options) { owner.SendMessage(methodName, options); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
         public void BroadcastMessage(string methodName) { owner.BroadcastMessage(methodName); }
         public void BroadcastMessage(string methodName, object parameter) { owner.BroadcastMessage(methodName, parameter); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { owner.BroadcastMessage(methodName, options); }
@@ -518,37 +495,12 @@ namespace UnityEngine
         {
             MethodInfo m = Messages.Find(GetType(), methodName);
             object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
-            Coroutine c = StartCoroutine((IEnumerator)m.Invoke(this, args));
-            c.methodName = methodName;
-            return c;
-        }
-
-        public void StopCoroutine(string methodName)
-        {
-            foreach (Coroutine c in coroutines)
-                if (c.methodName == methodName)
-                    c.done = true;
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null)
-                routine.done = true;
+            return StartCoroutine((IEnumerator)m.Invoke(this, args));
         }
 
         public void Invoke(string methodName, float time)
         {
             invocations.Add(new Engine.Invocation { method = methodName, due = Time.time + time });
-        }
-
-        public void CancelInvoke()
-        {
-            invocations.Clear();
-        }
-
-        public void CancelInvoke(string methodName)
-        {
-            invocations.RemoveAll(i => i.method == methodName);
         }
 
         public static void print(object message)
@@ -562,7 +514,6 @@ namespace UnityEngine
     {
         internal readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal string methodName;
         internal bool done;
         internal int lastFrame = -1;
         private object waitFor;
@@ -651,14 +602,6 @@ namespace UnityEngine
         {
             this.seconds = seconds;
         }
-    }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction
-    {
-    }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction
-    {
     }
 
     /// <summary>Calls methods by name as Unity's messages do, private ones included.</summary>

@@ -15,47 +15,11 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
-        public TextureWrapMode wrapMode;
-    }
-
-    public enum TextureWrapMode
-    {
-        Repeat,
-        Clamp
-    }
-
-    public enum TextureFormat
-    {
-        ARGB32 = 5,
-        RGB24 = 3,
-        RGBA32 = 4
     }
 
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height)
-        {
-        }
-
-        /// <summary>Keeps the image's size when the bytes are a PNG; the pixels are not decoded.</summary>
-        public bool LoadImage(byte[] data)
-        {
-            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G')
-                return false;
-            width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-            height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-            return true;
-        }
-
-        public void Apply()
         {
         }
     }
@@ -63,7 +27,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 
         public Shader shader;
@@ -82,8 +45,6 @@ namespace UnityEngine
             renderQueue = source.renderQueue;
             foreach (KeyValuePair<string, Color> kv in source.colors)
                 colors[kv.Key] = kv.Value;
-            foreach (KeyValuePair<string, float> kv in source.floats)
-                floats[kv.Key] = kv.Value;
             foreach (KeyValuePair<string, Texture> kv in source.textures)
                 textures[kv.Key] = kv.Value;
         }
@@ -102,8 +63,6 @@ namespace UnityEngine
 
         public void SetColor(string property, Color value) { colors[property] = value; }
         public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : Color.white; }
-        public void SetFloat(string property, float value) { floats[property] = value; }
-        public float GetFloat(string property) { float f; return floats.TryGetValue(property, out f) ? f : 0f; }
         public void SetTexture(string property, Texture value) { textures[property] = value; }
         public Texture GetTexture(string property) { Texture t; return textures.TryGetValue(property, out t) ? t : null; }
     }
@@ -121,16 +80,6 @@ namespace UnityEngine
         public int vertexCount
         {
             get { return vertices.Length; }
-        }
-
-        public void Clear()
-        {
-            vertices = new Vector3[0];
-            normals = new Vector3[0];
-            uv = new Vector2[0];
-            colors = new Color[0];
-            triangles = new int[0];
-            tangents = new Vector4[0];
         }
 
         public void RecalculateBounds()
@@ -188,7 +137,6 @@ namespace UnityEngine
                 Instance();
                 return shared;
             }
-            set { shared = value; }
         }
 
         private void Instance()
@@ -199,16 +147,6 @@ namespace UnityEngine
             for (int i = 0; i < shared.Length; i++)
                 if (shared[i] != null)
                     shared[i] = new Material(shared[i]);
-        }
-
-        public Bounds bounds
-        {
-            get { return new Bounds(transform.position, transform.lossyScale); }
-        }
-
-        public bool isVisible
-        {
-            get { return enabled && gameObject.activeInHierarchy; }
         }
     }
 
@@ -244,7 +182,6 @@ namespace UnityEngine
 
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
     }
 
@@ -270,14 +207,6 @@ namespace UnityEngine
         public float intensity = 1f;
         public Color color = Color.white;
         public float range = 10f;
-        public LightType type = LightType.Directional;
-    }
-
-    public enum LightType
-    {
-        Spot,
-        Directional,
-        Point
     }
 
     public class TextMesh : Component
@@ -290,7 +219,6 @@ namespace UnityEngine
     public class GUIText : Behaviour
     {
         public string text = "";
-        public Material material;
     }
 
     public class Camera : Behaviour
@@ -298,7 +226,6 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public float orthographicSize = 5f;
         public bool orthographic;
-        public float depth;
         public Color backgroundColor = Color.black;
 
         public static Camera main

@@ -308,8 +308,6 @@ namespace UnityEngine
     public class TextAsset : Object
     {
         public string text { get; internal set; }
-
-        public byte[] bytes { get; internal set; }
     }
 
     /// <summary>Text assets come from the Resources folder beside the assemblies; other assets from
@@ -375,8 +373,7 @@ namespace UnityEngine
             {
                 if (Path.GetFileNameWithoutExtension(f) != Path.GetFileName(path))
                     continue;
-                byte[] bytes = File.ReadAllBytes(f);
-                return new TextAsset { name = Path.GetFileName(path), bytes = bytes, text = Encoding.UTF8.GetString(bytes) };
+                return new TextAsset { name = Path.GetFileName(path), text = Encoding.UTF8.GetString(File.ReadAllBytes(f)) };
             }
             return null;
         }

@@ -1,11 +1,10 @@
 // Stand-in for Unity's Transform: the object hierarchy and local/world placement.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform parentValue;
         internal readonly List<Transform> children = new List<Transform>();
@@ -81,11 +80,6 @@ namespace UnityEngine
             return Find(name);
         }
 
-        public IEnumerator GetEnumerator()
-        {
-            return children.ToArray().GetEnumerator();
-        }
-
         /// <summary>This transform and every one below it, depth first.</summary>
         internal IEnumerable<Transform> AllInTree()
         {
@@ -117,12 +111,6 @@ namespace UnityEngine
             set { localRotation = parentValue == null ? value : Quaternion.Inverse(parentValue.rotation) * value; }
         }
 
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
@@ -131,11 +119,6 @@ namespace UnityEngine
         public Vector3 right
         {
             get { return rotation * Vector3.right; }
-        }
-
-        public Vector3 up
-        {
-            get { return rotation * Vector3.up; }
         }
 
         public Vector3 TransformPoint(Vector3 p)
@@ -152,12 +135,7 @@ namespace UnityEngine
 
         public void Translate(Vector3 translation)
         {
-            Translate(translation, Space.Self);
-        }
-
-        public void Translate(Vector3 translation, Space relativeTo)
-        {
-            position += relativeTo == Space.Self ? rotation * translation : translation;
+            position += rotation * translation;
         }
 
         public void Translate(float x, float y, float z)
@@ -191,11 +169,5 @@ namespace UnityEngine
             if (dir.sqrMagnitude > 0f)
                 rotation = Quaternion.LookRotation(dir);
         }
-    }
-
-    public enum Space
-    {
-        World,
-        Self
     }
 }

@@ -22,11 +22,6 @@ namespace UnityEngine
             AddField(fieldName, i.ToString());
         }
 
-        public byte[] data
-        {
-            get { return Encoding.UTF8.GetBytes(new FormUrlEncodedContent(fields).ReadAsStringAsync().Result); }
-        }
-
         internal HttpContent Content()
         {
             return new FormUrlEncodedContent(fields);
@@ -72,11 +67,6 @@ namespace UnityEngine
             get { return task.IsCompleted; }
         }
 
-        public float progress
-        {
-            get { return isDone ? 1f : 0f; }
-        }
-
         public string error
         {
             get { return isDone ? errorText : null; }
@@ -94,12 +84,7 @@ namespace UnityEngine
 
         public Texture2D texture
         {
-            get
-            {
-                Texture2D t = new Texture2D(2, 2);
-                t.LoadImage(bytes);
-                return t;
-            }
+            get { return new Texture2D(2, 2); }
         }
 
         public AudioClip GetAudioClip(bool threeD, bool stream)
