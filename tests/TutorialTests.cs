@@ -93,6 +93,9 @@ public class TutorialTests
         Game.Do("tap btn_Introduction");
         ReadPanels(2);
         Assert.False(Game.Find("btn_EndTurn").GetComponent<UIButton>().controlIsEnabled);
+        // The end-turn confirm only comes in with End Turn: tapped alone it ends nothing.
+        Game.Do("tap endTurn/btn_Ok", "wait 1");
+        Assert.False(Titles.GetTutorialState(TutorialIDs.Introduction));
 
         // A tile counts once, and only the player's own.
         Game.Do("tile 32", "tile 32", "tile 66");
