@@ -51,7 +51,7 @@ public static partial class Program
                 continue;
             Console.WriteLine("> " + line);
             if (!Run(line))
-                break;
+                return 0;
         }
         Engine.Quit();
         return 0;
@@ -208,11 +208,11 @@ public static partial class Program
             name = name.Substring(0, at);
         }
         List<GameObject> all = Engine.Objects();
-        eater = all.LastOrDefault(o => o.name == "btn_InputEater" && Visible(o));
+        GameObject eater = all.LastOrDefault(o => o.name == "btn_InputEater" && Visible(o));
         for (int i = all.Count - 1; i >= 0; i--)
         {
             GameObject go = all[i];
-            if ((go.name != name && !Path(go).EndsWith("/" + name)) || !Reachable(go))
+            if ((go.name != name && !Path(go).EndsWith("/" + name)) || !Reachable(go, eater))
                 continue;
             if (beside != null && !Shows(go.transform.parent != null ? go.transform.parent : go.transform, beside))
                 continue;
@@ -222,8 +222,6 @@ public static partial class Program
         }
         return null;
     }
-
-    private static GameObject eater;
 
     /// <summary>What the player sees: active, not parked far off the screen and not behind its
     /// panel's background (btn_Bgr), where the news lines and article hide.</summary>
@@ -243,18 +241,21 @@ public static partial class Program
 
     /// <summary>What a tap reaches: a visible control that neither the newest open popup's input
     /// eater nor a shown web view (below its header margin) covers.</summary>
-    private static bool Reachable(GameObject go)
+    private static bool Reachable(GameObject go, GameObject eater)
     {
         if (!Visible(go))
             return false;
-        Transform t = go.transform;
-        while (eater != null && t != null && t != eater.transform.parent)
-            t = t.parent;
-        if (eater != null && t == null)
-            return false;
+        if (eater != null)
+        {
+            Transform t = go.transform;
+            while (t != null && t != eater.transform.parent)
+                t = t.parent;
+            if (t == null)
+                return false;
+        }
         Camera gui = UIManager.instance != null ? UIManager.instance.GetComponent<Camera>() : null;
-        foreach (Object o in Object.FindObjectsOfType(typeof(WebViewObject)))
-            if (((WebViewObject)o).Visibility && gui != null && gui.WorldToScreenPoint(go.transform.position).y < Screen.height - ((WebViewObject)o).MarginTop)
+        foreach (WebViewObject web in Object.FindObjectsOfType(typeof(WebViewObject)).Cast<WebViewObject>())
+            if (web.Visibility && gui != null && gui.WorldToScreenPoint(go.transform.position).y < Screen.height - web.MarginTop)
                 return false;
         return true;
     }

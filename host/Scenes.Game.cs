@@ -289,10 +289,11 @@ public static partial class Scenes
             Cancel cancel = Build.Go("cancel", t, typeof(Cancel)).GetComponent<Cancel>();
             GameObject buyTaxi = BuyTaxi(t);
             GameObject endTurn = Build.Go("endTurn", t, typeof(EndTurn));
-            Anim(endTurn.GetComponent<EndTurn>().OkCancel, null, WrapMode.Once, "Anim_EndTurnOkCancelSlide", 0.3f);
+            EndTurn confirm = endTurn.GetComponent<EndTurn>();
+            Anim(confirm.OkCancel, null, WrapMode.Once, "Anim_EndTurnOkCancelSlide", 0.3f);
             // The confirm waits, out of play, until End Turn slides it in and enables it.
-            endTurn.GetComponent<EndTurn>().btn_Ok.SetControlState(UIButton.CONTROL_STATE.DISABLED);
-            endTurn.GetComponent<EndTurn>().btn_Cancel.SetControlState(UIButton.CONTROL_STATE.DISABLED);
+            confirm.btn_Ok.SetControlState(UIButton.CONTROL_STATE.DISABLED);
+            confirm.btn_Cancel.SetControlState(UIButton.CONTROL_STATE.DISABLED);
             GameObject pause = Build.Go("pause", t, typeof(Pause));
             if (touch)
             {

@@ -74,8 +74,12 @@ public static partial class Scenes
         Build.Asset("Cp_Error", () => Build.Prefab("Cp_Error", typeof(Cp_Error)));
         Build.Asset("Cp_Confirm", () => Build.Prefab("Cp_Confirm", typeof(Cp_Confirm)));
         Build.Asset("Cp_BuyThis", () => Build.Prefab("Cp_BuyThis", typeof(Cp_Confirm)));
-        // The close button sits at the right end of the header bar.
-        Build.Asset("CrossPromo", () => Build.Prefab("CrossPromo", go => go.GetComponent<CrossPromo>().btn_Close.transform.parent = go.GetComponent<CrossPromo>().btn_Line.transform, typeof(CrossPromo)));
+        Build.Asset("CrossPromo", () => Build.Prefab("CrossPromo", go =>
+        {
+            // The close button sits at the right end of the header bar.
+            CrossPromo promo = go.GetComponent<CrossPromo>();
+            promo.btn_Close.transform.parent = promo.btn_Line.transform;
+        }, typeof(CrossPromo)));
     }
 
     /// <summary>Blank sound placeholders.</summary>

@@ -23,21 +23,12 @@ public class ActionsTests
 
     private void StartBattle(eHudMode hud)
     {
-        Game.Start("MainMenu");
-        GfxSettings.HudMode = hud;
-        Game.Do("tap btn_CreateBattle",
-            "tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Comp", "tap rBtn_Expert", "tap btn_C",
-            "tap rBtn_Map1", "tap rBtn_Unlimited", "tap btn_JoinQueue", "wait 8");
+        Game.StartBattle(hud, time: "rBtn_Unlimited");
         WaitForTurn(Me);
         List<Tile> mine = Tiles(Me);
         armory = mine.Single(t => t.hasBarrack).TileIndex;
         field = mine.Single(t => !t.hasBarrack && t.layers == 3).TileIndex;
         low = mine.Single(t => t.layers == 2).TileIndex;
-    }
-
-    private static List<Tile> Tiles(int seat)
-    {
-        return Object.FindObjectsOfType<Tile>().Where(t => S(t.TileIndex).NumPlayerIndex == seat).ToList();
     }
 
     /// <summary>Gives the seat credits the way the tutorials set a seat up (WorldState.SetPlayerState).</summary>
@@ -59,12 +50,6 @@ public class ActionsTests
         Assert.False(Map.actionManager.IsRunning);
     }
 
-    private static void EndTurn()
-    {
-        Game.Do("tap endTurn/btn_EndTurn", "tap endTurn/btn_Ok", "wait 3");
-        WaitForTurn(Me);
-    }
-
     private static Tile T(int index)
     {
         return Map.actualMap.GetTile(index);
@@ -73,11 +58,6 @@ public class ActionsTests
     private static TileState S(int index)
     {
         return WorldState.GetTileState(index);
-    }
-
-    private static bool Enabled(string control)
-    {
-        return Game.Find(control).GetComponent<UIButton>().controlIsEnabled;
     }
 
     private static int Count(string name)
@@ -104,88 +84,74 @@ public class ActionsTests
     [Fact]
     public void BuildingACannonAHarvesterAndAnArmoryPaysThePriceAndEachWorksFromTheNextOwnTurn()
     {
-        try
-        {
-            StartBattle(eHudMode.pc);
-            Assert.Equal(30, Credits);
-            Game.Do("release cmd_BuildCannon(Clone)", Tap(field), Tap(field), "wait 1",
-                "release cmd_BuildHarvester(Clone)", Tap(low), Tap(low), "wait 1");
-            Assert.Equal(0, Credits);
-            Assert.Equal("0", Game.Find("PlayerPanelFreemen(Clone)").GetComponent<PlayerPanelPc>().lbl_money.Text);
-            Assert.True(T(field).hasCannon && !T(field).activeCannon && S(field).NumTotalCannons == 1 && S(field).NumActiveCannons == 0);
-            Assert.True(T(low).hasHarvester && !T(low).activeHarvester && S(low).NumTotalHarvesters == 1 && S(low).NumActiveHarvesters == 0);
+        StartBattle(eHudMode.pc);
+        Assert.Equal(30, Credits);
+        Game.Do("release cmd_BuildCannon(Clone)", Tap(field), Tap(field), "wait 1",
+            "release cmd_BuildHarvester(Clone)", Tap(low), Tap(low), "wait 1");
+        Assert.Equal(0, Credits);
+        Assert.Equal("0", Game.Find("PlayerPanelFreemen(Clone)").GetComponent<PlayerPanelPc>().lbl_money.Text);
+        Assert.True(T(field).hasCannon && !T(field).activeCannon && S(field).NumTotalCannons == 1 && S(field).NumActiveCannons == 0);
+        Assert.True(T(low).hasHarvester && !T(low).activeHarvester && S(low).NumTotalHarvesters == 1 && S(low).NumActiveHarvesters == 0);
 
-            // Refused: with no credits the armory's button is off, and releasing it selects nothing.
-            Assert.False(Enabled("cmd_BuildBarrack(Clone)"));
-            Play("release cmd_BuildBarrack(Clone)", Tap(field), Tap(field));
-            Assert.Equal(0, S(field).NumTotalBarracks);
+        // Refused: with no credits the armory's button is off, and releasing it selects nothing.
+        Assert.False(Enabled("cmd_BuildBarrack(Clone)"));
+        Play("release cmd_BuildBarrack(Clone)", Tap(field), Tap(field));
+        Assert.Equal(0, S(field).NumTotalBarracks);
 
-            EndTurn();
-            Assert.True(T(field).activeCannon && S(field).NumActiveCannons == 1);
-            Assert.True(T(low).activeHarvester && S(low).NumActiveHarvesters == 1);
-            int credits = Credits;
-            Assert.True(Enabled("cmd_BuildBarrack(Clone)"));
-            Play("release cmd_BuildBarrack(Clone)", Tap(field), Tap(field));
-            Assert.Equal(credits - 10, Credits);
-            Assert.True(T(field).hasBarrack && !T(field).activeBarrack && S(field).NumTotalBarracks == 1 && S(field).NumActiveBarracks == 0);
-            Assert.True(T(field).activeCannon);
-        }
-        finally
-        {
-            GfxSettings.HudMode = eHudMode.pc;
-        }
+        EndTurn();
+        Assert.True(T(field).activeCannon && S(field).NumActiveCannons == 1);
+        Assert.True(T(low).activeHarvester && S(low).NumActiveHarvesters == 1);
+        int credits = Credits;
+        Assert.True(Enabled("cmd_BuildBarrack(Clone)"));
+        Play("release cmd_BuildBarrack(Clone)", Tap(field), Tap(field));
+        Assert.Equal(credits - 10, Credits);
+        Assert.True(T(field).hasBarrack && !T(field).activeBarrack && S(field).NumTotalBarracks == 1 && S(field).NumActiveBarracks == 0);
+        Assert.True(T(field).activeCannon);
     }
 
     [Fact]
     public void ThePickerBuysWalkersUpTo8ATurnAnd16ATileShellsUpTo9AndTheMenuUpTo3Carriers()
     {
-        try
-        {
-            StartBattle(eHudMode.touch);
-            Grant(300);
-            Play(Tap(field), "tap BuildCannon(Clone)", Tap(field));
-            // The picker offers what the credits and the caps allow: 8 this turn; a drag scrolls it.
-            Game.Do(Tap(armory), "tap BuildSoldiers(Clone)", "drag -100 0 PickerItem(Clone)");
-            Assert.Equal(8, Count("PickerItem(Clone)"));
-            Assert.Equal(3f, Picker.SelectedNumber);
-            Play("drag -500 0 PickerItem(Clone)", Tap(armory));
-            Assert.Equal(275 - 16, Credits);
-            Assert.True(S(armory).NumTotalSoldiers == 13 && S(armory).NumActiveSoldiers == 5 && S(armory).NumBuiltSoldiersInTurn == 8);
-            Assert.Equal("5 / 13", Info(armory).lbl_WalkerInfo.Text);
-            Game.Do(Tap(armory));
-            Assert.False(Enabled("BuildSoldiers(Clone)"));
-            Game.Do("tap Cancel(Clone)");
+        StartBattle(eHudMode.touch);
+        Grant(300);
+        Play(Tap(field), "tap BuildCannon(Clone)", Tap(field));
+        // The picker offers what the credits and the caps allow: 8 this turn; a drag scrolls it.
+        Game.Do(Tap(armory), "tap BuildSoldiers(Clone)", "drag -100 0 PickerItem(Clone)");
+        Assert.Equal(8, Count("PickerItem(Clone)"));
+        Assert.Equal(3f, Picker.SelectedNumber);
+        Play("drag -500 0 PickerItem(Clone)", Tap(armory));
+        Assert.Equal(275 - 16, Credits);
+        Assert.True(S(armory).NumTotalSoldiers == 13 && S(armory).NumActiveSoldiers == 5 && S(armory).NumBuiltSoldiersInTurn == 8);
+        Assert.Equal("5 / 13", Info(armory).lbl_WalkerInfo.Text);
+        Game.Do(Tap(armory));
+        Assert.False(Enabled("BuildSoldiers(Clone)"));
+        Game.Do("tap Cancel(Clone)");
 
-            for (int i = 0; i < 3; i++)
-            {
-                Assert.True(Enabled("btn_BuyTaxi"));
-                Play("tap buyTaxi/btn_BuyTaxi", "tap buyTaxi/btn_Ok");
-            }
-            Assert.Equal(3, WorldState.GetPlayerState(Me).NumTotalTaxies);
-            Assert.Equal(259 - 150, Credits);
-            Assert.False(Enabled("btn_BuyTaxi"));
-
-            EndTurn();
-            Grant(500);
-            Game.Do(Tap(armory), "tap BuildSoldiers(Clone)");
-            Assert.Equal(3, Count("PickerItem(Clone)"));
-            Play("drag -500 0 PickerItem(Clone)", Tap(armory));
-            Assert.Equal(16, S(armory).NumTotalSoldiers);
-            Game.Do(Tap(armory));
-            Assert.False(Enabled("BuildSoldiers(Clone)"));
-            Game.Do("tap Cancel(Clone)", Tap(field), "tap BuildShells(Clone)");
-            Assert.Equal(9, Count("PickerItem(Clone)"));
-            Play("drag -500 0 PickerItem(Clone)", Tap(field));
-            Assert.Equal(494 - 180, Credits);
-            Assert.True(S(field).NumTotalShells == 9 && S(field).NumActiveShells == 0);
-            Assert.Equal("9", Info(field).lbl_ShellInfo.Text);
-            Game.Do(Tap(field));
-            Assert.False(Enabled("BuildShells(Clone)"));
-        }
-        finally
+        for (int i = 0; i < 3; i++)
         {
-            GfxSettings.HudMode = eHudMode.pc;
+            Assert.True(Enabled("btn_BuyTaxi"));
+            Play("tap buyTaxi/btn_BuyTaxi", "tap buyTaxi/btn_Ok");
         }
+        Assert.Equal(3, WorldState.GetPlayerState(Me).NumTotalTaxies);
+        Assert.Equal(259 - 150, Credits);
+        Assert.False(Enabled("btn_BuyTaxi"));
+
+        EndTurn();
+        Grant(500);
+        Game.Do(Tap(armory), "tap BuildSoldiers(Clone)");
+        Assert.Equal(3, Count("PickerItem(Clone)"));
+        Play("drag -500 0 PickerItem(Clone)", Tap(armory));
+        Assert.Equal(16, S(armory).NumTotalSoldiers);
+        Game.Do(Tap(armory));
+        Assert.False(Enabled("BuildSoldiers(Clone)"));
+        Game.Do("tap Cancel(Clone)", Tap(field), "tap BuildShells(Clone)");
+        Assert.Equal(9, Count("PickerItem(Clone)"));
+        Play("drag -500 0 PickerItem(Clone)", Tap(field));
+        Assert.Equal(494 - 180, Credits);
+        Assert.True(S(field).NumTotalShells == 9 && S(field).NumActiveShells == 0);
+        Assert.Equal("9", Info(field).lbl_ShellInfo.Text);
+        Game.Do(Tap(field));
+        Assert.False(Enabled("BuildShells(Clone)"));
     }
 
     [Fact]
@@ -212,44 +178,37 @@ public class ActionsTests
     [Fact]
     public void CarriersFlyWalkersOutOfWalkingReachWhereTheLargerSideWinsAndACaptureLeavesTheBuildingsInactive()
     {
-        try
-        {
-            StartBattle(eHudMode.touch);
-            Grant(200);
-            Play(Tap(armory), "tap BuildSoldiers(Clone)", "drag -500 0 PickerItem(Clone)", Tap(armory));
-            Play("tap buyTaxi/btn_BuyTaxi", "tap buyTaxi/btn_Ok", "wait 1", "tap buyTaxi/btn_BuyTaxi", "tap buyTaxi/btn_Ok");
-            EndTurn();
-            Assert.Equal(2, WorldState.GetPlayerState(Me).NumActiveTaxies);
-            List<Tile> theirs = Object.FindObjectsOfType<Tile>().Where(t => S(t.TileIndex).NumPlayerIndex == 3 - Me).ToList();
+        StartBattle(eHudMode.touch);
+        Grant(200);
+        Play(Tap(armory), "tap BuildSoldiers(Clone)", "drag -500 0 PickerItem(Clone)", Tap(armory));
+        Play("tap buyTaxi/btn_BuyTaxi", "tap buyTaxi/btn_Ok", "wait 1", "tap buyTaxi/btn_BuyTaxi", "tap buyTaxi/btn_Ok");
+        EndTurn();
+        Assert.Equal(2, WorldState.GetPlayerState(Me).NumActiveTaxies);
+        List<Tile> theirs = Tiles(3 - Me);
 
-            // One walker against the strongest tile: its defenders lose one.
-            Tile strong = theirs.OrderByDescending(t => t.walkers).First();
-            int defenders = strong.walkers;
-            Assert.True(defenders > 1);
-            Game.Do(Tap(armory), "tap MoveSoldiers(Clone)", Tap(strong.TileIndex));
-            Assert.Equal(13f, Picker.SelectedNumber);
-            Play("drag 1000 0 PickerItem(Clone)", Tap(strong.TileIndex));
-            Assert.Equal(3 - Me, S(strong.TileIndex).NumPlayerIndex);
-            Assert.Equal(defenders - 1, S(strong.TileIndex).NumTotalSoldiers);
-            Assert.Equal(defenders - 1, strong.walkers);
+        // One walker against the strongest tile: its defenders lose one.
+        Tile strong = theirs.OrderByDescending(t => t.walkers).First();
+        int defenders = strong.walkers;
+        Assert.True(defenders > 1);
+        Game.Do(Tap(armory), "tap MoveSoldiers(Clone)", Tap(strong.TileIndex));
+        Assert.Equal(13f, Picker.SelectedNumber);
+        Play("drag 1000 0 PickerItem(Clone)", Tap(strong.TileIndex));
+        Assert.Equal(3 - Me, S(strong.TileIndex).NumPlayerIndex);
+        Assert.Equal(defenders - 1, S(strong.TileIndex).NumTotalSoldiers);
+        Assert.Equal(defenders - 1, strong.walkers);
 
-            // The other twelve take a tile with a building: it changes hands, its building inactive.
-            Tile weak = theirs.Where(t => t != strong && (t.hasBarrack || t.hasHarvester)).OrderBy(t => t.walkers).First();
-            defenders = weak.walkers;
-            Play(Tap(armory), "tap MoveSoldiers(Clone)", Tap(weak.TileIndex), Tap(weak.TileIndex));
-            TileState taken = S(weak.TileIndex);
-            Assert.Equal(Me, taken.NumPlayerIndex);
-            Assert.Equal(12 - defenders, taken.NumTotalSoldiers);
-            Assert.True(taken.NumTotalBarracks + taken.NumTotalHarvesters > 0 && taken.NumActiveBarracks + taken.NumActiveHarvesters == 0);
-            Assert.Equal(Map.actualMap.factionAssignments[Me], weak.FactionIndex);
-            Assert.True(!weak.activeBarrack && !weak.activeHarvester);
-            PlayerState me = WorldState.GetPlayerState(Me);
-            Assert.True(me.NumActiveTaxies == 0 && me.NumTotalTaxies == 2);
-        }
-        finally
-        {
-            GfxSettings.HudMode = eHudMode.pc;
-        }
+        // The other twelve take a tile with a building: it changes hands, its building inactive.
+        Tile weak = theirs.Where(t => t != strong && (t.hasBarrack || t.hasHarvester)).OrderBy(t => t.walkers).First();
+        defenders = weak.walkers;
+        Play(Tap(armory), "tap MoveSoldiers(Clone)", Tap(weak.TileIndex), Tap(weak.TileIndex));
+        TileState taken = S(weak.TileIndex);
+        Assert.Equal(Me, taken.NumPlayerIndex);
+        Assert.Equal(12 - defenders, taken.NumTotalSoldiers);
+        Assert.True(taken.NumTotalBarracks + taken.NumTotalHarvesters > 0 && taken.NumActiveBarracks + taken.NumActiveHarvesters == 0);
+        Assert.Equal(Map.actualMap.factionAssignments[Me], weak.FactionIndex);
+        Assert.True(!weak.activeBarrack && !weak.activeHarvester);
+        PlayerState me = WorldState.GetPlayerState(Me);
+        Assert.True(me.NumActiveTaxies == 0 && me.NumTotalTaxies == 2);
     }
 
     [Fact]
@@ -289,42 +248,35 @@ public class ActionsTests
     [Fact]
     public void SelfDestructCollapsesTheHarvesterTileAndItsNeighboursDropALayerAndTheTileHeightViewShowsHeights()
     {
-        try
-        {
-            StartBattle(eHudMode.touch);
-            Play(Tap(low), "tap BuildHarvester(Clone)", Tap(low), "wait 1", Tap(field), "tap BuildCannon(Clone)", Tap(field));
-            Assert.Equal(0, Credits);
-            // Refused: the radial's cannon is off and priced in red; tapping it does nothing.
-            Game.Do(Tap(armory));
-            Assert.False(Enabled("BuildCannon(Clone)"));
-            Assert.Equal(Color.red + "25", Game.Find("BuildCannon(Clone)").transform.parent.GetComponent<ActionBtn>().lbl_Price.Text);
-            Play("tap BuildCannon(Clone)");
-            Assert.Equal(0, S(armory).NumTotalCannons);
-            Game.Do("tap Cancel(Clone)");
-            Assert.True(Game.Find("actionModule").transform.position.x < -5000f);
+        StartBattle(eHudMode.touch);
+        Play(Tap(low), "tap BuildHarvester(Clone)", Tap(low), "wait 1", Tap(field), "tap BuildCannon(Clone)", Tap(field));
+        Assert.Equal(0, Credits);
+        // Refused: the radial's cannon is off and priced in red; tapping it does nothing.
+        Game.Do(Tap(armory));
+        Assert.False(Enabled("BuildCannon(Clone)"));
+        Assert.Equal(Color.red + "25", Game.Find("BuildCannon(Clone)").transform.parent.GetComponent<ActionBtn>().lbl_Price.Text);
+        Play("tap BuildCannon(Clone)");
+        Assert.Equal(0, S(armory).NumTotalCannons);
+        Game.Do("tap Cancel(Clone)");
+        Assert.True(Game.Find("actionModule").transform.position.x < -5000f);
 
-            // The tile-height view shows every tile's layers while its button is held.
-            UIButton height = Game.Find("btn_TileHeight").GetComponent<UIButton>();
-            height.Send(POINTER_INFO.INPUT_EVENT.PRESS);
-            Assert.True(Info(field).pS_TileHeight.gameObject.activeSelf && Info(field).pS_TileHeight.CurAnimIndex == T(field).layers);
-            height.Send(POINTER_INFO.INPUT_EVENT.TAP);
-            Assert.False(Info(field).pS_TileHeight.gameObject.activeSelf);
+        // The tile-height view shows every tile's layers while its button is held.
+        UIButton height = Game.Find("btn_TileHeight").GetComponent<UIButton>();
+        height.Send(POINTER_INFO.INPUT_EVENT.PRESS);
+        Assert.True(Info(field).pS_TileHeight.gameObject.activeSelf && Info(field).pS_TileHeight.CurAnimIndex == T(field).layers);
+        height.Send(POINTER_INFO.INPUT_EVENT.TAP);
+        Assert.False(Info(field).pS_TileHeight.gameObject.activeSelf);
 
-            EndTurn();
-            Assert.True(T(low).activeHarvester);
-            Dictionary<int, int> around = Map.actualMap.GetConnectedTiles(low).ToDictionary(t => t.TileIndex, t => t.layers);
-            List<int> chain = Map.actualMap.Chain(T(low)).Select(t => t.TileIndex).ToList();
-            int credits = Credits;
-            Play(Tap(low), "tap PowerHarvest(Clone)", Tap(low));
-            Assert.True(S(low).NumLayers == 0 && T(low) == null);
-            foreach (KeyValuePair<int, int> n in around)
-                Assert.Equal(chain.Contains(n.Key) ? 0 : n.Value - 1, S(n.Key).NumLayers);
-            Assert.All(around.Keys, i => Assert.Equal(S(i).NumLayers, T(i) == null ? 0 : T(i).layers));
-            Assert.True(Credits > credits);
-        }
-        finally
-        {
-            GfxSettings.HudMode = eHudMode.pc;
-        }
+        EndTurn();
+        Assert.True(T(low).activeHarvester);
+        Dictionary<int, int> around = Map.actualMap.GetConnectedTiles(low).ToDictionary(t => t.TileIndex, t => t.layers);
+        List<int> chain = Map.actualMap.Chain(T(low)).Select(t => t.TileIndex).ToList();
+        int credits = Credits;
+        Play(Tap(low), "tap PowerHarvest(Clone)", Tap(low));
+        Assert.True(S(low).NumLayers == 0 && T(low) == null);
+        foreach (KeyValuePair<int, int> n in around)
+            Assert.Equal(chain.Contains(n.Key) ? 0 : n.Value - 1, S(n.Key).NumLayers);
+        Assert.All(around.Keys, i => Assert.Equal(S(i).NumLayers, T(i) == null ? 0 : T(i).layers));
+        Assert.True(Credits > credits);
     }
 }

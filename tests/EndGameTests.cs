@@ -67,8 +67,7 @@ public class EndGameTests
                 Battle(1, cpus);
                 WaitForTurn(Me);
                 played.Clear();
-                Game.Do("tap endTurn/btn_EndTurn", "tap endTurn/btn_Ok", "wait 3");
-                WaitForTurn(Me);
+                EndTurn();
                 // Each computer seat played in turn, each with moves of its own and one end turn last.
                 int[] order = played.Select(p => p.Key).Distinct().ToArray();
                 Assert.Equal(cpus.Length + 1, order.Length);

@@ -8,17 +8,6 @@ using static Game;
 /// menu and the camera: a battle against one computer seat, played from the main menu.</summary>
 public class GameTests
 {
-    /// <summary>Alice (Freemen) against a computer seat (Cartel, expert) on the map slot and time
-    /// limit given, started from the main menu; waits through the fly-over.</summary>
-    private static void StartBattle(eHudMode hud, string map = "rBtn_Map1", string time = "rBtn_60")
-    {
-        Game.Start("MainMenu");
-        GfxSettings.HudMode = hud;
-        Game.Do("tap btn_CreateBattle",
-            "tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Comp", "tap rBtn_Expert", "tap btn_C",
-            "tap " + map, "tap " + time, "tap btn_JoinQueue", "wait 8");
-    }
-
     [Fact]
     public void ACpuSlotASideAndAMapStartAGameWithThoseSeatsAndThatTimeLimit()
     {
@@ -71,7 +60,6 @@ public class GameTests
         finally
         {
             NativeWrapper.OnBeforeActionExecuted -= record;
-            GfxSettings.HudMode = eHudMode.pc;
         }
     }
 

@@ -2,18 +2,18 @@ using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static Game;
 
 public class NewsTests
 {
-    /// <summary>The main menu with the servers' stand-in, past the first-run name popup; what the
-    /// game prints goes to the returned writer.</summary>
+    /// <summary>The main menu with the servers' stand-in; what the game prints goes to the returned
+    /// writer.</summary>
     private static StringWriter MainMenu(StandIn servers)
     {
         Crosspromo.startCount = 1;
         StringWriter log = new StringWriter();
         Console.SetOut(log);
         Game.Start("MainMenu", servers.Port);
-        Game.Do("tap btn_Cancel");
         return log;
     }
 
@@ -31,7 +31,7 @@ public class NewsTests
         {
             StringWriter log = MainMenu(servers);
             Game.Do("tap btn_News");
-            StandIn.Until(() => !string.IsNullOrEmpty(Game.Find("NewsLine2").GetComponent<NewsLine>().lbl_HeadLine.Text));
+            Until(() => !string.IsNullOrEmpty(Game.Find("NewsLine2").GetComponent<NewsLine>().lbl_HeadLine.Text));
             Assert.Equal("New maps for online battles", Game.Find("NewsLine0").GetComponent<NewsLine>().lbl_HeadLine.Text);
             Assert.Equal((-0.01f, 1f), (Z("NewsLine2"), Z("NewsLine3")));
             Game.Do("tap NewsLine1/btn_Forward");
@@ -57,7 +57,7 @@ public class NewsTests
         try
         {
             StringWriter log = MainMenu(servers);
-            StandIn.Until(() => log.ToString().Contains("</success>"));
+            Until(() => log.ToString().Contains("</success>"));
             Game.Do("tap btn_Crosspromo");
             WebViewObject web = Game.Find("WebViewObject").GetComponent<WebViewObject>();
             Assert.Equal((true, 0f), (web.Visibility, Time.timeScale));

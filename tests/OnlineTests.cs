@@ -23,7 +23,7 @@ public sealed class OnlineTests : IDisposable
     private readonly List<Process> processes = new List<Process>();
     private readonly List<string> peerLines = new List<string>();
     private Process peer;
-    private readonly eHudMode hud = GfxSettings.HudMode;
+    private StandIn servers;
     private int port, waitsSent, waitsRun;
 
     public void Dispose()
@@ -31,28 +31,13 @@ public sealed class OnlineTests : IDisposable
         Network.Disconnect();
         FindBattleGui.DestroyMaker();
         CreateBattle.LastRoomSettings = null;
-        GfxSettings.HudMode = hud;
         foreach (Process p in processes)
         {
             if (!p.HasExited)
                 p.Kill(true);
             p.WaitForExit();
         }
-    }
-
-    private static bool Free(int p)
-    {
-        try
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, p);
-            l.Start();
-            l.Stop();
-            return true;
-        }
-        catch (SocketException)
-        {
-            return false;
-        }
+        servers?.Dispose();
     }
 
     private Process Start(string dll, IEnumerable<string> args, Action<string> line)
@@ -72,32 +57,12 @@ public sealed class OnlineTests : IDisposable
         return p;
     }
 
-    private static int FreePort()
-    {
-        TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        int p = ((IPEndPoint)free.LocalEndpoint).Port;
-        free.Stop();
-        return p;
-    }
-
-    /// <summary>The servers' stand-in on a free port, its master server on 23466 too unless a
-    /// stand-in already holds that port.</summary>
+    /// <summary>The servers' stand-in, its master server on 23466 too unless a stand-in already
+    /// holds that port.</summary>
     private void StartServers()
     {
-        port = FreePort();
-        List<string> args = new List<string> { "--port", port.ToString() };
-        if (Free(MasterPort))
-            args.AddRange(new[] { "--master-port", MasterPort.ToString() });
-        ManualResetEventSlim ready = new ManualResetEventSlim();
-        DirectoryInfo output = new DirectoryInfo(Output);
-        string servers = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "stubs", "Servers", "bin", output.Parent.Name, output.Name, "Servers.dll");
-        Start(servers, args, l =>
-        {
-            if (l.Contains("listening"))
-                ready.Set();
-        });
-        Assert.True(ready.Wait(TimeSpan.FromSeconds(30)), "the servers' stand-in did not start");
+        servers = new StandIn(masterPort: MasterPort);
+        port = servers.Port;
     }
 
     /// <summary>The servers' stand-in, this game in the create battle screen (after its name
@@ -326,7 +291,7 @@ public sealed class OnlineTests : IDisposable
         // Two rooms: the fuller one refuses connections, the other one listens.
         TcpListener open = new TcpListener(IPAddress.Loopback, 0);
         open.Start();
-        int openPort = ((IPEndPoint)open.LocalEndpoint).Port, deadPort = FreePort();
+        int openPort = ((IPEndPoint)open.LocalEndpoint).Port, deadPort = StandIn.FreePort();
         using HttpClient http = new HttpClient();
         Requests requests = new Requests();
         try

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 using static Game;
@@ -9,14 +8,6 @@ using static Game;
 /// completion bits and ticks, and the chain to the next tutorial.</summary>
 public class TutorialTests
 {
-    /// <summary>Runs frames until the condition holds, at most the given game seconds.</summary>
-    private static void WaitFor(Func<bool> done, float seconds)
-    {
-        for (int i = 0; i < seconds / Time.FrameStep && !done(); i++)
-            Program.Frames(1);
-        Assert.True(done());
-    }
-
     /// <summary>The game shows a panel's node at the origin and hides it far to the left.</summary>
     private static bool PanelShown()
     {
@@ -27,7 +18,7 @@ public class TutorialTests
     /// <summary>Waits for the player's turn with the first panel up, then reads the panels with OK.</summary>
     private static void ReadPanels(int count)
     {
-        WaitFor(() => WorldState.GetActivePlayerIndex() == 1 && PanelShown(), 20);
+        Until(() => WorldState.GetActivePlayerIndex() == 1 && PanelShown(), 20);
         for (int i = 0; i < count; i++)
             Game.Do("tap TutorialPanel(Clone)/btn_Ok");
         Assert.False(PanelShown());
@@ -37,8 +28,8 @@ public class TutorialTests
     private static void EndTurnAndLetTheComputerPlay()
     {
         Game.Do("tap btn_EndTurn", "tap endTurn/btn_Ok");
-        WaitFor(() => WorldState.GetActivePlayerIndex() == 2, 20);
-        WaitFor(() => WorldState.GetActivePlayerIndex() == 1 && Game.Find("btn_EndTurn").GetComponent<UIButton>().controlIsEnabled, 40);
+        Until(() => WorldState.GetActivePlayerIndex() == 2, 20);
+        Until(() => WorldState.GetActivePlayerIndex() == 1 && Enabled("btn_EndTurn"), 40);
     }
 
     private static TileState At(int tile)
@@ -79,7 +70,7 @@ public class TutorialTests
         EndTurnAndLetTheComputerPlay();
         Assert.Equal(1, At(22).NumTotalHarvesters);
         Assert.Equal(1 << (int)TutorialIDs.BuildHarvester, PlayerPrefs.GetInt("Tutorials"));
-        WaitFor(() => TileLoader.SelectedMapInfo.Id == "tut_undermine", 5);
+        Until(() => TileLoader.SelectedMapInfo.Id == "tut_undermine", 5);
         Assert.IsType<UndermineTutorialDetector>(TutorialManager.CurrentDetector);
     }
 
@@ -92,7 +83,7 @@ public class TutorialTests
         Assert.Null(Game.Find("PS_Ready(Clone)"));
         Game.Do("tap btn_Introduction");
         ReadPanels(2);
-        Assert.False(Game.Find("btn_EndTurn").GetComponent<UIButton>().controlIsEnabled);
+        Assert.False(Enabled("btn_EndTurn"));
         // The end-turn confirm only comes in with End Turn: tapped alone it ends nothing.
         Game.Do("tap endTurn/btn_Ok", "wait 1");
         Assert.False(Titles.GetTutorialState(TutorialIDs.Introduction));
@@ -111,7 +102,7 @@ public class TutorialTests
         Game.Do("tap btn_EndTurn", "tap endTurn/btn_Ok", "wait 1");
         Assert.Equal(1, WorldState.GetActivePlayerIndex());
         Assert.True(Titles.GetTutorialState(TutorialIDs.Introduction));
-        WaitFor(() => TileLoader.SelectedMapInfo.Id == "tut_move_walker", 5);
+        Until(() => TileLoader.SelectedMapInfo.Id == "tut_move_walker", 5);
 
         // Back on the screen: the introduction is ticked; the harvester one waits for Undermine.
         ReadPanels(3);

@@ -49,14 +49,7 @@ struct Planner
     const Tile& T(int i) const { return w.t[i]; }
     bool mine(int i) const { return w.standing(i) && T(i).owner == me; }
     bool enemy(int i) const { return w.standing(i) && T(i).owner != me && T(i).owner != 0; }
-    std::vector<int> myTiles() const
-    {
-        std::vector<int> r;
-        for (int i = 1; i < NumTiles; i++)
-            if (mine(i))
-                r.push_back(i);
-        return r;
-    }
+    std::vector<int> myTiles() const { return w.tilesOf(me); }
     int threat(int i, int except = 0) const
     {
         int m = 0;
@@ -247,13 +240,7 @@ struct Planner
         return sc;
     }
 
-    int count(int Tile::*field) const
-    {
-        int c = 0;
-        for (int i : myTiles())
-            c += T(i).*field > 0;
-        return c;
-    }
+    int count(int Tile::*field) const { return (int)w.tilesOf(me, field).size(); }
     int credits() const { return w.p[me].credits; }
 
     void build()

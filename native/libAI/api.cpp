@@ -12,16 +12,9 @@ namespace
 {
 using Clock = std::chrono::steady_clock;
 
-World fresh(bool tutorial)
-{
-    World w;
-    w.setWidth(tutorial ? 10 : 11);   // tutorial maps lie on a 10-wide grid (Tile.cs:75-78)
-    return w;
-}
-
 std::mutex mx;
 bool tutorial = false;        // set before the level loads; survives Destroy and Init
-World g = fresh(false);
+World g;                      // no tile stands until a level loads
 LevelExtras extras;
 Clock::time_point started = Clock::now();
 double elapsedAtLoad = 0;
@@ -78,10 +71,7 @@ int32_t InitGameRecord(const char* levelContent)
 int32_t Destroy()
 {
     LOCK;
-    g = fresh(tutorial);
-    extras = LevelExtras();
-    aiPlan.clear();
-    generation++;
+    load(nullptr);            // an empty world
     aiAbort = true;
     return 1;
 }
@@ -286,8 +276,7 @@ int32_t GetDistance(int32_t a, int32_t b)
 int32_t IsInCannonRange(int32_t cannonTile, int32_t targetTile)
 {
     LOCK;
-    return inGrid(cannonTile) && inGrid(targetTile) && cannonTile != targetTile
-        && g.dist(cannonTile, targetTile) <= CannonRange;
+    return inGrid(cannonTile) && inGrid(targetTile) && g.inCannonRange(cannonTile, targetTile);
 }
 
 // The standing tiles in range of any tile i, without i.
@@ -315,11 +304,7 @@ const int32_t* GetQueryResultGeneral(int32_t)
 const int32_t* GetQueryResultPerPlayer(int32_t query, int32_t p)
 {
     LOCK;
-    std::vector<int> r;
-    for (int i = 1; i < NumTiles && query == 0; i++)
-        if (g.standing(i) && g.t[i].owner == p)
-            r.push_back(i);
-    return result(bufPlayer, r);
+    return result(bufPlayer, query == 0 ? g.tilesOf(p) : std::vector<int>());
 }
 
 // TilesReachableOnFoot (0), as MoveSoldiers checks it; the other queries answer an empty set.
@@ -335,11 +320,8 @@ const int32_t* GetQueryResultConstructable(int32_t query, int32_t p)
     LOCK;
     static int Tile::*const fields[] = { &Tile::solA, &Tile::harvA, &Tile::barA, &Tile::canA, &Tile::shA,
         &Tile::sol, &Tile::harv, &Tile::bar, &Tile::can, &Tile::sh, &Tile::built };
-    std::vector<int> r;
-    for (int i = 1; i < NumTiles && query >= 0 && query < 11; i++)
-        if (g.standing(i) && g.t[i].owner == p && g.t[i].*fields[query] > 0)
-            r.push_back(i);
-    return result(bufConstructable, r);
+    return result(bufConstructable,
+        query >= 0 && query < 11 ? g.tilesOf(p, fields[query]) : std::vector<int>());
 }
 
 // Writes the live state as a level file that Init and LevelInfo read back.

@@ -31,7 +31,7 @@ static int toInt(const std::string& v, int def)
         s++;
     char* end;
     long long r = strtoll(s, &end, 10);
-    if (end == s || !isdigit((unsigned char)end[-1]) || r < INT32_MIN || r > INT32_MAX)
+    if (end == s || r < INT32_MIN || r > INT32_MAX)
         return def;
     while (isspace((unsigned char)*end))
         end++;
@@ -206,7 +206,7 @@ bool loadLevel(const char* xml, bool tutorial, World& w, LevelExtras& ex, double
 {
     XNode root;
     w = World();
-    w.setWidth(tutorial ? 10 : 11);
+    w.setWidth(tutorial ? 10 : 11);   // tutorial maps lie on a 10-wide grid (Tile.cs:75-78)
     ex = LevelExtras();
     if (!xml || !parseXml(xml, root) || root.name != "Record" || !root.child("Map"))
         return false;
@@ -272,7 +272,7 @@ bool loadLevel(const char* xml, bool tutorial, World& w, LevelExtras& ex, double
         }
     w.active = std::clamp(map.intAttr("ActivePlayer", 0), 0, NumSeats - 1);
     for (int s = 1; s < NumSeats; s++)
-        w.alive[s] = w.hasTile(s);
+        w.alive[s] = !w.tilesOf(s).empty();
     return true;
 }
 

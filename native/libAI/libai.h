@@ -58,12 +58,12 @@ struct World
     std::vector<int> neighbours(int i) const;       // standing neighbours
     std::vector<int> chain(int i) const;            // 1-layer tiles chained to i, without i
     std::vector<int> reachableOnFoot(int s) const;
+    bool inCannonRange(int cannon, int target) const;   // by distance alone, 1 to CannonRange
     std::vector<int> inCannonRange(int i) const;
     std::vector<int> harvestTiles(int seat) const;  // harvester tiles and their neighbours
     int income(int seat) const;
-    bool hasBarrack(int seat) const;
-    bool hasSoldier(int seat) const;
-    bool hasTile(int seat) const;
+    // The seat's standing tiles whose `what` count is above 0 (by default all of them).
+    std::vector<int> tilesOf(int seat, int Tile::*what = &Tile::layers) const;
 
     static int cost(const Action& a);
     bool valid(const Action& a) const;              // every rule but the price

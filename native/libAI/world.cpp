@@ -93,13 +93,18 @@ std::vector<int> World::reachableOnFoot(int s) const
     return r;
 }
 
+bool World::inCannonRange(int cannon, int target) const
+{
+    return cannon != target && dist(cannon, target) <= CannonRange;
+}
+
 std::vector<int> World::inCannonRange(int i) const
 {
     std::vector<int> r;
     if (i < 0 || i >= NumTiles)
         return r;
     for (int j = 1; j < NumTiles; j++)
-        if (j != i && standing(j) && dist(i, j) <= CannonRange)
+        if (standing(j) && inCannonRange(i, j))
             r.push_back(j);
     return r;
 }
@@ -110,13 +115,12 @@ std::vector<int> World::harvestTiles(int seat) const
     std::vector<int> r;
     bool seen[NumTiles] = {};
     auto add = [&](int i) { if (!seen[i]) { seen[i] = true; r.push_back(i); } };
-    for (int i = 1; i < NumTiles; i++)
-        if (standing(i) && t[i].owner == seat && t[i].harv > 0)
-        {
-            add(i);
-            for (int n : neighbours(i))
-                add(n);
-        }
+    for (int i : tilesOf(seat, &Tile::harv))
+    {
+        add(i);
+        for (int n : neighbours(i))
+            add(n);
+    }
     return r;
 }
 
@@ -125,28 +129,13 @@ int World::income(int seat) const
     return seat > 0 ? TurnIncome + HarvestPerTile * (int)harvestTiles(seat).size() : 0;
 }
 
-bool World::hasBarrack(int seat) const
+std::vector<int> World::tilesOf(int seat, int Tile::*what) const
 {
+    std::vector<int> r;
     for (int i = 1; i < NumTiles; i++)
-        if (standing(i) && t[i].owner == seat && t[i].bar > 0)
-            return true;
-    return false;
-}
-
-bool World::hasSoldier(int seat) const
-{
-    for (int i = 1; i < NumTiles; i++)
-        if (standing(i) && t[i].owner == seat && t[i].sol > 0)
-            return true;
-    return false;
-}
-
-bool World::hasTile(int seat) const
-{
-    for (int i = 1; i < NumTiles; i++)
-        if (standing(i) && t[i].owner == seat)
-            return true;
-    return false;
+        if (standing(i) && t[i].owner == seat && t[i].*what > 0)
+            r.push_back(i);
+    return r;
 }
 
 int World::cost(const Action& a)
@@ -201,8 +190,7 @@ bool World::valid(const Action& a) const
         return std::find(r.begin(), r.end(), tg) != r.end();
     }
     case UseShells:
-        return n >= 1 && src.canA > 0 && src.shA >= n && standing(a.target) && a.target != s
-            && dist(s, a.target) <= CannonRange;
+        return n >= 1 && src.canA > 0 && src.shA >= n && standing(a.target) && inCannonRange(s, a.target);
     default: return false;
     }
 }
@@ -333,16 +321,13 @@ bool World::execute(const Action& a)
 // (collapsing those at 0), it earns 10 plus 2 per lowered tile, and all it has becomes active.
 void World::startTurn(int seat)
 {
-    std::vector<int> h = harvestTiles(seat);
-    for (int i : h)
+    p[seat].credits += income(seat);
+    for (int i : harvestTiles(seat))
         if (--t[i].layers <= 0)
             collapse(i);
-    p[seat].credits += TurnIncome + HarvestPerTile * (int)h.size();
-    for (int i = 1; i < NumTiles; i++)
+    for (int i : tilesOf(seat))
     {
         Tile& x = t[i];
-        if (!standing(i) || x.owner != seat)
-            continue;
         x.solA = x.sol;
         x.harvA = x.harv;
         x.barA = x.bar;
@@ -363,17 +348,16 @@ void World::updateAlive()
     bool before[NumSeats], out[NumSeats] = {};
     std::copy(alive, alive + NumSeats, before);
     for (int s = 1; s < NumSeats; s++)
-        if (alive[s] && (!hasTile(s)
-            || (!hasSoldier(s) && !hasBarrack(s) && p[s].credits < BarrackPrice + SoldierPrice)))
+        if (alive[s] && (tilesOf(s).empty() || (tilesOf(s, &Tile::sol).empty()
+            && tilesOf(s, &Tile::bar).empty() && p[s].credits < BarrackPrice + SoldierPrice)))
             out[s] = true, alive[s] = false;
     int looter = (active > 0 && alive[active]) ? active : 0;
     for (int s = 1; s < NumSeats; s++)
     {
         if (!out[s])
             continue;
-        for (int i = 1; i < NumTiles; i++)
-            if (standing(i) && t[i].owner == s)
-                takeOver(i, looter);
+        for (int i : tilesOf(s))
+            takeOver(i, looter);
         if (looter)
         {
             Player &l = p[looter], &d = p[s];

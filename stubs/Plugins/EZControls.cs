@@ -108,7 +108,6 @@ public class UIRadioBtn : AutoSpriteControlBase
     protected override void Activate()
     {
         Value = true;
-        InvokeMethod();
     }
 }
 
@@ -148,7 +147,7 @@ public class UISlider : AutoSpriteControlBase
     private float m_value;
     private UIScrollKnob knob;
 
-    /// <summary>Clamped to 0..1; a change calls the method to invoke and the value-changed delegate.</summary>
+    /// <summary>Clamped to 0..1; a change fires the value-changed delegate.</summary>
     public float Value
     {
         get { return m_value; }
@@ -160,7 +159,6 @@ public class UISlider : AutoSpriteControlBase
                 return;
             }
             m_value = v;
-            InvokeMethod();
             ValueChanged();
         }
     }
@@ -193,11 +191,10 @@ public class UIScrollKnob : UIButton
 
 public class UIProgressBar : AutoSpriteControlBase
 {
-    private float m_value;
-
+    /// <summary>Nothing reads the value here.</summary>
     public float Value
     {
-        set { m_value = Mathf.Clamp01(value); }
+        set { }
     }
 
     /// <summary>A progress bar only shows its value.</summary>
@@ -209,8 +206,6 @@ public class UIProgressBar : AutoSpriteControlBase
 /// <summary>A text field: a tap gives it the key focus (<see cref="UIManager.FocusObject"/>).</summary>
 public class UITextField : AutoSpriteControlBase, IKeyFocusable
 {
-    public int maxLength;
-
     public string Content
     {
         get { return Text; }
@@ -221,19 +216,15 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
     {
     }
 
-    /// <summary>Takes the field's new text (cut to maxLength) and fires the value-changed delegate.</summary>
+    /// <summary>Takes the field's new text and fires the value-changed delegate.</summary>
     public string SetInputText(string inputText, ref int insert)
     {
-        inputText = inputText ?? "";
-        if (maxLength > 0 && inputText.Length > maxLength)
-        {
-            inputText = inputText.Substring(0, maxLength);
-        }
         Text = inputText;
-        insert = inputText.Length;
+        insert = Text.Length;
         ValueChanged();
-        return inputText;
+        return Text;
     }
+
     protected override void Activate()
     {
         UIManager.FocusObject = this;

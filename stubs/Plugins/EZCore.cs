@@ -1,7 +1,6 @@
 // Stand-in for the EZ GUI package: pointer events, delegates and interfaces, the UI manager,
 // sprites and text labels, and the base of every control. Only what the game's scripts and the
 // host use; nothing is drawn.
-using System.Reflection;
 using UnityEngine;
 
 /// <summary>One pointer event, as EZ GUI hands it to controls and pointer listeners.</summary>
@@ -181,16 +180,12 @@ public class PackedSprite : AutoSpriteBase
 
 /// <summary>
 /// Base of the controls: its text (on a SpriteText of its own or of a direct child, else kept
-/// here), its delegates, the inspector's method to invoke, and pointer input.
+/// here), its delegates, and pointer input.
 /// </summary>
 public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 {
     public string text = "";
     public SpriteText spriteText;
-    public MonoBehaviour scriptWithMethodToInvoke;
-    public string methodToInvoke = "";
-    public POINTER_INFO.INPUT_EVENT whenToInvoke = POINTER_INFO.INPUT_EVENT.TAP;
-    public float delay;
 
     protected bool m_controlIsEnabled = true;
     [System.NonSerialized] protected EZInputDelegate inputDelegate;
@@ -277,8 +272,7 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
     /// <summary>
     /// Host entry (as EZ GUI's UIManager calls it): ignored while the control is disabled or its
     /// object inactive; else the control's own state follows the event, the input delegate gets
-    /// it, and on <see cref="whenToInvoke"/> the control acts (for a button: the method to invoke
-    /// and the value-changed delegate).
+    /// it, and on a tap the control acts (for a button: the value-changed delegate).
     /// </summary>
     public virtual void OnInput(ref POINTER_INFO ptr)
     {
@@ -291,7 +285,7 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
         {
             inputDelegate(ref ptr);
         }
-        if (ptr.evt == whenToInvoke)
+        if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
         {
             Activate();
         }
@@ -324,7 +318,6 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
 
     protected virtual void Activate()
     {
-        InvokeMethod();
         ValueChanged();
     }
 
@@ -334,37 +327,5 @@ public class AutoSpriteControlBase : AutoSpriteBase, IUIObject
         {
             changeDelegate(this);
         }
-    }
-
-    /// <summary>
-    /// Calls <see cref="methodToInvoke"/> on <see cref="scriptWithMethodToInvoke"/> by name (any
-    /// visibility; no parameter, or one that takes this control), after <see cref="delay"/>.
-    /// </summary>
-    protected void InvokeMethod()
-    {
-        if (scriptWithMethodToInvoke == null || string.IsNullOrEmpty(methodToInvoke))
-        {
-            return;
-        }
-        if (delay > 0f)
-        {
-            scriptWithMethodToInvoke.Invoke(methodToInvoke, delay);
-            return;
-        }
-        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        for (System.Type t = scriptWithMethodToInvoke.GetType(); t != null; t = t.BaseType)
-        {
-            foreach (MethodInfo m in t.GetMethods(flags))
-            {
-                ParameterInfo[] ps = m.GetParameters();
-                if (m.Name != methodToInvoke || ps.Length > 1 || (ps.Length == 1 && !ps[0].ParameterType.IsInstanceOfType(this)))
-                {
-                    continue;
-                }
-                m.Invoke(scriptWithMethodToInvoke, BindingFlags.DoNotWrapExceptions, null, ps.Length == 0 ? null : new object[] { this }, null);
-                return;
-            }
-        }
-        Debug.LogWarning("EZ GUI: no method " + methodToInvoke + " on " + scriptWithMethodToInvoke.GetType().Name);
     }
 }

@@ -10,8 +10,6 @@ public class HUDFPS : MonoBehaviour
     private int frames;
     private float timeleft;
 
-    public float Fps { get; private set; }
-
     private void Update()
     {
         if (Time.deltaTime <= 0f)
@@ -23,11 +21,10 @@ public class HUDFPS : MonoBehaviour
         frames++;
         if (timeleft <= 0f)
         {
-            Fps = accum / frames;
             GUIText label = GetComponent<GUIText>();
             if (label != null)
             {
-                label.text = Fps.ToString("F2") + " FPS";
+                label.text = (accum / frames).ToString("F2") + " FPS";
             }
             timeleft = updateInterval;
             accum = 0f;

@@ -23,8 +23,6 @@ public class WebViewObject : MonoBehaviour
     public string Url { get; private set; }
     public bool Visibility { get; private set; }
     public int MarginTop { get; private set; }
-    /// <summary>The status and title of the loaded page, or the error; null while loading.</summary>
-    public string Page { get; private set; }
 
     /// <summary>No page runs here, so nothing calls back.</summary>
     public void Init(Action<string> cb = null)
@@ -34,7 +32,6 @@ public class WebViewObject : MonoBehaviour
     public void LoadURL(string url)
     {
         Url = url;
-        Page = null;
         Debug.Log("WebViewObject.LoadURL: " + url);
         loading = Task.Run(async () =>
         {
@@ -55,9 +52,8 @@ public class WebViewObject : MonoBehaviour
     {
         if (loading != null && loading.IsCompleted)
         {
-            Page = loading.Result;
+            Debug.Log("WebViewObject page: " + loading.Result);
             loading = null;
-            Debug.Log("WebViewObject page: " + Page);
         }
     }
 

@@ -22,12 +22,12 @@
 //   mt is PlayerRatingType: 0 two, 1 three, 2 four players, 4 combined (the "Overall" filter).
 //
 // Master server (instead of Unity's own protocol; POST fields form-urlencoded):
-//   POST /master/register gameType gameName comment ip port connectedPlayers playerLimit useNat guid
+//   POST /master/register gameType gameName ip port connectedPlayers playerLimit guid
 //     -> {"ok":true,"guid":G}. Adds the room, or replaces the one with the same guid (default
 //     "ip:port", ip defaults to the caller's address); register again to update the counts.
 //   POST /master/unregister guid -> {"ok":true,"removed":n}
-//   GET  /master/list?gameType=T -> {"hosts":[{gameType,gameName,comment,ip,port,
-//     connectedPlayers,playerLimit,useNat,guid},...]}: rooms of exactly that type, oldest first.
+//   GET  /master/list?gameType=T -> {"hosts":[{gameType,gameName,ip,port,connectedPlayers,
+//     playerLimit,guid},...]}: rooms of exactly that type, oldest first.
 //   Rooms live until unregistered or until this program ends.
 //
 // News (NewsService): GET .../get_news/{feed}/{os}/{all|N} -> news.xml (its first N items) with
@@ -62,9 +62,8 @@ public class Store
 
 public class Room
 {
-    public string gameType, gameName, comment, ip, guid;
+    public string gameType, gameName, ip, guid;
     public int port, connectedPlayers, playerLimit;
-    public bool useNat;
 }
 
 public class HttpError : Exception
@@ -315,12 +314,10 @@ public static class Servers
         {
             gameType = Need(f, "gameType"),
             gameName = f.GetValueOrDefault("gameName") ?? "",
-            comment = f.GetValueOrDefault("comment") ?? "",
             ip = string.IsNullOrEmpty(f.GetValueOrDefault("ip")) ? caller : f["ip"],
             port = Int(f, "port"),
             connectedPlayers = Int(f, "connectedPlayers", 0),
             playerLimit = Int(f, "playerLimit", 0),
-            useNat = f.GetValueOrDefault("useNat") is "true" or "True" or "1",
         };
         room.guid = string.IsNullOrEmpty(f.GetValueOrDefault("guid")) ? room.ip + ":" + room.port : f["guid"];
         int i = rooms.FindIndex(r => r.guid == room.guid);

@@ -14,7 +14,6 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
-        public static float volume = 1f;
     }
 
     public enum AudioRolloffMode
@@ -31,7 +30,6 @@ namespace UnityEngine
         public AudioRolloffMode rolloffMode;
         public AudioClip clip;
         public float volume = 1f;
-        public float pitch = 1f;
         public bool loop;
 
         public bool isPlaying
@@ -44,11 +42,6 @@ namespace UnityEngine
             endsAt = clip != null ? Time.time + clip.length : -1f;
         }
 
-        public void Play(ulong delay)
-        {
-            Play();
-        }
-
         public void Stop()
         {
             endsAt = -1f;
@@ -57,11 +50,6 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip oneShot)
         {
         }
-
-        public void PlayOneShot(AudioClip oneShot, float volumeScale)
-        {
-        }
-
     }
 
     public enum WrapMode
@@ -74,17 +62,10 @@ namespace UnityEngine
         ClampForever = 8
     }
 
-    public enum PlayMode
-    {
-        StopSameLayer = 0,
-        StopAll = 4
-    }
-
     public sealed class AnimationEvent
     {
         public string functionName;
         public float time;
-        public object parameter;
     }
 
     public class AnimationClip : Object
@@ -103,14 +84,11 @@ namespace UnityEngine
     public class AnimationState
     {
         internal AnimationClip clipValue;
-        internal float lastTime;
 
         public string name;
         public float time;
         public float speed = 1f;
-        public float weight;
         public bool enabled;
-        public int layer;
         public WrapMode wrapMode;
 
         private AnimationState()
@@ -133,7 +111,6 @@ namespace UnityEngine
         {
             get { return clipValue.length; }
         }
-
     }
 
     public class Animation : Behaviour, IEnumerable
@@ -143,7 +120,6 @@ namespace UnityEngine
         private List<AnimationState> states = new List<AnimationState>();
 
         public AnimationClip clip;
-        public bool playAutomatically = true;
         public WrapMode wrapMode;
 
         public AnimationState this[string name]
@@ -179,35 +155,19 @@ namespace UnityEngine
             return clip != null && Play(clip.name);
         }
 
+        /// <summary>Stops the other clips: all states are on one layer.</summary>
         public bool Play(string animation)
-        {
-            return Play(animation, PlayMode.StopSameLayer);
-        }
-
-        public bool Play(PlayMode mode)
-        {
-            return Play();
-        }
-
-        public bool Play(string animation, PlayMode mode)
         {
             AnimationState s = this[animation];
             if (s == null)
                 return false;
             foreach (AnimationState other in states)
-                if (other != s && (mode == PlayMode.StopAll || other.layer == s.layer))
+                if (other != s)
                     other.enabled = false;
             if (!s.enabled)
                 s.time = s.speed < 0f ? s.length : 0f;
-            s.lastTime = s.time;
             s.enabled = true;
-            s.weight = 1f;
             return true;
-        }
-
-        public void CrossFade(string animation)
-        {
-            Play(animation);
         }
 
         public void CrossFade(string animation, float fadeLength)
@@ -227,14 +187,7 @@ namespace UnityEngine
                 return;
             if (!s.enabled)
                 s.time = 0f;
-            s.lastTime = s.time;
             s.enabled = true;
-            s.weight = targetWeight;
-        }
-
-        public void Blend(string animation, float targetWeight, float fadeLength)
-        {
-            Blend(animation, targetWeight);
         }
 
         public void Stop()
@@ -256,13 +209,6 @@ namespace UnityEngine
                 s.time = 0f;
         }
 
-        public void Rewind(string name)
-        {
-            AnimationState s = this[name];
-            if (s != null)
-                s.time = 0f;
-        }
-
         /// <summary>Advances the playing clips by one frame and sends the events passed.</summary>
         internal void Tick()
         {
@@ -278,7 +224,7 @@ namespace UnityEngine
                 {
                     bool passed = s.speed >= 0f ? e.time > from && e.time <= s.time || (from == 0f && e.time == 0f) : e.time < from && e.time >= s.time;
                     if (passed || (ended && e.time >= s.length && s.speed >= 0f && from < e.time))
-                        gameObject.SendMessage(e.functionName, e.parameter, SendMessageOptions.DontRequireReceiver);
+                        gameObject.SendMessage(e.functionName, null, SendMessageOptions.DontRequireReceiver);
                 }
                 if (!ended)
                     continue;

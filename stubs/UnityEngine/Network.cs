@@ -17,7 +17,6 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -32,9 +31,7 @@ namespace UnityEngine
     {
         Server = 0,
         Others = 1,
-        OthersBuffered = 5,
-        All = 2,
-        AllBuffered = 6
+        All = 2
     }
 
     public enum NetworkPeerType
@@ -81,37 +78,19 @@ namespace UnityEngine
     public struct NetworkPlayer
     {
         internal int index;
-        internal string address;
-        internal int portValue;
 
-        internal NetworkPlayer(int index, string address, int port)
+        internal NetworkPlayer(int index)
         {
             this.index = index;
-            this.address = address;
-            portValue = port;
         }
 
-        public string ipAddress { get { return address ?? "127.0.0.1"; } }
+        public string ipAddress { get { return "127.0.0.1"; } }
 
         public static bool operator ==(NetworkPlayer a, NetworkPlayer b) { return a.index == b.index; }
         public static bool operator !=(NetworkPlayer a, NetworkPlayer b) { return a.index != b.index; }
         public override bool Equals(object o) { return o is NetworkPlayer p && p.index == index; }
         public override int GetHashCode() { return index; }
         public override string ToString() { return index.ToString(); }
-    }
-
-    public struct NetworkViewID
-    {
-        internal int id;
-
-        public override string ToString() { return "AllocatedID: " + id; }
-    }
-
-    public struct NetworkMessageInfo
-    {
-        public double timestamp;
-        public NetworkPlayer sender;
-        public NetworkView networkView;
     }
 
     public class NetworkView : Behaviour
@@ -154,7 +133,6 @@ namespace UnityEngine
 
         private static readonly ConcurrentQueue<System.Action> inbox = new ConcurrentQueue<System.Action>();
         private static readonly List<Link> clients = new List<Link>();
-        private static readonly List<byte[]> buffered = new List<byte[]>();
         private static readonly List<KeyValuePair<WireMessage, int>> held = new List<KeyValuePair<WireMessage, int>>();
         private static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> rpcMethods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
         private static NetworkPeerType peer = NetworkPeerType.Disconnected;
@@ -165,7 +143,6 @@ namespace UnityEngine
         public static bool isMessageQueueRunning = true;
         public static string natFacilitatorIP = "127.0.0.1";
         public static int natFacilitatorPort = 50005;
-        public static int sendRate = 15;
 
         public static bool isServer { get { return peer == NetworkPeerType.Server; } }
         public static bool isClient { get { return peer == NetworkPeerType.Client; } }
@@ -174,7 +151,7 @@ namespace UnityEngine
 
         public static NetworkPlayer player
         {
-            get { return new NetworkPlayer(myIndex, "127.0.0.1", isServer ? listenPort : server != null ? server.LocalPort : 0); }
+            get { return new NetworkPlayer(myIndex); }
         }
 
         /// <summary>On the server its clients; on a client the server.</summary>
@@ -214,7 +191,6 @@ namespace UnityEngine
             nextIndex = 1;
             maxConnections = connections;
             Network.listenPort = listenPort;
-            buffered.Clear();
             Thread accept = new Thread(() =>
             {
                 try
@@ -275,14 +251,9 @@ namespace UnityEngine
             return NetworkConnectionError.NoError;
         }
 
-        public static void Disconnect()
-        {
-            Disconnect(200);
-        }
-
         /// <summary>Says goodbye to every peer and tells this peer's scripts at once, while
         /// isServer or isClient still says what it was.</summary>
-        public static void Disconnect(int timeout)
+        public static void Disconnect()
         {
             if (peer == NetworkPeerType.Disconnected)
                 return;
@@ -304,7 +275,6 @@ namespace UnityEngine
             if (listener != null)
                 listener.Stop();
             listener = null;
-            buffered.Clear();
             held.Clear();
             if (was == NetworkPeerType.Server)
                 MasterServer.UnregisterHost();
@@ -412,7 +382,7 @@ namespace UnityEngine
                         if (link != server)
                             return;
                         myIndex = m.value;
-                        link.player = new NetworkPlayer(0, "127.0.0.1", link.RemotePort);
+                        link.player = new NetworkPlayer(0);
                         peer = NetworkPeerType.Client;
                         Broadcast("OnConnectedToServer", null);
                         break;
@@ -476,11 +446,9 @@ namespace UnityEngine
                 link.Close();
                 return;
             }
-            link.player = new NetworkPlayer(nextIndex++, "127.0.0.1", link.RemotePort);
+            link.player = new NetworkPlayer(nextIndex++);
             clients.Add(link);
             link.Send(new WireMessage { kind = WireKind.Welcome, value = link.player.index }.Encode());
-            foreach (byte[] b in buffered)
-                link.Send(b);
             Broadcast("OnPlayerConnected", link.player);
             MasterServer.Refresh();
         }
@@ -489,7 +457,7 @@ namespace UnityEngine
         /// at once if this peer is among them.</summary>
         internal static void Send(NetworkView view, string name, int mode, int target, object[] args)
         {
-            WireMessage m = new WireMessage { kind = WireKind.Rpc, sender = myIndex, mode = mode, target = target, view = view.Id(), name = name, args = args ?? new object[0] };
+            WireMessage m = new WireMessage { kind = WireKind.Rpc, mode = mode, target = target, view = view.Id(), name = name, args = args ?? new object[0] };
             byte[] body = m.Encode();
             bool here;
             if (mode < 0)
@@ -503,13 +471,11 @@ namespace UnityEngine
             else
             {
                 RPCMode rm = (RPCMode)mode;
-                here = rm == RPCMode.All || rm == RPCMode.AllBuffered || (rm == RPCMode.Server && isServer);
+                here = rm == RPCMode.All || (rm == RPCMode.Server && isServer);
                 if (isServer && rm != RPCMode.Server)
                 {
                     foreach (Link l in clients)
                         l.Send(body);
-                    if (rm == RPCMode.AllBuffered || rm == RPCMode.OthersBuffered)
-                        buffered.Add(body);
                 }
                 else if (isClient)
                 {
@@ -530,7 +496,6 @@ namespace UnityEngine
                 Deliver(m);
                 return;
             }
-            m.sender = from.player.index;
             byte[] body = m.Encode();
             if (m.mode < 0)
             {
@@ -540,15 +505,10 @@ namespace UnityEngine
                     clients.Find(l => l.player.index == m.target)?.Send(body);
                 return;
             }
-            RPCMode rm = (RPCMode)m.mode;
-            if (rm != RPCMode.Server)
-            {
+            if ((RPCMode)m.mode != RPCMode.Server)
                 foreach (Link l in clients)
                     if (l != from)
                         l.Send(body);
-                if (rm == RPCMode.AllBuffered || rm == RPCMode.OthersBuffered)
-                    buffered.Add(body);
-            }
             Deliver(m);
         }
 
@@ -570,18 +530,7 @@ namespace UnityEngine
             return null;
         }
 
-        private static NetworkPlayer PlayerOf(int index)
-        {
-            if (index == myIndex)
-                return player;
-            if (isClient && index == 0)
-                return server.player;
-            Link link = clients.Find(l => l.player.index == index);
-            return link != null ? link.player : new NetworkPlayer(index, "127.0.0.1", 0);
-        }
-
-        /// <summary>Calls the RPC method by name on each script of the view's object that has it;
-        /// a last NetworkMessageInfo parameter gets the sender.</summary>
+        /// <summary>Calls the RPC method by name on each script of the view's object that has it.</summary>
         private static void Invoke(NetworkView view, WireMessage m)
         {
             bool found = false;
@@ -591,21 +540,15 @@ namespace UnityEngine
                 if (method == null)
                     continue;
                 found = true;
-                ParameterInfo[] ps = method.GetParameters();
-                int n = ps.Length > 0 && ps[ps.Length - 1].ParameterType == typeof(NetworkMessageInfo) ? ps.Length - 1 : ps.Length;
+                int n = method.GetParameters().Length;
                 if (n != m.args.Length)
                 {
                     Debug.LogError("RPC '" + m.name + "' takes " + n + " arguments, " + m.args.Length + " were sent");
                     continue;
                 }
-                object[] call = new object[ps.Length];
-                for (int i = 0; i < n; i++)
-                    call[i] = ConvertArg(m.args[i], ps[i].ParameterType);
-                if (n < ps.Length)
-                    call[n] = new NetworkMessageInfo { sender = PlayerOf(m.sender), networkView = view, timestamp = Time.time };
                 try
                 {
-                    if (method.Invoke(mb, call) is IEnumerator routine)
+                    if (method.Invoke(mb, m.args) is IEnumerator routine)
                         mb.StartCoroutine(routine);
                 }
                 catch (TargetInvocationException e)
@@ -615,15 +558,6 @@ namespace UnityEngine
             }
             if (!found)
                 Debug.LogError("RPC call failed because the function '" + m.name + "' does not exist in any script attached to'" + view.gameObject.name + "'");
-        }
-
-        private static object ConvertArg(object value, Type type)
-        {
-            if (value == null || type.IsInstanceOfType(value))
-                return value;
-            if (type.IsEnum)
-                return Enum.ToObject(type, value);
-            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
 
         private static MethodInfo RpcMethod(Type type, string name)
@@ -643,14 +577,11 @@ namespace UnityEngine
 
     public sealed class HostData
     {
-        public bool useNat;
-        public string gameType;
         public string gameName;
         public int connectedPlayers;
         public int playerLimit;
         public string[] ip;
         public int port;
-        public string comment;
         public string guid;
     }
 
@@ -665,7 +596,6 @@ namespace UnityEngine
 
         public static string ipAddress = "127.0.0.1";
         public static int port = 23466;
-        public static bool dedicatedServer;
 
         static MasterServer()
         {
@@ -688,11 +618,6 @@ namespace UnityEngine
 
         public static void RegisterHost(string gameTypeName, string gameName)
         {
-            RegisterHost(gameTypeName, gameName, "");
-        }
-
-        public static void RegisterHost(string gameTypeName, string gameName, string comment)
-        {
             if (!Network.isServer)
             {
                 Network.Post(() => Network.Broadcast("OnMasterServerEvent", MasterServerEvent.RegistrationFailedNoServer));
@@ -700,9 +625,8 @@ namespace UnityEngine
             }
             registration = new Dictionary<string, string>
             {
-                { "gameType", gameTypeName }, { "gameName", gameName ?? "" }, { "comment", comment ?? "" },
-                { "ip", "127.0.0.1" }, { "port", Network.Port.ToString() }, { "useNat", "false" },
-                { "guid", "127.0.0.1:" + Network.Port }
+                { "gameType", gameTypeName }, { "gameName", gameName ?? "" },
+                { "ip", "127.0.0.1" }, { "port", Network.Port.ToString() }, { "guid", "127.0.0.1:" + Network.Port }
             };
             Register(true);
         }
@@ -716,10 +640,10 @@ namespace UnityEngine
 
         private static void Register(bool first)
         {
-            int self = dedicatedServer ? 0 : 1;
             Dictionary<string, string> form = new Dictionary<string, string>(registration);
-            form["connectedPlayers"] = (Network.connections.Length + self).ToString();
-            form["playerLimit"] = (Network.MaxConnections + self).ToString();
+            // The server's own player counts too.
+            form["connectedPlayers"] = (Network.connections.Length + 1).ToString();
+            form["playerLimit"] = (Network.MaxConnections + 1).ToString();
             Request("register", form, first, first ? body => Network.Broadcast("OnMasterServerEvent", MasterServerEvent.RegistrationSucceeded) : (Action<string>)null);
         }
 
@@ -794,14 +718,11 @@ namespace UnityEngine
                 {
                     list.Add(new HostData
                     {
-                        gameType = h.GetProperty("gameType").GetString(),
                         gameName = h.GetProperty("gameName").GetString(),
-                        comment = h.GetProperty("comment").GetString(),
                         ip = new[] { h.GetProperty("ip").GetString() },
                         port = h.GetProperty("port").GetInt32(),
                         connectedPlayers = h.GetProperty("connectedPlayers").GetInt32(),
                         playerLimit = h.GetProperty("playerLimit").GetInt32(),
-                        useNat = h.GetProperty("useNat").GetBoolean(),
                         guid = h.GetProperty("guid").GetString()
                     });
                 }

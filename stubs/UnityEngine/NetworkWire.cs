@@ -4,11 +4,10 @@
 //
 // Frame: int32 length (little-endian), then the body:
 //   byte kind (Welcome, Refuse, Bye, Rpc), int32 value (Welcome: the index the server gives the
-//   client; Refuse: a NetworkConnectionError), int32 sender, int32 mode (an RPCMode, or -1 for
-//   one player), int32 target (that player's index), int32 view id, string name, int32 count,
-//   then each argument as a type byte and its value:
-//   'i' int32, 'f' float, 'b' bool, 's' string, 'n' null, 'p' NetworkPlayer (index, port),
-//   'v' NetworkViewID (id), '3' Vector3 (x y z), 'q' Quaternion (x y z w). Enums go as 'i'.
+//   client; Refuse: a NetworkConnectionError), int32 mode (an RPCMode, or -1 for one player),
+//   int32 target (that player's index), int32 view id, string name, int32 count, then each
+//   argument as a type byte and its value (the types the scripts' RPCs take):
+//   'i' int32, 'b' bool, 's' string, 'n' null, 'p' NetworkPlayer (index).
 // Strings are BinaryWriter's (7-bit length prefix, UTF-8).
 using System;
 using System.IO;
@@ -29,7 +28,6 @@ namespace UnityEngine
     {
         internal WireKind kind;
         internal int value;
-        internal int sender;
         internal int mode = -1;
         internal int target;
         internal int view;
@@ -42,7 +40,6 @@ namespace UnityEngine
             BinaryWriter w = new BinaryWriter(ms);
             w.Write((byte)kind);
             w.Write(value);
-            w.Write(sender);
             w.Write(mode);
             w.Write(target);
             w.Write(view);
@@ -60,7 +57,6 @@ namespace UnityEngine
             {
                 kind = (WireKind)r.ReadByte(),
                 value = r.ReadInt32(),
-                sender = r.ReadInt32(),
                 mode = r.ReadInt32(),
                 target = r.ReadInt32(),
                 view = r.ReadInt32(),
@@ -78,14 +74,9 @@ namespace UnityEngine
             {
                 case null: w.Write((byte)'n'); break;
                 case int i: w.Write((byte)'i'); w.Write(i); break;
-                case Enum e: w.Write((byte)'i'); w.Write(Convert.ToInt32(e)); break;
-                case float f: w.Write((byte)'f'); w.Write(f); break;
                 case bool b: w.Write((byte)'b'); w.Write(b); break;
                 case string s: w.Write((byte)'s'); w.Write(s); break;
-                case NetworkPlayer p: w.Write((byte)'p'); w.Write(p.index); w.Write(p.portValue); break;
-                case NetworkViewID v: w.Write((byte)'v'); w.Write(v.id); break;
-                case Vector3 v: w.Write((byte)'3'); w.Write(v.x); w.Write(v.y); w.Write(v.z); break;
-                case Quaternion q: w.Write((byte)'q'); w.Write(q.x); w.Write(q.y); w.Write(q.z); w.Write(q.w); break;
+                case NetworkPlayer p: w.Write((byte)'p'); w.Write(p.index); break;
                 default: throw new ArgumentException("RPC argument of type " + a.GetType().Name + " can't be sent");
             }
         }
@@ -95,13 +86,9 @@ namespace UnityEngine
             switch ((char)r.ReadByte())
             {
                 case 'i': return r.ReadInt32();
-                case 'f': return r.ReadSingle();
                 case 'b': return r.ReadBoolean();
                 case 's': return r.ReadString();
-                case 'p': return new NetworkPlayer(r.ReadInt32(), "127.0.0.1", r.ReadInt32());
-                case 'v': return new NetworkViewID { id = r.ReadInt32() };
-                case '3': return new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
-                case 'q': return new Quaternion(r.ReadSingle(), r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
+                case 'p': return new NetworkPlayer(r.ReadInt32());
                 default: return null;
             }
         }
@@ -115,15 +102,10 @@ namespace UnityEngine
         internal NetworkPlayer player;
         internal volatile bool closed;
 
-        internal readonly int RemotePort;
-        internal readonly int LocalPort;
-
         internal Link(TcpClient tcp)
         {
             this.tcp = tcp;
             tcp.NoDelay = true;
-            RemotePort = ((System.Net.IPEndPoint)tcp.Client.RemoteEndPoint).Port;
-            LocalPort = ((System.Net.IPEndPoint)tcp.Client.LocalEndPoint).Port;
         }
 
         internal void Send(byte[] body)

@@ -59,13 +59,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj)
         {
-            Destroy(obj, 0f);
-        }
-
-        public static void Destroy(Object obj, float delay)
-        {
             if (obj)
-                Engine.QueueDestroy(obj, delay);
+                Engine.QueueDestroy(obj);
         }
 
         public static void DestroyImmediate(Object obj)
@@ -84,11 +79,6 @@ namespace UnityEngine
         public static Object Instantiate(Object original)
         {
             return Cloner.Clone(original, null, null);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Cloner.Clone(original, position, rotation);
         }
 
         public static T Instantiate<T>(T original) where T : Object
@@ -153,20 +143,9 @@ namespace UnityEngine
         private Transform transformValue;
 
         public string tag = "Untagged";
-        public int layer;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, true)
         {
-        }
-
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (Type t in components)
-                AddComponent(t);
         }
 
         // A clone is built before its components wake; Cloner wakes them when the tree is whole.
@@ -206,7 +185,7 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Unity 3's flag: reads and sets this object alone.</summary>
+        /// <summary>Unity 3's flag: reads as activeInHierarchy, sets this object alone.</summary>
         public bool active
         {
             get { return activeInHierarchy; }
@@ -284,22 +263,9 @@ namespace UnityEngine
             return (T)GetComponent(typeof(T));
         }
 
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in components)
-                if (c.GetType().Name == type && !c.destroyed)
-                    return c;
-            return null;
-        }
-
-        public Component[] GetComponents(Type type)
-        {
-            return components.FindAll(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray();
-        }
-
         public T[] GetComponents<T>() where T : Component
         {
-            return Array.ConvertAll(GetComponents(typeof(T)), c => (T)c);
+            return components.FindAll(c => c is T && !c.destroyed).ConvertAll(c => (T)c).ToArray();
         }
 
         public Component GetComponentInChildren(Type type)
@@ -320,18 +286,13 @@ namespace UnityEngine
             return (T)GetComponentInChildren(typeof(T));
         }
 
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
+        public T[] GetComponentsInChildren<T>() where T : Component
         {
-            List<Component> found = new List<Component>();
+            List<T> found = new List<T>();
             foreach (Transform t in transform.AllInTree())
-                if (includeInactive || t.gameObject.activeInHierarchy)
-                    found.AddRange(t.gameObject.GetComponents(type));
+                if (t.gameObject.activeInHierarchy)
+                    found.AddRange(t.gameObject.GetComponents<T>());
             return found.ToArray();
-        }
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component
-        {
-            return Array.ConvertAll(GetComponentsInChildren(typeof(T), includeInactive), c => (T)c);
         }
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
@@ -343,28 +304,13 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver! (" + name + ")");
         }
 
-        public void BroadcastMessage(string methodName)
-        {
-            BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter)
-        {
-            BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-        }
-
         public void BroadcastMessage(string methodName, SendMessageOptions options)
-        {
-            BroadcastMessage(methodName, null, options);
-        }
-
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
         {
             bool received = false;
             foreach (Transform t in transform.AllInTree())
                 if (t.gameObject.activeInHierarchy)
                     foreach (Component c in t.gameObject.components.ToArray())
-                        received |= Messages.Invoke(c, methodName, parameter);
+                        received |= Messages.Invoke(c, methodName, null);
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver! (" + name + ")");
         }
@@ -391,7 +337,6 @@ namespace UnityEngine
                     return go;
             return null;
         }
-
     }
 
     public class Component : Object
@@ -425,12 +370,6 @@ namespace UnityEngine
             }
         }
 
-        public string tag
-        {
-            get { return owner.tag; }
-            set { owner.tag = value; }
-        }
-
         public Renderer renderer { get { return owner.renderer; } }
         public Animation animation { get { return owner.animation; } }
         public AudioSource audio { get { return owner.audio; } }
@@ -440,18 +379,10 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T GetComponent<T>() where T : Component { return owner.GetComponent<T>(); }
-        public Component GetComponent(string type) { return owner.GetComponent(type); }
-        public Component[] GetComponents(Type type) { return owner.GetComponents(type); }
-        public T[] GetComponents<T>() where T : Component { return owner.GetComponents<T>(); }
-        public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
         public T GetComponentInChildren<T>() where T : Component { return owner.GetComponentInChildren<T>(); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return owner.GetComponentsInChildren(type, includeInactive); }
-        public T[] GetComponentsInChildren<T>(bool includeInactive = false) where T : Component { return owner.GetComponentsInChildren<T>(includeInactive); }
+        public T[] GetComponentsInChildren<T>() where T : Component { return owner.GetComponentsInChildren<T>(); }
 
-        public void BroadcastMessage(string methodName) { owner.BroadcastMessage(methodName); }
-        public void BroadcastMessage(string methodName, object parameter) { owner.BroadcastMessage(methodName, parameter); }
         public void BroadcastMessage(string methodName, SendMessageOptions options) { owner.BroadcastMessage(methodName, options); }
-        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { owner.BroadcastMessage(methodName, parameter, options); }
     }
 
     public class Behaviour : Component
@@ -476,11 +407,10 @@ namespace UnityEngine
     {
         internal bool started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
-        internal readonly List<Engine.Invocation> invocations = new List<Engine.Invocation>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            Coroutine c = new Coroutine(this, routine);
+            Coroutine c = new Coroutine(routine);
             coroutines.Add(c);
             c.Step();
             return c;
@@ -488,19 +418,9 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName)
         {
-            return StartCoroutine(methodName, null);
-        }
-
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
             MethodInfo m = Messages.Find(GetType(), methodName);
-            object[] args = m.GetParameters().Length == 0 ? null : new[] { value };
+            object[] args = m.GetParameters().Length == 0 ? null : new object[1];
             return StartCoroutine((IEnumerator)m.Invoke(this, args));
-        }
-
-        public void Invoke(string methodName, float time)
-        {
-            invocations.Add(new Engine.Invocation { method = methodName, due = Time.time + time });
         }
 
         public static void print(object message)
@@ -512,15 +432,13 @@ namespace UnityEngine
     /// <summary>A running coroutine; what it waits for is in its current yield value.</summary>
     public sealed class Coroutine : YieldInstruction
     {
-        internal readonly MonoBehaviour owner;
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
         internal int lastFrame = -1;
         private object waitFor;
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
+        internal Coroutine(IEnumerator routine)
         {
-            this.owner = owner;
             if (routine != null)
                 stack.Push(routine);
             else

@@ -27,7 +27,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 
         public Shader shader;
         public int renderQueue = 2000;
@@ -43,10 +42,9 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             renderQueue = source.renderQueue;
+            mainTexture = source.mainTexture;
             foreach (KeyValuePair<string, Color> kv in source.colors)
                 colors[kv.Key] = kv.Value;
-            foreach (KeyValuePair<string, Texture> kv in source.textures)
-                textures[kv.Key] = kv.Value;
         }
 
         public Color color
@@ -55,16 +53,10 @@ namespace UnityEngine
             set { SetColor("_Color", value); }
         }
 
-        public Texture mainTexture
-        {
-            get { return GetTexture("_MainTex"); }
-            set { SetTexture("_MainTex", value); }
-        }
+        public Texture mainTexture { get; set; }
 
         public void SetColor(string property, Color value) { colors[property] = value; }
         public Color GetColor(string property) { Color c; return colors.TryGetValue(property, out c) ? c : Color.white; }
-        public void SetTexture(string property, Texture value) { textures[property] = value; }
-        public Texture GetTexture(string property) { Texture t; return textures.TryGetValue(property, out t) ? t : null; }
     }
 
     public class Mesh : Object
@@ -73,31 +65,17 @@ namespace UnityEngine
         public Vector3[] normals = new Vector3[0];
         public Vector4[] tangents = new Vector4[0];
         public Vector2[] uv = new Vector2[0];
-        public Color[] colors = new Color[0];
         public int[] triangles = new int[0];
-        public Bounds bounds;
 
         public int vertexCount
         {
             get { return vertices.Length; }
         }
 
+        /// <summary>Nothing reads the bounds here.</summary>
         public void RecalculateBounds()
         {
-            if (vertices.Length == 0)
-            {
-                bounds = new Bounds();
-                return;
-            }
-            Vector3 min = vertices[0], max = vertices[0];
-            foreach (Vector3 v in vertices)
-            {
-                min = Vector3.Min(min, v);
-                max = Vector3.Max(max, v);
-            }
-            bounds = new Bounds((min + max) * 0.5f, max - min);
         }
-
     }
 
     public class Renderer : Component
@@ -177,12 +155,10 @@ namespace UnityEngine
 
     public class Collider : Component
     {
-        public bool enabled = true;
     }
 
     public class BoxCollider : Collider
     {
-        public Vector3 size = Vector3.one;
     }
 
     public class MeshCollider : Collider
@@ -206,14 +182,11 @@ namespace UnityEngine
         public float shadowSoftnessFade = 1f;
         public float intensity = 1f;
         public Color color = Color.white;
-        public float range = 10f;
     }
 
     public class TextMesh : Component
     {
         public string text = "";
-        public Color color = Color.white;
-        public float characterSize = 1f;
     }
 
     public class GUIText : Behaviour

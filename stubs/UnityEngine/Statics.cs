@@ -157,7 +157,6 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage = SystemLanguage.English;
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static bool runInBackground;
-        public static bool isPlaying = true;
 
         /// <summary>Set when the game calls Quit; the host stops.</summary>
         public static bool quitRequested;
@@ -165,11 +164,6 @@ namespace UnityEngine
         public static void LoadLevel(string name)
         {
             Engine.RequestLoad(name, false);
-        }
-
-        public static void LoadLevel(int index)
-        {
-            Engine.RequestLoad(Engine.SceneOrder[index], false);
         }
 
         public static void LoadLevelAdditive(string name)
@@ -314,7 +308,7 @@ namespace UnityEngine
     /// the host's asset table.</summary>
     public static class Resources
     {
-        public static string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        private static readonly string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         /// <summary>The host's asset table: a path without extension and its asset.</summary>
         public static readonly Dictionary<string, Func<Object>> Assets = new Dictionary<string, Func<Object>>();
@@ -388,19 +382,9 @@ namespace UnityEngine
             Console.WriteLine(message);
         }
 
-        public static void Log(object message, Object context)
-        {
-            Log(message);
-        }
-
         public static void LogWarning(object message)
         {
             Console.WriteLine("Warning: " + message);
-        }
-
-        public static void LogWarning(object message, Object context)
-        {
-            LogWarning(message);
         }
 
         public static void LogError(object message)
@@ -408,16 +392,10 @@ namespace UnityEngine
             Console.WriteLine("Error: " + message);
         }
 
-        public static void LogError(object message, Object context)
-        {
-            LogError(message);
-        }
-
         public static void LogException(Exception exception)
         {
             Console.WriteLine("Exception: " + exception);
         }
-
     }
 
     public static class Random
@@ -454,8 +432,6 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point;
-        public float distance;
         public Collider collider { get; set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
     }
@@ -467,23 +443,11 @@ namespace UnityEngine
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
-            return Raycast(ray, out hitInfo, float.PositiveInfinity);
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
-        {
             hitInfo = new RaycastHit();
             if (!PointerHit)
                 return false;
             hitInfo.collider = PointerHit;
-            hitInfo.point = PointerHit.transform.position;
-            hitInfo.distance = Vector3.Distance(ray.origin, hitInfo.point);
             return true;
-        }
-
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask)
-        {
-            return Raycast(ray, out hitInfo, distance);
         }
     }
 

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public class Transform : Component
     {
-        private Transform parentValue;
+        internal Transform parentValue;
         internal readonly List<Transform> children = new List<Transform>();
 
         public Vector3 localPosition = Vector3.zero;
@@ -16,25 +16,20 @@ namespace UnityEngine
         public Transform parent
         {
             get { return parentValue; }
-            set { SetParent(value, true); }
-        }
-
-        public void SetParent(Transform newParent, bool worldPositionStays)
-        {
-            Vector3 pos = position;
-            Quaternion rot = rotation;
-            bool wasActive = gameObject.activeInHierarchy;
-            if (parentValue != null)
-                parentValue.children.Remove(this);
-            parentValue = newParent;
-            if (newParent != null)
-                newParent.children.Add(this);
-            if (worldPositionStays)
+            set
             {
+                Vector3 pos = position;
+                Quaternion rot = rotation;
+                bool wasActive = gameObject.activeInHierarchy;
+                if (parentValue != null)
+                    parentValue.children.Remove(this);
+                parentValue = value;
+                if (value != null)
+                    value.children.Add(this);
                 position = pos;
                 rotation = rot;
+                Engine.ActiveChanged(gameObject, wasActive);
             }
-            Engine.ActiveChanged(gameObject, wasActive);
         }
 
         public Transform root
@@ -138,24 +133,9 @@ namespace UnityEngine
             position += rotation * translation;
         }
 
-        public void Translate(float x, float y, float z)
-        {
-            Translate(new Vector3(x, y, z));
-        }
-
         public void Rotate(Vector3 eulerAngles)
         {
             localRotation = localRotation * Quaternion.Euler(eulerAngles);
-        }
-
-        public void Rotate(float x, float y, float z)
-        {
-            Rotate(new Vector3(x, y, z));
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position);
         }
 
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
