@@ -322,7 +322,7 @@ public class CameraAnimControl : MonoBehaviour {
 
         tilePos = GetCameraTargetPos(tilePos);
         
-        Vector3 dummyVec = new Vector3(tilePos.x, this.TileStartPos.y, tilePos.z);
+        Vector3 dummyVec = new Vector3(tilePos.x, this.transform.parent.position.y, tilePos.z);
 
         // The move starts only when the target is more than 55 units away, unless forced; shorter
         // moves are ignored. The height stays at the current rig height.

@@ -183,8 +183,7 @@ public class CannonAnim : MonoBehaviour {
 
         // The return turn takes at least 0.5 s, even when the turret did not turn on the way out.
         moveTime = Mathf.Max(moveTime,0.5f);
-        // startTime still holds the start of the flight, so about one second of the return time
-        // has already passed.
+        startTime = Time.time;
         while (Time.time <= startTime + moveTime)
         {
             tAngle = Mathf.Lerp(turretAngle, 0, (Time.time - startTime) / moveTime);

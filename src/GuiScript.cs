@@ -126,7 +126,7 @@ public sealed class GestureListener
 
             // Scaled by screen width so the same pinch fraction zooms alike on any resolution; the
             // 60 pixel threshold is taken off first.
-            AnimControl.ZoomLevel += ((change - ZoomTriggerTreshold) / Screen.width) * 0.1f;
+            AnimControl.ZoomLevel += ((change - LastDirection * ZoomTriggerTreshold) / Screen.width) * 0.1f;
             AnimControl.ZoomLevel = Mathf.Clamp(AnimControl.ZoomLevel, 0, AnimControl.ZoomAnimLength);
             AnimControl.SetAnimTime(AnimControl.ZoomLevel);
         }

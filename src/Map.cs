@@ -1204,7 +1204,7 @@ public class Map : MonoBehaviour
         if (!hudInited)
             return;
 
-        List<Tile> results = GetQueryResultConstructableTypeActiveCannons(factionAssignments[playerIndex]);
+        List<Tile> results = GetQueryResultConstructableTypeActiveShells(factionAssignments[playerIndex]);
 
         foreach (Tile result in results)
         {
@@ -1499,7 +1499,7 @@ public class Map : MonoBehaviour
         else if (vTilePos.z > BoundsMaxZ)
             BoundsMaxZ = vTilePos.z;
 
-        int rotationIndex = Random.Range(0, 5);
+        int rotationIndex = Random.Range(0, 6);
 
         float yRotation = rotationIndex * 60;
         Quaternion rotation = Quaternion.AngleAxis(yRotation, Vector3.up);
@@ -2148,13 +2148,13 @@ public class Map : MonoBehaviour
         }
 
         minTree = (trees.Length / 6) * themeMax;
-        maxTree = (trees.Length / 6) * (themeMax + 1) - 1;
+        maxTree = (trees.Length / 6) * (themeMax + 1);
         minRock = (rocks.Length / 6) * themeMax;
-        maxRock = (rocks.Length / 6) * (themeMax + 1) - 1;
+        maxRock = (rocks.Length / 6) * (themeMax + 1);
         minPlant = (plants.Length / 6) * themeMax;
-        maxPlant = (plants.Length / 6) * (themeMax + 1) - 1;
+        maxPlant = (plants.Length / 6) * (themeMax + 1);
         minFlower = (flowers.Length / 6) * themeMax;
-        maxFlower = (flowers.Length / 6) * (themeMax + 1) - 1;
+        maxFlower = (flowers.Length / 6) * (themeMax + 1);
 
         if (GfxSettings.VegetationType == eQuality.Low)
         {
@@ -2794,7 +2794,7 @@ public class Map : MonoBehaviour
         if (ActualAction == ActionTypes.Cancel)
         {
             ActualAction = ActionTypes.EnumEnd;
-            ClearIcon(sourceTile);
+            ClearIcon(selectedTile);
             sourceTile = targetTile = null;
             IngameHUD.ActionInfo.Deselect();
             IngameHUD.Cancel.showCancel(false);

@@ -128,7 +128,7 @@ public class PlayerPanelsPc : PlayerPanelsBase
     }
     /// <summary>
     /// Highlights the next alive player and moves the AI indicator above it: slot i gives x = 135 +
-    /// 280*i. The indicator is hidden until setAiThinkAnim turns it on.
+    /// slot i's offset from slot 0. The indicator is hidden until setAiThinkAnim turns it on.
     /// </summary>
     public override void nextTurn()
     {
@@ -141,7 +141,7 @@ public class PlayerPanelsPc : PlayerPanelsBase
                 panel.pS_ProgressBgr.transform.localPosition = prgoressBgrHidePos;
                 PanelBgr.transform.parent = lPlayerPanels[i].transform;
                 PanelBgr.transform.localPosition = new Vector3(140, 60, 5);
-                AI_working.transform.localPosition = new Vector3(135 + 280 * i, 140, -2);
+                AI_working.transform.localPosition = new Vector3(135 + panelPositions[i].x - panelPositions[0].x, 140, -2);
                 panel.isMyTurn = true;
             }else
             {
