@@ -62,8 +62,9 @@ public class LootPanel : MonoBehaviour
         this.lbl_Money.Text = money.ToString();
         this.lbl_Taxies.Text = taxies + "x";
         this.lbl_Tiles.Text = tiles + "x";
-        // The coroutine is started by name, so a second call while one is running starts another
-        // in parallel.
+        // The coroutine is started by name, so a second call while one is running stops it and
+        // starts the display again.
+        StopCoroutine("PlayAnim");
         StartCoroutine("PlayAnim");
     }
 

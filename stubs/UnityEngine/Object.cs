@@ -420,7 +420,17 @@ namespace UnityEngine
         {
             MethodInfo m = Messages.Find(GetType(), methodName);
             object[] args = m.GetParameters().Length == 0 ? null : new object[1];
-            return StartCoroutine((IEnumerator)m.Invoke(this, args));
+            Coroutine c = StartCoroutine((IEnumerator)m.Invoke(this, args));
+            c.methodName = methodName;
+            return c;
+        }
+
+        /// <summary>Stops the coroutines that were started by that name.</summary>
+        public void StopCoroutine(string methodName)
+        {
+            foreach (Coroutine c in coroutines)
+                if (c.methodName == methodName)
+                    c.done = true;
         }
 
         public static void print(object message)
@@ -434,6 +444,7 @@ namespace UnityEngine
     {
         private readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done;
+        internal string methodName;
         internal int lastFrame = -1;
         private object waitFor;
 
