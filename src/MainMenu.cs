@@ -238,7 +238,7 @@ public class MainMenu : MonoBehaviour
         if (data.found)
         {
             // name already exists
-			StartCoroutine(StartErrorPopup(Localizer.Localize("Label_NameTaken"), OnNameCheckFailedErrorPopup));
+			StartCoroutine(StartErrorPopup(Localizer.Localize("Label_NameTaken"), OnNameAlreadyTakenErrorPopup));
         }
         else
         {

@@ -22,7 +22,10 @@ public class StatsTests
         Assert.StartsWith("This name is too short or already taken", Label("lbl_Desc"));
         Assert.Null(Game.Find("Cp_BuyThis(Clone)"));
         Assert.False(PlayerPrefs.HasKey("Name"));
-        Game.Do("tap btn_Ok");
+        // The name input opens again; a free name is checked, stored and leads on to the setup.
+        Game.Do("tap btn_Ok", "tap tF_Input", "type Carol", "tap btn_Ok");
+        Until(() => Engine.CurrentScene == "CreateBattleScreen");
+        Assert.Equal("Carol", PlayerPrefs.GetString("Name"));
 
         SystemPlayer.SetName("Alice");
         int before = servers.Handled;
