@@ -28,6 +28,8 @@ public class SettingsBase : MonoBehaviour {
         if (Input.GetKeyUp(KeyCode.Escape) &&
             !CommonPopupManager.Instance.IsPopupOpen)
         {
+            settings.soundSettings.back();
+            settings.videoSettings.back();
             Back();
         }
 	}

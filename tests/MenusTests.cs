@@ -74,6 +74,10 @@ public class MenusTests : IDisposable
         Assert.Equal("MainMenu", Engine.CurrentScene);
         Assert.Equal(0.8f, PlayerPrefs.GetFloat("MusicVolume"));
         Assert.Equal(0.8f, SoundManager.Instance.MusicSource.volume);
+        // Escape leaves as Back does.
+        Game.Do("tap btn_Settings", "tap btn_MisucMinus", "key Escape");
+        Assert.Equal("MainMenu", Engine.CurrentScene);
+        Assert.Equal(0.8f, PlayerPrefs.GetFloat("MusicVolume"));
     }
 
     [Fact]
