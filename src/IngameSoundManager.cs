@@ -52,6 +52,7 @@ public class IngameSoundManager : MonoBehaviour
 	private Dictionary<string, AudioClip> ClipCache = new Dictionary<string, AudioClip>();
 
 	private static IngameSoundManager instance;
+	private static AsyncOperation loading;
 	
 	public static bool IsSingletonCreated(){
 		return instance != null;
@@ -61,11 +62,12 @@ public class IngameSoundManager : MonoBehaviour
 	{
 		get
 		{
-			// With no instance this starts loading the scene that holds the manager and returns a
-			// bare object that has no scene sources, so callers get nulls until Awake runs.
+			// With no instance this starts loading the scene that holds the manager, once, and returns
+			// a bare object that has no scene sources, so callers get nulls until Awake runs.
 			if (instance == null)
 			{
-				Application.LoadLevelAdditiveAsync("IngamePlayerScene");
+				if (loading == null || loading.isDone)
+					loading = Application.LoadLevelAdditiveAsync("IngamePlayerScene");
 				return new IngameSoundManager();
 			}
 			
@@ -196,6 +198,8 @@ public class IngameSoundManager : MonoBehaviour
 	public AudioClip GetFactionTaxySound(Factions faction)
 	{
 		AudioClip sound = null;
+		if (Ingame1DSounds == null)
+			return sound;
 		switch (faction)
 		{
 			case Factions.Cartel:
@@ -275,7 +279,7 @@ public class IngameSoundManager : MonoBehaviour
 	
 	public void PlayFactionSoundEffect(Factions faction, FactionSoundEffects effect, GameObject rootNode)
 	{
-		if (SoundManager.Instance.EffectsVolume == 0.0f)
+		if (IngameSounds == null || SoundManager.Instance.EffectsVolume == 0.0f)
 			return;
 		
 		AudioClip clip = null;
@@ -316,7 +320,7 @@ public class IngameSoundManager : MonoBehaviour
 	
 	public void PlayPiratesCannonEffect(PiratesCannonEffects effect, GameObject rootNode)
 	{
-		if (SoundManager.Instance.EffectsVolume == 0.0f)
+		if (IngameSounds == null || SoundManager.Instance.EffectsVolume == 0.0f)
 			return;
 			
 		AudioClip clip = IngameSounds[(int) IngameEffectSounds.Pirates_Cannon_Fire_Back + (int) effect];

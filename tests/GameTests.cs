@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 using static Game;
+using Object = UnityEngine.Object;
 
 /// <summary>The custom battle setup, the end turn, harvest, income and the turn timer, the in-game
 /// menu and the camera: a battle against one computer seat, played from the main menu.</summary>
@@ -11,7 +12,14 @@ public class GameTests
     [Fact]
     public void ACpuSlotASideAndAMapStartAGameWithThoseSeatsAndThatTimeLimit()
     {
+        // As in a new run, no sound manager yet: the game's first sound calls load its scene once.
+        Object.DestroyImmediate(Object.FindObjectOfType<IngameSoundManager>()?.gameObject);
+        int soundScenes = 0;
+        System.Action<string> count = scene => soundScenes += scene == "IngamePlayerScene" ? 1 : 0;
+        Engine.SceneLoaded += count;
         StartBattle(eHudMode.pc, "rBtn_Map2", "rBtn_90");
+        Engine.SceneLoaded -= count;
+        Assert.Equal(1, soundScenes);
         Assert.Equal("CampaignInGame", Engine.CurrentScene);
         Assert.Equal("2p_20", TileLoader.SelectedMapInfo.Level);
         Assert.Equal(TimeLimits.Limit90, TurnTimer.TargetTime);
