@@ -142,7 +142,7 @@ public class MapSelect : MonoBehaviour {
 		} else {
 	        for (int i = 0; i < lRBtn_MapSlots.Count; i++)
 	        {
-	            if (lRBtn_MapSlots[i] == selectedRBtn)
+	            if (lRBtn_MapSlots[i] == selectedRBtn && i < lPS_Maps.Count)
 	            {
 					SELECTEDMAP = lPS_Maps[i].name;
 					if(OnMapSelected != null){
