@@ -33,7 +33,7 @@ public class Crosspromo : MonoBehaviour {
     private static string platform_name;
     private static string os_version;
     private static string game_name;
-    private static string game_version;
+    private static string game_version = string.Empty;
     private static string opengl;
     private static string device;
     private static string width;
@@ -160,7 +160,8 @@ public class Crosspromo : MonoBehaviour {
 
     public void CreateWebView(string Url)
     {
-        DestroyImmediate(webViewObject);
+        if (webViewObject != null)
+            DestroyImmediate(webViewObject.gameObject);
         webViewObject = null;
         
         webViewObject = (new GameObject("WebViewObject")).AddComponent<WebViewObject>();
@@ -209,7 +210,7 @@ public class Crosspromo : MonoBehaviour {
         if (webViewObject != null)
         {
 		    webViewObject.SetVisibility(false);
-		    DestroyImmediate(webViewObject);
+		    DestroyImmediate(webViewObject.gameObject);
 		}
         webViewObject = null;
         isCrosspromoOpen = false;

@@ -322,6 +322,10 @@ public class GfxSettings : MonoBehaviour
 		{
 			Antialiasing = PlayerPrefs.GetInt("GfxAntialiasing", 0);
 		}
+		if (PlayerPrefs.HasKey("Particles"))
+		{
+			Particles = PlayerPrefs.GetInt("Particles") == 1;
+		}
 		if (PlayerPrefs.HasKey("GfxShadows"))
 		{
 			Shadows = PlayerPrefs.GetInt("GfxShadows") == 1;

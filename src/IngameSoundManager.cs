@@ -384,7 +384,7 @@ public class IngameSoundManager : MonoBehaviour
 			// Added only after a successful load, so a failed download is retried next time and
 			// never cached.
 			if (inCache == false)
-				ClipCache.Add(name, clip);
+				ClipCache[name] = clip;
 		}
 		else
 		{

@@ -186,6 +186,7 @@ public class SoundSettings : MonoBehaviour {
         {
             case POINTER_INFO.INPUT_EVENT.PRESS:
                 isBeingPressed = true;
+                isChangeAllowed = false;
                 interval = 0.2f;
                 break;
             case POINTER_INFO.INPUT_EVENT.RELEASE:
@@ -209,6 +210,7 @@ public class SoundSettings : MonoBehaviour {
         {
             case POINTER_INFO.INPUT_EVENT.PRESS:
                 isBeingPressed = true;
+                isChangeAllowed = false;
                 interval = 0.2f;
                 break;
             case POINTER_INFO.INPUT_EVENT.RELEASE:
@@ -230,6 +232,7 @@ public class SoundSettings : MonoBehaviour {
         {
             case POINTER_INFO.INPUT_EVENT.PRESS:
                 isBeingPressed = true;
+                isChangeAllowed = false;
                 interval = 0.2f;
                 break;
             case POINTER_INFO.INPUT_EVENT.RELEASE:
@@ -251,6 +254,7 @@ public class SoundSettings : MonoBehaviour {
         {
             case POINTER_INFO.INPUT_EVENT.PRESS:
                 isBeingPressed = true;
+                isChangeAllowed = false;
                 interval = 0.2f;
                 break;
             case POINTER_INFO.INPUT_EVENT.RELEASE:
@@ -272,6 +276,7 @@ public class SoundSettings : MonoBehaviour {
         {
             case POINTER_INFO.INPUT_EVENT.PRESS:
                 isBeingPressed = true;
+                isChangeAllowed = false;
                 interval = 0.2f;
                 break;
             case POINTER_INFO.INPUT_EVENT.RELEASE:
@@ -293,6 +298,7 @@ public class SoundSettings : MonoBehaviour {
         {
             case POINTER_INFO.INPUT_EVENT.PRESS:
                 isBeingPressed = true;
+                isChangeAllowed = false;
                 interval = 0.2f;
                 break;
             case POINTER_INFO.INPUT_EVENT.RELEASE:

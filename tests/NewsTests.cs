@@ -65,7 +65,7 @@ public class NewsTests
             Assert.NotNull(Game.Find("CrossPromo(Clone)"));
             Game.Do("tap btn_Close");
             Assert.Equal((1f, false), (Time.timeScale, CommonPopupManager.Instance.IsPopupOpen));
-            Assert.Null(Game.Find("WebViewObject").GetComponent<WebViewObject>());
+            Assert.Null(Game.Find("WebViewObject"));
         }
         finally
         {
