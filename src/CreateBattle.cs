@@ -67,11 +67,11 @@ public class CreateBattle : MonoBehaviour {
 				
 				if(pSlot.isSet){
 					// An online slot has no side picked in the lobby. It takes the first faction
-					// still free, in dictionary order, and that faction is marked taken so the
-					// next online slot gets a different one.
-					if(pSlot.isOnline){
+					// still free and held by no slot's committed values, in dictionary order, and
+					// that faction is marked taken so the next online slot gets a different one.
+					if(pSlot.RealIsOnline){
 						foreach (Factions faction in AVALIABLE_FACTIONS.Keys) {
-							if(AVALIABLE_FACTIONS[faction]){
+							if(AVALIABLE_FACTIONS[faction] && !System.Array.Exists(pSlots, s => s.RealFaction == faction)){
 								pSlot.faction = faction;
 								pSlot.RealFaction = faction;
 								AVALIABLE_FACTIONS[faction] = false;								
@@ -685,7 +685,7 @@ public class CreateBattle : MonoBehaviour {
 				CommonPopupManager.Instance.throwErrorPopup(Localizer.Localize("Label_NoInternetConnection"), OnErrorPopup);
 				return;
 			}
-			if (SystemPlayer.PlayerRatingUpToDate) {
+			if (!SystemPlayer.PlayerRatingUpToDate) {
 				Debug.Log("!SystemPlayer.PlayerRatingUpToDate");
 			} else if (SystemPlayer.Rating == null) {
 				Debug.Log(string.Format("SystemPlayer.Rating == null"));

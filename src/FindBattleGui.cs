@@ -233,9 +233,10 @@ public class FindBattleGui : MonoBehaviour {
                         break;
 
                     case RatingSearchState.OutOfRangeBelowRating:
-                        // Rooms below the range score the gap itself, which is at least 101.
+                        // Rooms below the range score 2000 minus the gap too, so a closer room
+                        // scores higher.
                         points = roomPlayerRating <= playerRating.Rating - 101 
-                            ? playerRating.Rating - roomPlayerRating: -1;
+                            ? 2000 - (playerRating.Rating - roomPlayerRating) : -1;
                         break;
                 }
             }
@@ -285,6 +286,7 @@ public class FindBattleGui : MonoBehaviour {
         BattleGui.Settings = new FullRoomSettings();
         Network.isMessageQueueRunning = false;
         Application.LoadLevelAdditive("WaitForMulti");
+        yield return 0;
         Network.isMessageQueueRunning = true;
         // Waits one frame before destroying this object, so the loaded scene can start first.
         yield return 0;

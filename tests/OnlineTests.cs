@@ -284,20 +284,22 @@ public sealed class OnlineTests : IDisposable
         }
     }
 
-    [Fact]
-    public void ARoomThatCouldNotBeJoinedIsTriedAfterTheOthers()
+    /// <summary>Registers the rooms (gameName, players joined of 2, whether it listens) under the game
+    /// type that the search, started in the join screen with the taps given, asks the master server
+    /// for; returns the index of the first listening room that the search connects to.</summary>
+    private int FirstTried(string[] taps, params (string name, int joined, bool listens)[] rooms)
     {
         StartServers();
-        // Two rooms: the fuller one refuses connections, the other one listens.
-        TcpListener open = new TcpListener(IPAddress.Loopback, 0);
-        open.Start();
-        int openPort = ((IPEndPoint)open.LocalEndpoint).Port, deadPort = StandIn.FreePort();
+        TcpListener[] open = rooms.Select(r => r.listens ? new TcpListener(IPAddress.Loopback, 0) : null).ToArray();
+        Array.ForEach(open, l => l?.Start());
+        int[] ports = open.Select(l => l == null ? StandIn.FreePort() : ((IPEndPoint)l.LocalEndpoint).Port).ToArray();
         using HttpClient http = new HttpClient();
         Requests requests = new Requests();
         try
         {
             // The rooms are registered under the game type that the search asks the master server for.
             Game.Start("JoinBattleScene", port);
+            Game.Do(taps);
             Game.Do("tap btn_JoinQueue");
             Stopwatch watch = Stopwatch.StartNew();
             string gameType;
@@ -306,24 +308,68 @@ public sealed class OnlineTests : IDisposable
                 Assert.True(watch.Elapsed.TotalSeconds < 20, "the search never asked for the rooms");
                 Program.Frames(6);
             }
-            foreach ((int at, int joined) in new[] { (deadPort, 1), (openPort, 0) })
+            for (int i = 0; i < rooms.Length; i++)
                 http.PostAsync("http://127.0.0.1:" + MasterPort + "/master/register", new FormUrlEncodedContent(new Dictionary<string, string>
                 {
-                    { "gameType", gameType }, { "gameName", "2p_04;2;friendly;1000;1" }, { "ip", "127.0.0.1" }, { "port", at.ToString() },
-                    { "connectedPlayers", joined.ToString() }, { "playerLimit", "2" }
+                    { "gameType", gameType }, { "gameName", rooms[i].name }, { "ip", "127.0.0.1" }, { "port", ports[i].ToString() },
+                    { "connectedPlayers", rooms[i].joined.ToString() }, { "playerLimit", "2" }
                 })).Result.EnsureSuccessStatusCode();
-            while (!open.Pending())
+            int tried;
+            while ((tried = Array.FindIndex(open, l => l != null && l.Pending())) < 0)
             {
-                Assert.True(watch.Elapsed.TotalSeconds < 20, "the listening room was never tried");
+                Assert.True(watch.Elapsed.TotalSeconds < 20, "no listening room was tried");
                 Program.Frames(6);
             }
+            return tried;
         }
         finally
         {
             requests.Dispose();
-            open.Stop();
-            foreach (int at in new[] { deadPort, openPort })
+            Array.ForEach(open, l => l?.Stop());
+            foreach (int at in ports)
                 http.PostAsync("http://127.0.0.1:" + MasterPort + "/master/unregister", new FormUrlEncodedContent(new Dictionary<string, string> { { "guid", "127.0.0.1:" + at } })).Wait();
         }
+    }
+
+    [Fact]
+    public void ARoomThatCouldNotBeJoinedIsTriedAfterTheOthers()
+    {
+        // Two rooms: the fuller one refuses connections, the other one listens.
+        Assert.Equal(1, FirstTried(new string[0], ("2p_04;2;friendly;1000;1", 1, false), ("2p_04;2;friendly;1000;1", 0, true)));
+    }
+
+    [Fact]
+    public void ARankedSearchAmongRoomsWellBelowItsRatingTriesTheClosestFirst()
+    {
+        // A new player's rating is 1000: both rooms are more than 100 below it.
+        Assert.Equal(0, FirstTried(new[] { "tap btn_MatchType", "tap rBtn_R" }, ("2p_04;2;ranked;850;1", 1, true), ("2p_04;2;ranked;500;1", 1, true)));
+    }
+
+    /// <summary>This game alone in the create battle screen: the taps given, then Join Queue; waits
+    /// for its room.</summary>
+    private void RoomFrom(params string[] taps)
+    {
+        StartServers();
+        Game.Start("CreateBattleScreen", port);
+        Game.Do(taps);
+        Game.Do("tap btn_JoinQueue");
+        Game.Until(() => Network.isServer && Game.Find("BattleGui") != null);
+    }
+
+    [Fact]
+    public void AnOnlineSeatReopenedAndLeftHalfChangedJoinsTheRoomOnline()
+    {
+        RoomFrom("tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Online", "tap rBtn_Map1", "tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Comp");
+        Assert.True(BattleGui.Settings.Players[3 - Me].IsNetwork && !BattleGui.Settings.Players[3 - Me].IsAi);
+    }
+
+    [Fact]
+    public void AnOnlineSeatGetsNoFactionThatAHalfEditedSeatStillHolds()
+    {
+        // The host takes Cartel, then reopens its side picker (Cartel free to pick again) as the room is made.
+        RoomFrom("tap Slot1/BigState(Clone)/btn_BigState", "tap btn_C", "tap Slot2/BigState(Clone)/btn_BigState", "tap rBtn_Online", "tap rBtn_Map1",
+            "tap Slot1/BigState(Clone)/btn_BigState");
+        Assert.Equal(Factions.Cartel, BattleGui.Settings.Players[Me].Faction);
+        Assert.NotEqual(Factions.Cartel, BattleGui.Settings.Players[3 - Me].Faction);
     }
 }
