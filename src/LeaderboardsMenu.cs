@@ -30,9 +30,11 @@ public class LeaderboardsMenu : MonoBehaviour
   public GameObject G5;
 
   /// <summary>
-  /// Zero-based page index; it is moved before the query is sent and moved back if the query fails.
+  /// Zero-based page index; it is moved before the query is sent and set back to shownPage if the
+  /// query fails.
   /// </summary>
   int lastQueriedPage;
+  int shownPage;
   PlayerRatingType currQueryType;
 
   Vector3 scaleVector = new Vector3(1.25F, 1.25F, 1.25F);
@@ -135,10 +137,11 @@ public class LeaderboardsMenu : MonoBehaviour
   {
     if (hasError)
     {
-      lastQueriedPage--;
+      lastQueriedPage = shownPage;
       return;
     }
 
+    shownPage = lastQueriedPage;
     SCR_ListMatchStats res = result as SCR_ListMatchStats;
 
     // A full page of ten may still be the last one, so the next page is fetched ahead; preCheckCB

@@ -68,6 +68,17 @@ public class StatsTests
         Until(() => Line(0) == "11 Cmdr10 1400 11");
         Game.Do("tap btn_Top");
         Until(() => Line(0) == "1 Cmdr0 1500 1" && !Enabled("btn_Prev"));
+        // A query that fails keeps the page shown: Top fails on the first page, then Next shows the second.
+        string url = ServerCommunication.URL;
+        ServerCommunication.URL = "http://127.0.0.1:" + servers.Port + "/down";
+        Game.Do("wait 1");
+        int before = servers.Handled;
+        Game.Do("tap btn_Top");
+        Until(() => servers.Handled > before);
+        Game.Do("wait 1");
+        ServerCommunication.URL = url;
+        Game.Do("tap btn_Next");
+        Until(() => Line(0) == "11 Cmdr10 1400 11");
         Game.Do("tap rBtn_2P");
         Until(() => Line(0) == "1 Cmdr2 1200 2");
         Assert.Equal(("3 Cmdr0 1100 2", "   "), (Line(2), Line(3)));
