@@ -19,7 +19,7 @@ public class MatchMaking : MonoBehaviour {
 			if ( obj != null ) {
 				UnityEngine.Object o = Instantiate(obj);
 				DontDestroyOnLoad(o);
-				MatchMaker = FindSceneObjectsOfType(typeof(MatchMaking))[0] as MatchMaking;
+				MatchMaker = (o as GameObject).GetComponent<MatchMaking>();
 			}			
 		}
 		return MatchMaker;			
@@ -102,13 +102,14 @@ public class MatchMaking : MonoBehaviour {
 		MasterServer.UnregisterHost();
 	}
 	
-	void OnConnectedToServer() {
+	IEnumerator OnConnectedToServer() {
 		Debug.Log("OnConnectedToServer");
 		// The message queue is paused across the scene load so network messages aren't handled
 		// before the new scene's objects exist.
 		Network.isMessageQueueRunning = false;
 		Application.LoadLevel( "MainMenu" );
 		Application.LoadLevelAdditive("WaitForMulti");
+		yield return 0;
 		Network.isMessageQueueRunning = true;
 		
 		// The static reference is cleared before self-destruction so CreateMatchMaking doesn't see
