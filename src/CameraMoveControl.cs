@@ -117,7 +117,10 @@ public class CameraMoveControl : MonoBehaviour
 				bool flag = !dragged && ((touchedObject != null && touchedObject == ptr.hitInfo.transform) || !ptr.active);
 				if (flag && this.OnClickedOnObject != null)
 				{
-					animControl.ResetStartCameraAnim();
+					if (animControl != null)
+					{
+						animControl.ResetStartCameraAnim();
+					}
 					if ((animControl == null || (!animControl.IsInAnimation && !animControl.IsPaused)) && touchedObject != null)
 					{
 						this.OnClickedOnObject(ptr, touchedObject);
@@ -145,7 +148,14 @@ public class CameraMoveControl : MonoBehaviour
 					// clamped to the map bounds. A 20 px drag on a small screen moves 2 units.
 					float x = Between(Map.BoundsMinX, Map.BoundsMaxX, CameraNode.transform.position.x + ptr.inputDelta.x * ((GfxSettings.ScreenSize == eSize.Small) ? 0.1f : 0.05f));
 					float z = Between(Map.BoundsMinZ, Map.BoundsMaxZ, CameraNode.transform.position.z + ptr.inputDelta.y * ((GfxSettings.ScreenSize == eSize.Small) ? 0.1f : 0.05f));
-					animControl.SetPosition(new Vector3(x, 0f, z));
+					if (animControl != null)
+					{
+						animControl.SetPosition(new Vector3(x, 0f, z));
+					}
+					else
+					{
+						CameraNode.transform.position = new Vector3(x, 0f, z);
+					}
 					// The sample restarts every 0.1 s, so release velocity reflects only the end
 					// of the drag.
 					if (Time.time - PressedTime > 0.1f)
@@ -157,7 +167,7 @@ public class CameraMoveControl : MonoBehaviour
 				}
 			}
 		}
-		else if (ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE && this.OnMoved != null && !animControl.IsInStartCamAnim)
+		else if (ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE && this.OnMoved != null && (animControl == null || !animControl.IsInStartCamAnim))
 		{
 			touchedObject = ptr.hitInfo.transform;
 			bool flag2 = ptr.hitInfo.transform != null && (touchedObject.GetComponent<AutoSpriteControlBase>() == null && touchedObject.GetComponentInChildren<AutoSpriteControlBase>() == null);
