@@ -42,7 +42,6 @@ public partial class ActionHudPc : MonoBehaviour
         int i = 0;
 
         gamesObjects.Add(ActionTypes.EnumEnd, selected);
-        ++i;
         gamesObjects.Add(ActionTypes.BuildBarrack, GameObject.Find("button" + i));
         gamesObjects.Add(ActionTypes.BuildCannon, GameObject.Find("button" + (i + 1)));
         gamesObjects.Add(ActionTypes.BuildHarvester, GameObject.Find("button" + (i + 10)));
@@ -88,6 +87,8 @@ public partial class ActionHudPc : MonoBehaviour
         if (GfxSettings.CurrentGfxSettings != eGfxPreset.Ipad1 && GfxSettings.CurrentGfxSettings != eGfxPreset.AndroidLow)
             tmpBtnPos.transform.localScale /= 2;
 
+        buttonGameObject.transform.parent = button.transform;
+        collider.transform.parent = button.transform;
         Destroy(tmpBtnPos);
         Destroy(tmpPos);
     }

@@ -24,6 +24,9 @@ public class GameTests
         Assert.NotEmpty(Tiles(Me));
         Assert.NotEmpty(Tiles(3 - Me));
         Assert.True(Map.hudInited);
+        // The pc HUD's hardware buttons keep their face and their click target once scaled.
+        Assert.NotNull(Game.Find("button1").transform.FindChild("Button"));
+        Assert.NotNull(Game.Find("button1").transform.FindChild("_Collider_Action"));
     }
 
     [Fact]
