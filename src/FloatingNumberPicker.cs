@@ -35,8 +35,8 @@ public class FloatingNumberPicker : MonoBehaviour
     private void AddItems(int howMany,int treshold)
     {
         // The step between real items in the scroll range, 0 to 1: 16 items give 1/15. One item
-        // divides by zero and gives infinity.
-        SCROLLER_STEP = 1.0f / (howMany - 1);
+        // takes a step of 1, so it sits at 0.
+        SCROLLER_STEP = 1.0f / Mathf.Max(1, howMany - 1);
         sL_Picker.ClearList(true);
         // Adds an empty spacer item at each end so the first and last numbers can scroll to the
         // center, making howMany+2 items in all.

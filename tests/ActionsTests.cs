@@ -168,11 +168,14 @@ public class ActionsTests
         Assert.True(S(free).NumTotalSoldiers == 1 && S(free).NumActiveSoldiers == 0 && S(armory).NumTotalSoldiers == 1);
         Assert.Equal(Map.actualMap.factionAssignments[Me], T(free).FactionIndex);
 
-        // Cancel after choosing a target leaves everything as it was.
-        free = Map.actualMap.GetConnectedTiles(field).First(t => S(t.TileIndex).NumPlayerIndex == 0).TileIndex;
-        Play(Tap(field), Tap(free), "tap cancel/btn_Cancel", Tap(free));
+        // Cancel after choosing a target leaves everything as it was; with one walker to move, the
+        // picker stands at its only number.
+        free = Map.actualMap.GetConnectedTiles(low).First(t => S(t.TileIndex).NumPlayerIndex == 0).TileIndex;
+        Game.Do(Tap(low), Tap(free));
+        Assert.Equal(0f, Picker.sL_Picker.ScrollPosition);
+        Play("tap cancel/btn_Cancel", Tap(free));
         Assert.Equal(0, S(free).NumPlayerIndex);
-        Assert.Equal(2, S(field).NumActiveSoldiers);
+        Assert.Equal(1, S(low).NumActiveSoldiers);
     }
 
     [Fact]
