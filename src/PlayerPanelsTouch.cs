@@ -72,7 +72,7 @@ public class PlayerPanelsTouch : PlayerPanelsBase
 
     /// <summary>
     /// Runs once the leaving panel's collapse finishes; then the panels below slide up. If nothing
-    /// is below, no slide starts.
+    /// is below, no slide starts, and an eliminated panel is destroyed at once.
     /// </summary>
     void OnPlayerPanelFullBackAnimFinished()
     {
@@ -83,6 +83,10 @@ public class PlayerPanelsTouch : PlayerPanelsBase
             timeSpent = 0;
             StartCoroutine(movePanelsUp());
             
+        }
+        else if (isElimination)
+        {
+            Destroy(panelToBackOff);
         }
     }
     /// <summary>

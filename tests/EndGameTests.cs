@@ -212,4 +212,22 @@ public class EndGameTests
         Assert.Equal(2, WorldState.GetActivePlayerIndex());
         WaitForTurn(Me);
     }
+
+    [Fact]
+    public void OnTheTouchHudTheEliminatedSeatsPanelLeavesTheStackFromTheBottomSlotToo()
+    {
+        // Alice plays first, so the last seat's panel is at the bottom of the stack.
+        Open();
+        GfxSettings.HudMode = eHudMode.touch;
+        Battle(5, "Skilled C", "Expert E");
+        Assert.Equal(1, Me);
+        WaitForTurn(Me);
+        string panel = "PlayerPanel" + PlayerInfos.Players[3].Faction + "(Clone)";
+        Assert.NotNull(Find(panel));
+        TakeAllTilesOf(3);
+        for (int i = 0; i < 60 && PlayerInfos.Players[3].IsAlive; i++)
+            Game.Do("wait 1");
+        Game.Do("wait 5");
+        Assert.Null(Find(panel));
+    }
 }
