@@ -32,7 +32,7 @@ public partial class IngameHud : MonoBehaviour
         Object col;
         col = Resources.Load(GOTO_PREFAB);
 
-        Transform _button = Instantiate(col) as Transform;
+        Transform _button = (Instantiate(col) as GameObject).transform;
         _button.parent = transform;
 
         GameObject _holder = _button.transform.FindChild("Holder").gameObject;
@@ -41,6 +41,10 @@ public partial class IngameHud : MonoBehaviour
 
         foreach (Transform button in buttons)
         {
+            if (button == _holder.transform)
+            {
+                continue;
+            }
             int val = int.Parse(button.gameObject.name);
             button.gameObject.AddComponent<GotoLevelOption>();
             button.gameObject.GetComponent<GotoLevelOption>().setSide(playingFaction);
