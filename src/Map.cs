@@ -4717,11 +4717,6 @@ public class Map : MonoBehaviour
         if (tile.FactionIndex == FACTION_NEUTRAL || !tile.hasCannon || !tile.hasBarrack)
             return;
 
-        if (tile.hasCannon)
-            RemCannon(tile);
-        if (tile.hasBarrack)
-            RemBarrack(tile);
-
         tile.activeCannon = active;
         tile.activeBarrack = active;
 
