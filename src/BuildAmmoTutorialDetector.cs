@@ -52,8 +52,8 @@ public class BuildAmmoTutorialDetector : TutorialDetectorBase
 			}
 		}
 		
-		// Throws if no player tile is in range of tile 95, since the list is then empty.
-		return targetTiles[UnityEngine.Random.Range(0, targetTiles.Count)].Index;
+		// With no player tile in range of tile 95 this gives -1, which no shell action accepts.
+		return targetTiles.Count == 0 ? -1 : targetTiles[UnityEngine.Random.Range(0, targetTiles.Count)].Index;
 	}
 
 	public override List<Action> CreateActionSequence() {

@@ -201,7 +201,7 @@ public class BuildArmoryTutorialDetector : TutorialDetectorBase
 		
 		// Reachable tiles are only counted when the player still has soldiers to move.
 		if (!enoughArmories && hasSoldiers)
-			enoughArmories = GetNumTilesReachableToBuildArmory(SystemPlayer.PlayerId + myLockedArmoryLand) >= 4;
+			enoughArmories = GetNumTilesReachableToBuildArmory(SystemPlayer.PlayerId) + myLockedArmoryLand >= 4;
 		
 		return enoughArmories;
 	}

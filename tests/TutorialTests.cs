@@ -143,4 +143,48 @@ public class TutorialTests
             Assert.Equal(0, PlayerPrefs.GetInt("Tutorials"));
         }
     }
+
+    [Fact]
+    public void TheArmoryTutorialWithTwoArmoriesOnThreeTilesLeftStaysWinnable()
+    {
+        Game.Start("MainMenu");
+        TutorialScreen.LoadTutorial(TutorialIDs.BuildArmory);
+        ReadPanels(1);
+        Game.Do("release cmd_BuildHarvester(Clone)", "tile 33", "tile 33", "wait 3",
+            "release cmd_BuildBarrack(Clone)", "tile 35", "tile 35", "wait 3",
+            "release cmd_BuildBarrack(Clone)", "tile 45", "tile 45", "wait 3");
+        EndTurnAndLetTheComputerPlay();
+        EndTurnAndLetTheComputerPlay();
+        Assert.Equal(3, Tiles(1).Count);
+        Assert.Equal("Armories built: 2 of 4", Label("lbl_Progress"));
+        Assert.NotEqual(Localizer.Localize("Label_UnableToCaptureEnoughTiles"), Label("WErrorPopup(Clone)/lbl_Desc"));
+    }
+
+    [Fact]
+    public void TheAmmoTutorialsComputerEndsItsFiringTurnWithNoPlayerTileInCannonRange()
+    {
+        Game.Start("MainMenu");
+        TutorialScreen.LoadTutorial(TutorialIDs.BuildAmmo);
+        ReadPanels(1);
+        // The walkers of 66 walk to 69, out of the range of 95, and harvesters sink every other
+        // tile; a turn may start with a harvest warning.
+        string[] endTurn = { "tap btn_EndTurn", "tap endTurn/btn_Ok", "wait 20", "tap WErrorPopup(Clone)/btn_Ok" };
+        Game.Do("release cmd_BuildHarvester(Clone)", "tile 66", "tile 66", "wait 3", "release cmd_BuildHarvester(Clone)", "tile 75", "tile 75", "wait 3");
+        foreach (int tile in new[] { 66, 67, 68 })
+        {
+            Game.Do("tile " + tile, "tile " + (tile + 1), "drag -500 0 PickerItem(Clone)", "tile " + (tile + 1), "wait 3");
+            if (tile == 68)
+                Game.Do("release cmd_BuildHarvester(Clone)", "tile 68", "tile 68", "wait 3");
+            Game.Do(endTurn);
+        }
+        Game.Do(endTurn);
+        Game.Do(endTurn);
+        Assert.Equal(new[] { 69 }, Tiles(1).ConvertAll(t => t.TileIndex));
+        Assert.Equal(1, At(95).NumTotalShells);
+
+        // The computer's firing turn finds no target and still ends.
+        Game.Do(endTurn);
+        Assert.Equal(1, WorldState.GetActivePlayerIndex());
+        Assert.Equal(1, At(95).NumTotalShells);
+    }
 }
