@@ -148,9 +148,9 @@ public class AIActionHelper
 	/// </summary>
 	public Action CreateAIActionForCurrentPlayer(Dictionary<int, TileNumSoldierInfo> soldiers)
 	{
-		// A target of -1 marks a build action; only moves change the snapshot, taking soldiers
-		// from the source and adding them to the target key, which must exist.
-		if (TargetTileIdx != -1)
+		// Only moves change the snapshot, taking soldiers from the source and adding them to the
+		// target key, which must exist.
+		if (Type == ActionTypes.MoveSoldiers)
 		{
 			var sourceInfo = soldiers[SourceTileIdx];
 			sourceInfo.NumActiveSoldiers -= this.Number;

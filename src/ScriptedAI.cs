@@ -172,8 +172,8 @@ public class ScriptedAI
 
         /// <summary>
         /// Returns 0 when the source is not owned by playerId or the target has no layers. For an
-        /// own target the move is capped so the target holds at most 16 active soldiers: 10 active
-        /// at the source and 12 at the target give min(10, 4) = 4.
+        /// own target the move is capped so the target holds at most 16 soldiers: 10 active at the
+        /// source and 12 at the target give min(10, 4) = 4.
         /// </summary>
         public int MaxAllowedNumSoldiersToMove(Dictionary<int, TileNumSoldierInfo> soldiers, int playerId, int sourceTileIdx, int targetTileIdx)
         {
@@ -193,7 +193,7 @@ public class ScriptedAI
             }
             else if (targetTile.NumPlayerIndex == playerId)
             {
-                ret = Math.Min(soldiers[sourceTileIdx].NumActiveSoldiers, 16 - soldiers[targetTileIdx].NumActiveSoldiers);
+                ret = Math.Min(soldiers[sourceTileIdx].NumActiveSoldiers, 16 - soldiers[targetTileIdx].NumTotalSoldiers);
             }
 
             return ret;
@@ -412,8 +412,8 @@ public class ScriptedAI
                         // (5 >= 5).
                         hasDoneActionForTile = (neighbour.NumPlayerIndex != playerId && soldiers[tileIdx].NumActiveSoldiers > 1
                             && soldiers[tileIdx].NumActiveSoldiers - 1 >= soldiers[neighbourIdx].NumTotalSoldiers + 1);
-                        // Each neighbour overwrites the flag, so only the last non-empty
-                        // neighbour's result decides whether later stages are skipped.
+                        // The first attack added ends the search, so a tile attacks once and later
+                        // stages are skipped.
                         if (hasDoneActionForTile)
                         {
                             // The soldier count comes from the tile state, while the checks above
@@ -421,6 +421,8 @@ public class ScriptedAI
                             // snapshot.
                             hasDoneActionForTile = AIActionHelper.AddAIActionForCurrentPlayerIfValid(ret, soldiers, ActionTypes.MoveSoldiers, tile.NumActiveSoldiers - 1, tileIdx, neighbourIdx);
                         }
+                        if (hasDoneActionForTile)
+                            break;
                     }
                 }
 
@@ -434,13 +436,15 @@ public class ScriptedAI
                         if (neighbour.NumLayers == 0)
                             continue;
 
-                        // No owner check here, so with CapturePlayerTile off this stage also
-                        // targets own and enemy neighbours.
-                        hasDoneActionForTile = (soldiers[tileIdx].NumActiveSoldiers > 1);
+                        // Only neutral neighbours are taken, and the first move added ends the
+                        // search.
+                        hasDoneActionForTile = (neighbour.NumPlayerIndex == 0 && soldiers[tileIdx].NumActiveSoldiers > 1);
                         if (hasDoneActionForTile)
                         {
                             hasDoneActionForTile = AIActionHelper.AddAIActionForCurrentPlayerIfValid(ret, soldiers, ActionTypes.MoveSoldiers, tile.NumActiveSoldiers - 1, tileIdx, neighbourIdx);
                         }
+                        if (hasDoneActionForTile)
+                            break;
                     }
                 }
 
