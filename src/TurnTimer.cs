@@ -27,7 +27,7 @@ public class TurnTimer : MonoBehaviour
 		}
 	}
     // subscribe to end turn for restart after end turn
-	void Start()
+	void OnEnable()
 	{
 		NativeWrapper.OnEndTurnExecuted += OnEndTurn;
 	}

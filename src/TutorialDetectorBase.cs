@@ -79,6 +79,7 @@ public abstract class TutorialDetectorBase
 	/// </summary>
 	public virtual void NotifyTutorialQuit()
 	{
+		CameraAnimControl.Instance.OnCameraAnimEnded -= HandleStartCameraAnimEnded;
 		NativeWrapper.OnBeforeActionExecuted -= HandleNativeWrapperOnBeforeActionExecuted;
 		NativeWrapper.OnAfterActionExecuted -= HandleNativeWrapperOnAfterActionExecuted;
 		NativeWrapper.OnPlayerWon -= HandleOnPlayerWon;
