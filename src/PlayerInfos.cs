@@ -83,9 +83,8 @@ public static class PlayerInfos
   {
     Player player = (Player) null;
     int activePlayerIndex = WorldState.GetActivePlayerIndex();
-    // With no break the last match wins, so this returns the last local human seat in the wrap
-    // order, not the first.
-    for (int index = activePlayerIndex; index < Players.Length + activePlayerIndex; ++index)
+    // The scan stops at the first local human seat in the wrap order.
+    for (int index = activePlayerIndex; index < Players.Length + activePlayerIndex && player == null; ++index)
     {
       Player player1 = Players[index % Players.Length];
       if (player1 != null && player1.IsLocal && !player1.IsAi)
@@ -323,10 +322,10 @@ public static class PlayerInfos
     for (int index1 = 1; index1 < count + 1; ++index1)
     {
       num1 += 0.25f;
-      if (UnityEngine.Random.Range(0.0f, 1f) >= (double) num1)
+      if (count > 1 && UnityEngine.Random.Range(0.0f, 1f) >= (double) num1)
       {
         int index3;
-        // Draws again until the target differs from index1; with count 1 this never ends.
+        // Draws again until the target differs from index1, so a lone seat is never swapped.
         for (index3 = index1; index3 == index1; index3 = UnityEngine.Random.Range(1, count + 1))
           ;
         Player player = Players[index1];
