@@ -244,7 +244,8 @@ public class ActionsTests
         List<int> chain = Map.actualMap.Chain(last).Select(t => t.TileIndex).Append(last.TileIndex).ToList();
         Assert.All(chain, i => Assert.Equal(0, S(i).NumPlayerIndex));
         Play("release cmd_UseShells(Clone)", Tap(field), Tap(last.TileIndex), Tap(last.TileIndex));
-        Assert.All(chain, i => Assert.True(S(i).NumLayers == 0 && T(i) == null));
+        // The chained tiles fall one by one, up to half a second after the shot's action ends.
+        Until(() => chain.All(i => S(i).NumLayers == 0 && T(i) == null));
         Assert.Equal(0, S(field).NumTotalShells);
     }
 
