@@ -249,10 +249,10 @@ public class Titles : MonoBehaviour
         int twoPlayerCompleted = 0;
         int threePlayerCompleted = 0;
         int fourPlayerCompleted = 0;
+        int freemenMissionCount = 0;
+        int piratesMissionCount = 0;
+        int cartelMissionCount = 0;
         int empireMissionCount = 0;
-        int chiefMissionCount = 0;
-        int emperorMissionCount = 0;
-        int barronMissionCount = 0;
 		TextAsset textAsset = Resources.Load("campaign_info", typeof(TextAsset)) as TextAsset;
 		GameInfoLoader<CampaignMapInfo> gil = new GameInfoLoader<CampaignMapInfo>(textAsset.text, "campaign_map");
         
@@ -283,13 +283,13 @@ public class Titles : MonoBehaviour
                 // Maps are grouped by their position in campaign_info, six per group, so the file
                 // order decides which title each map counts toward.
                 if (i < 6)
-                    ++empireMissionCount;
+                    ++freemenMissionCount;
                 else if (i < 12)
-                    ++chiefMissionCount;
+                    ++piratesMissionCount;
                 else if (i < 18)
-                    ++emperorMissionCount;
+                    ++cartelMissionCount;
                 else
-                    ++barronMissionCount;
+                    ++empireMissionCount;
             }
         }
 
@@ -303,16 +303,16 @@ public class Titles : MonoBehaviour
         if (fourPlayerCompleted == 8)
             ReachTitle(eTitles.Navigator);
 
-        if (empireMissionCount == 6)
+        if (freemenMissionCount == 6)
             ReachTitle(eTitles.Chief);
 
-        if (chiefMissionCount == 6)
+        if (piratesMissionCount == 6)
             ReachTitle(eTitles.Admiral);
 
-        if (emperorMissionCount == 6)
+        if (cartelMissionCount == 6)
             ReachTitle(eTitles.Baron);
 
-        if (barronMissionCount == 6)
+        if (empireMissionCount == 6)
             ReachTitle(eTitles.Emperor);
         
     }
