@@ -84,7 +84,7 @@ public class Achievements : MonoBehaviour
             achievements = PlayerPrefs.GetInt(PrefName);
         }
         // Only enum values 0 to 11 are tracked; a type above 11 never gets an Achievement here.
-        for (int i = 0; i < 12; i++)
+        for (int i = 0; i < (int)eAchievementType.EnumEnd; i++)
         {
             // Shift binds tighter than &, so this tests bit i.
             int currentGoal = achievements & 1 << i;
@@ -128,7 +128,7 @@ public class Achievements : MonoBehaviour
         if (PlayerPrefs.HasKey(PrefName))
         {
             int achievements = PlayerPrefs.GetInt(PrefName);
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < (int)eAchievementType.EnumEnd; i++)
             {
                 int currentGoal = achievements & 1 << i;
                 if (currentGoal != 0)

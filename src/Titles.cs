@@ -160,7 +160,7 @@ public class Titles : MonoBehaviour
 		{
 			// find out the titles from PlayerPrefs
 			int playerTitles = PlayerPrefs.GetInt(PrefName);
-			for (int i=0 ; i<25 ; i++)
+			for (int i=0 ; i<(int)eTitles.EnumEnd ; i++)
 			{
 				if ((playerTitles & (0x01 << i)) != 0)
 				{
