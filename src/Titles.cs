@@ -414,5 +414,5 @@ public class Titles : MonoBehaviour
             }
         }
     }
-}
 #endregion
+}
