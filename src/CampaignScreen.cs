@@ -228,7 +228,7 @@ public class CampaignScreen : MonoBehaviour
     {
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Select);
         var selectedMapInfo = Campaigns.Infos[pickedMission - 1];
-        print(string.Format("{0}", selectedMapInfo.ToString()));
+        print(selectedMapInfo);
             
         // The lite check uses the 1-based number, matching the i < 3 rule above.
         if (GfxSettings.isLiteVersion && pickedMission > 3)
