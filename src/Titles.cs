@@ -135,11 +135,11 @@ public class Titles : MonoBehaviour
 		PlayerPrefs.SetInt(PrefName, playerTitles);
         PlayerPrefs.Save();
 
-        int playerTitleCount2 = GetPlayerTitles().Count;
+        int playerTitleCount = GetPlayerTitles().Count;
         // Fires only when the count is exactly 9, so it is tested once, on the step that reaches
         // nine titles.
-        if (playerTitleCount2 == 9)
-            Achievements.TestAchievement(eAchievementType.MovingThroughTheRanks, playerTitleCount2);
+        if (playerTitleCount == 9)
+            Achievements.TestAchievement(eAchievementType.MovingThroughTheRanks, playerTitleCount);
 
 
         // 0xFFFFFF is bits 0 to 23, every title before Veteran; the recursive call then adds
