@@ -135,11 +135,11 @@ public class Titles : MonoBehaviour
 		PlayerPrefs.SetInt(PrefName, playerTitles);
         PlayerPrefs.Save();
 
-        int playerTitleCount2 = GetPlayerTitles().Count;
+        int playerTitleCount = GetPlayerTitles().Count;
         // Fires only when the count is exactly 9, so it is tested once, on the step that reaches
         // nine titles.
-        if (playerTitleCount2 == 9)
-            Achievements.TestAchievement(eAchievementType.MovingThroughTheRanks, playerTitleCount2);
+        if (playerTitleCount == 9)
+            Achievements.TestAchievement(eAchievementType.MovingThroughTheRanks, playerTitleCount);
 
 
         // 0xFFFFFF is bits 0 to 23, every title before Veteran; the recursive call then adds
@@ -160,7 +160,7 @@ public class Titles : MonoBehaviour
 		{
 			// find out the titles from PlayerPrefs
 			int playerTitles = PlayerPrefs.GetInt(PrefName);
-			for (int i=0 ; i<25 ; i++)
+			for (int i=0 ; i<(int)eTitles.EnumEnd ; i++)
 			{
 				if ((playerTitles & (0x01 << i)) != 0)
 				{
@@ -249,10 +249,10 @@ public class Titles : MonoBehaviour
         int twoPlayerCompleted = 0;
         int threePlayerCompleted = 0;
         int fourPlayerCompleted = 0;
+        int freemenMissionCount = 0;
+        int piratesMissionCount = 0;
+        int cartelMissionCount = 0;
         int empireMissionCount = 0;
-        int chiefMissionCount = 0;
-        int emperorMissionCount = 0;
-        int barronMissionCount = 0;
 		TextAsset textAsset = Resources.Load("campaign_info", typeof(TextAsset)) as TextAsset;
 		GameInfoLoader<CampaignMapInfo> gil = new GameInfoLoader<CampaignMapInfo>(textAsset.text, "campaign_map");
         
@@ -283,13 +283,13 @@ public class Titles : MonoBehaviour
                 // Maps are grouped by their position in campaign_info, six per group, so the file
                 // order decides which title each map counts toward.
                 if (i < 6)
-                    ++empireMissionCount;
+                    ++freemenMissionCount;
                 else if (i < 12)
-                    ++chiefMissionCount;
+                    ++piratesMissionCount;
                 else if (i < 18)
-                    ++emperorMissionCount;
+                    ++cartelMissionCount;
                 else
-                    ++barronMissionCount;
+                    ++empireMissionCount;
             }
         }
 
@@ -303,16 +303,16 @@ public class Titles : MonoBehaviour
         if (fourPlayerCompleted == 8)
             ReachTitle(eTitles.Navigator);
 
-        if (empireMissionCount == 6)
+        if (freemenMissionCount == 6)
             ReachTitle(eTitles.Chief);
 
-        if (chiefMissionCount == 6)
+        if (piratesMissionCount == 6)
             ReachTitle(eTitles.Admiral);
 
-        if (emperorMissionCount == 6)
+        if (cartelMissionCount == 6)
             ReachTitle(eTitles.Baron);
 
-        if (barronMissionCount == 6)
+        if (empireMissionCount == 6)
             ReachTitle(eTitles.Emperor);
         
     }
@@ -414,5 +414,5 @@ public class Titles : MonoBehaviour
             }
         }
     }
-}
 #endregion
+}
