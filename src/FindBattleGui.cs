@@ -174,11 +174,11 @@ public class FindBattleGui : MonoBehaviour {
                 return -1;
 
             // number of players check.
-            if (TargetData.MlayerNo != ePlayerNo.any)
+            if (TargetData.PlayerNo != ePlayerNo.any)
             {
                 // ePlayerNo starts counting at two players, so 'two' (0) means playerAmount 2 and
                 // 'four' (2) means 4.
-                if (playerAmount != (int)TargetData.MlayerNo + 2)
+                if (playerAmount != (int)TargetData.PlayerNo + 2)
                     return -1;
             }
 

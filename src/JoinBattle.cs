@@ -46,7 +46,7 @@ public class JoinBattle : MonoBehaviour {
 		
 		public string 		MapName 		{ get{ return this.mapName; } 		}
 		public eMatchType 	MatchType 		{ get{ return this.matchType; } 	}
-		public ePlayerNo 	MlayerNo		{ get{ return this.playerNo; } 		}
+		public ePlayerNo 	PlayerNo		{ get{ return this.playerNo; } 		}
 	}
 	
 	

@@ -72,10 +72,10 @@ public class MatchMaking : MonoBehaviour {
 		int numberofPlayers = int.Parse(spl[1]);
 		eMatchType serverMatchType = (eMatchType)System.Enum.Parse(typeof(eMatchType), spl[2]);
 		
-		if(TargetData.MlayerNo != ePlayerNo.any) {
+		if(TargetData.PlayerNo != ePlayerNo.any) {
 			// The ePlayerNo value plus 2 must equal the player count, e.g. two maps to 2 only if
 			// its value is 0.
-			if(numberofPlayers != (int)TargetData.MlayerNo + 2) {
+			if(numberofPlayers != (int)TargetData.PlayerNo + 2) {
 				return false;
 			}
 		}
