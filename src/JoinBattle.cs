@@ -92,7 +92,7 @@ public class JoinBattle : MonoBehaviour {
 		mapSelector.OnMapSelected = MapSelected;
 		
 		playerNoSelect.OnPlayerNoSelected = PlayerNoSelected;
-		matchTypeSelect.OnMatchTypeoSelected = MatchTypeSelected;
+		matchTypeSelect.OnMatchTypeSelected = MatchTypeSelected;
 		StartCoroutine(GetRating());
 	}
 	

@@ -2,8 +2,8 @@ using UnityEngine;
 
 public class Popup_MatchType : MonoBehaviour {
 	
-	public delegate void dOnMatchTypeoSelected() ;
-	public dOnMatchTypeoSelected OnMatchTypeoSelected ;
+	public delegate void dOnMatchTypeSelected() ;
+	public dOnMatchTypeSelected OnMatchTypeSelected ;
 	
 	public UIRadioBtn rBtn_F;
 	public UIRadioBtn rBtn_R;
@@ -35,8 +35,8 @@ public class Popup_MatchType : MonoBehaviour {
 		// CURRENT and notifies.
 		if ( rBtn.Value ) {
 			CURRENT = eMatchType.friendly;
-			if ( OnMatchTypeoSelected != null ) {
-				OnMatchTypeoSelected();
+			if ( OnMatchTypeSelected != null ) {
+				OnMatchTypeSelected();
 			}
 		}
 		
@@ -46,8 +46,8 @@ public class Popup_MatchType : MonoBehaviour {
 		UIRadioBtn rBtn = obj as UIRadioBtn;
 		if ( rBtn.Value ) {
 			CURRENT = eMatchType.ranked;
-			if ( OnMatchTypeoSelected != null ) {
-				OnMatchTypeoSelected();
+			if ( OnMatchTypeSelected != null ) {
+				OnMatchTypeSelected();
 			}
 		}
 	}
