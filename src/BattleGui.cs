@@ -30,7 +30,7 @@ public class BattleGui : MonoBehaviour {
 	
 	bool position = false;
 	
-	bool statrtSendReadyStarted = false;
+	bool startSendReadyStarted = false;
 
 	#endregion
 
@@ -180,14 +180,14 @@ public class BattleGui : MonoBehaviour {
 	
 	IEnumerator StartSendReady()
 	{	
-		if(!statrtSendReadyStarted)
+		if(!startSendReadyStarted)
 		{
-			statrtSendReadyStarted = true;
+			startSendReadyStarted = true;
 
 			yield return new WaitForSeconds(0.2f);
 			networkView.RPC("SetCanStartReady", RPCMode.All, true);
 
-			statrtSendReadyStarted = false;
+			startSendReadyStarted = false;
 		}
 	}
 	
@@ -235,7 +235,7 @@ public class BattleGui : MonoBehaviour {
 		//update slots
 		networkView.RPC("UpdateSlots", RPCMode.All);
 		
-		if(!canStartReady && Settings.GetNetPlayerCount() == Network.connections.Length + 1 && !statrtSendReadyStarted)
+		if(!canStartReady && Settings.GetNetPlayerCount() == Network.connections.Length + 1 && !startSendReadyStarted)
 		{
 			StartCoroutine(StartSendReady());
 		}
