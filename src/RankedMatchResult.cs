@@ -36,27 +36,27 @@ public class RankedMatchResult
     UpdatedPlayerRatings.Clear();
     for (int index = 0; index < InitialPlayerRatings.Count; ++index)
     {
-      float num1 = (float) InitialPlayerRatings[index].Rating;
-      for (int index1 = 0; index1 < index; ++index1)
+      float rating = InitialPlayerRatings[index].Rating;
+      for (int other = 0; other < index; ++other)
       {
-        float num2 = CalculateWinProbabilityEstimate(InitialPlayerRatings[index], InitialPlayerRatings[index1]);
+        float winProbability = CalculateWinProbabilityEstimate(InitialPlayerRatings[index], InitialPlayerRatings[other]);
         // A loss against each player placed above: gains 0 minus the expected score.
-        num1 += 20f * (0.0f - num2);
+        rating += KFactor * (0.0f - winProbability);
       }
-      for (int index1 = index + 1; index1 < InitialPlayerRatings.Count; ++index1)
+      for (int other = index + 1; other < InitialPlayerRatings.Count; ++other)
       {
-        float num2 = CalculateWinProbabilityEstimate(InitialPlayerRatings[index], InitialPlayerRatings[index1]);
-        num1 += 20f * (1f - num2);
+        float winProbability = CalculateWinProbabilityEstimate(InitialPlayerRatings[index], InitialPlayerRatings[other]);
+        rating += KFactor * (1f - winProbability);
       }
       // First and last places gain 1 confidence, middle places gain 2, capped at 100.
-      int num3 = index == 0 || index == InitialPlayerRatings.Count - 1 ? 1 : 2;
-      int num4 = Mathf.Min(InitialPlayerRatings[index].Confidence + num3, 100);
-      int num5 = 0;
+      int confidenceIncrease = index == 0 || index == InitialPlayerRatings.Count - 1 ? OuterConfidenceIncrease : InnerConfidenceIncrease;
+      int confidence = Mathf.Min(InitialPlayerRatings[index].Confidence + confidenceIncrease, 100);
+      int newRating = 0;
       // Ratings never go below 0.
-      if ((double) num1 > 0.0)
-        num5 = (int) Mathf.Round(num1);
-      int num6 = InitialPlayerRatings[index].MatchesPlayed + 1;
-      UpdatedPlayerRatings.Add(new PlayerRating(InitialPlayerRatings[index].PlayerId, num5, num4, num6));
+      if (rating > 0.0)
+        newRating = (int) Mathf.Round(rating);
+      int matchesPlayed = InitialPlayerRatings[index].MatchesPlayed + 1;
+      UpdatedPlayerRatings.Add(new PlayerRating(InitialPlayerRatings[index].PlayerId, newRating, confidence, matchesPlayed));
     }
     HasUpdatedRatings = true;
   }
@@ -64,6 +64,6 @@ public class RankedMatchResult
   private float CalculateWinProbabilityEstimate(PlayerRating winnerRating, PlayerRating loserRating)
   {
     // Uses effective ratings, so low confidence lowers a player's weight in the estimate.
-    return (float) (1.0 / (1.0 + Mathf.Pow(10f, (float) (loserRating.GetEffectiveRating() - winnerRating.GetEffectiveRating()) / 400f)));
+    return (float) (1.0 / (1.0 + Mathf.Pow(10f, (loserRating.GetEffectiveRating() - winnerRating.GetEffectiveRating()) / AdvantageFactor)));
   }
 }
