@@ -7,8 +7,8 @@ public class PlayerRating
 
   public PlayerRating()
   {
-    Rating = 1000;
-    Confidence = 80;
+    Rating = InitialRating;
+    Confidence = InitialConfidence;
     MatchesPlayed = 0;
   }
 
@@ -30,13 +30,13 @@ public class PlayerRating
   /// </summary>
   public PlayerRating(string serialized)
   {
-    string[] strArray = serialized.Split(new char[1]
+    string[] fields = serialized.Split(new char[1]
     {
       ';'
     }, StringSplitOptions.RemoveEmptyEntries);
-    Rating = int.Parse(strArray[0]);
-    Confidence = int.Parse(strArray[1]);
-    MatchesPlayed = int.Parse(strArray[2]);
+    Rating = int.Parse(fields[0]);
+    Confidence = int.Parse(fields[1]);
+    MatchesPlayed = int.Parse(fields[2]);
   }
 
   public int PlayerId { get; set; }
@@ -53,11 +53,11 @@ public class PlayerRating
   public int GetEffectiveRating()
   {
     // Float arithmetic, then banker's rounding by Math.Round.
-    return (int) Math.Round((double) ((float) Rating * ((float) Confidence / 100f)));
+    return (int) Math.Round(Rating * (Confidence / 100f));
   }
 
   public override string ToString()
   {
-    return string.Format("{0};{1};{2}", (object) Rating, (object) Confidence, (object) MatchesPlayed);
+    return string.Format("{0};{1};{2}", Rating, Confidence, MatchesPlayed);
   }
 }
