@@ -40,21 +40,20 @@ public class RatingGroup
 
   public int GetAverageEffectiveRating()
   {
-    float num = 0.0f;
+    float sum = 0.0f;
     // Reads the array directly, so an empty slot throws here.
     for (int index = 0; index < Ratings.Length; ++index)
-      num += (float) Ratings[index].GetEffectiveRating();
+      sum += Ratings[index].GetEffectiveRating();
     // Divides by 3 no matter how long the array is.
-    float f = num / 3f;
-    return (int) Mathf.Round(f);
+    return (int) Mathf.Round(sum / 3f);
   }
 
   public int GetTotalMatchesPlayed()
   {
-    int num = 0;
+    int total = 0;
     for (int index = 0; index < Ratings.Length; ++index)
-      num += Ratings[index].MatchesPlayed;
-    return num;
+      total += Ratings[index].MatchesPlayed;
+    return total;
   }
 
   /// <summary>
@@ -64,24 +63,24 @@ public class RatingGroup
   {
     StringBuilder stringBuilder = new StringBuilder();
     for (int index = 0; index < Ratings.Length; ++index)
-      stringBuilder.Append(string.Format("{0}:", (object) Ratings[index].ToString()));
+      stringBuilder.Append(string.Format("{0}:", Ratings[index].ToString()));
     return stringBuilder.ToString();
   }
 
   public void Deserialize(string data)
   {
-    string[] strArray1 = data.Split(new char[1]
+    string[] entries = data.Split(new char[1]
     {
       ':'
     }, System.StringSplitOptions.RemoveEmptyEntries);
     // More than three entries overflow the array and throw.
-    for (int index = 0; index < strArray1.Length; ++index)
+    for (int index = 0; index < entries.Length; ++index)
     {
-      string[] strArray2 = strArray1[index].Split(new char[1]
+      string[] fields = entries[index].Split(new char[1]
       {
         ';'
       }, System.StringSplitOptions.RemoveEmptyEntries);
-      Ratings[index] = new PlayerRating(int.Parse(strArray2[0]), int.Parse(strArray2[1]), int.Parse(strArray2[2]));
+      Ratings[index] = new PlayerRating(int.Parse(fields[0]), int.Parse(fields[1]), int.Parse(fields[2]));
     }
   }
 }
