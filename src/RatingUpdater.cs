@@ -22,31 +22,31 @@ public class RatingUpdater
 
   private List<Player> GetPlayersSortedByGameOverRank()
   {
-    List<Player> immutable = new List<Player>(PlayerInfos.Players).FindAll((Predicate<Player>) (p =>
+    List<Player> sortedPlayers = new List<Player>(PlayerInfos.Players).FindAll(p =>
     {
       if (p != null)
         return p.IsPlayed;
       return false;
-    }));
+    });
     // Sorting uses Player.CompareTo, so it goes by ascending Rank, meaning the winner first.
-    immutable.Sort();
-    return immutable;
+    sortedPlayers.Sort();
+    return sortedPlayers;
   }
 
   private int GetNumPlayedPlayerCount()
   {
-    return new List<Player>(PlayerInfos.Players).FindAll((Predicate<Player>) (p =>
+    return new List<Player>(PlayerInfos.Players).FindAll(p =>
     {
       if (p != null)
         return p.IsPlayed;
       return false;
-    })).Count;
+    }).Count;
   }
 
   public static PlayerRatingType GetPlayerRatingType(int numPlayers)
   {
     if (numPlayers < 2 || numPlayers > 4)
-      throw new NotSupportedException(string.Format("GetPlayerRatingType - numPlayers: {0}", (object) numPlayers));
+      throw new NotSupportedException(string.Format("GetPlayerRatingType - numPlayers: {0}", numPlayers));
     // 2, 3 and 4 players map to indexes 0, 1 and 2; other counts throw.
     return (PlayerRatingType) (numPlayers - 2);
   }
@@ -58,55 +58,55 @@ public class RatingUpdater
       if (player.Id == id)
         return player;
     }
-    return (Player) null;
+    return null;
   }
 
   public void PlayerRatingUpdate()
   {
     bool isRankedMatch = IsRankedMatch();
-    Debug.Log((object) string.Format("PlayerRatingUpdate - isRanked: {0}", (object) isRankedMatch));
+    Debug.Log(string.Format("PlayerRatingUpdate - isRanked: {0}", isRankedMatch));
     if (!isRankedMatch)
       return;
-    List<Player> immutable = GetPlayersSortedByGameOverRank();
+    List<Player> sortedPlayers = GetPlayersSortedByGameOverRank();
     PlayerRatingType playerRatingType = GetPlayerRatingType(GetNumPlayedPlayerCount());
-    Debug.Log((object) string.Format("RatingType: {0}", (object) playerRatingType));
+    Debug.Log(string.Format("RatingType: {0}", playerRatingType));
     RankedMatchResult rankedMatchResult = new RankedMatchResult();
-    for (int index = 0; index < immutable.Count; ++index)
+    for (int index = 0; index < sortedPlayers.Count; ++index)
     {
       // Players without a Rating are left out of the calculation entirely.
-      if (immutable[index] != null && immutable[index].Rating != null)
-        rankedMatchResult.AddPlayer(immutable[index].Rating.Ratings[(int) playerRatingType]);
+      if (sortedPlayers[index] != null && sortedPlayers[index].Rating != null)
+        rankedMatchResult.AddPlayer(sortedPlayers[index].Rating.Ratings[(int) playerRatingType]);
     }
-    Debug.Log((object) "Before:");
+    Debug.Log("Before:");
     foreach (PlayerRating playerRating in rankedMatchResult.InitialPlayerRatings)
-      Debug.Log((object) string.Format(" -{0}", (object) playerRating));
+      Debug.Log(string.Format(" -{0}", playerRating));
     List<PlayerRating> updatedPlayerRatings = rankedMatchResult.GetUpdatedPlayerRatings();
-    Debug.Log((object) "After:");
+    Debug.Log("After:");
     foreach (PlayerRating playerRating in updatedPlayerRatings)
-      Debug.Log((object) string.Format(" -{0}", (object) playerRating));
+      Debug.Log(string.Format(" -{0}", playerRating));
     for (int index = 0; index < updatedPlayerRatings.Count; ++index)
     {
-      PlayerRating playerRating2 = updatedPlayerRatings[index];
-      if (playerRating2 != null)
+      PlayerRating updatedRating = updatedPlayerRatings[index];
+      if (updatedRating != null)
       {
         // Matches results to players through PlayerRating.PlayerId, which only the four-argument
         // constructor sets.
-        Player byId = FindById(immutable, playerRating2.PlayerId);
-        if (byId != null && byId.IsPlayed)
+        Player player = FindById(sortedPlayers, updatedRating.PlayerId);
+        if (player != null && player.IsPlayed)
         {
-          if (byId.Rating == null)
+          if (player.Rating == null)
           {
-            Debug.LogWarning((object) string.Format("Rating for player {0} null.", (object) byId.Id));
+            Debug.LogWarning(string.Format("Rating for player {0} null.", player.Id));
           }
           else
           {
-            byId.Rating.Ratings[(int) playerRatingType] = playerRating2;
-            if (byId.Id == SystemPlayer.PlayerId)
+            player.Rating.Ratings[(int) playerRatingType] = updatedRating;
+            if (player.Id == SystemPlayer.PlayerId)
             {
               // Computed after the new rating is stored, so the average includes this match.
-              int averageEffectiveRating = byId.Rating.GetAverageEffectiveRating();
+              int averageEffectiveRating = player.Rating.GetAverageEffectiveRating();
               SystemPlayer.UpdateRating(averageEffectiveRating);
-              SystemPlayer.UpdateRating(playerRatingType, playerRating2);
+              SystemPlayer.UpdateRating(playerRatingType, updatedRating);
             }
           }
         }
