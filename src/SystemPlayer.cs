@@ -136,12 +136,12 @@ public static class SystemPlayer
   public static void CreateServerCommunicator()
   {
     // Only one communicator is ever created; later calls keep the existing one.
-    if ((UnityEngine.Object) Communicator != (UnityEngine.Object) null)
+    if (Communicator != null)
       return;
     // If the prefab cannot be loaded, Communicator stays null and the rating calls below will fail
     // on it.
     UnityEngine.Object original = Resources.Load("ServerKommunikator");
-    if (!(original != (UnityEngine.Object) null))
+    if (original == null)
       return;
     UnityEngine.Object gameObject = UnityEngine.Object.Instantiate(original);
     UnityEngine.Object.DontDestroyOnLoad(gameObject);
@@ -165,13 +165,13 @@ public static class SystemPlayer
   public static void UpdateRating(PlayerRatingType type, PlayerRating rating)
   {
     // Sends no callback, so a failed upload is not reported here.
-    Communicator.SaveMatchStats(GetUniqueId(), GetName(), type, rating.Rating, rating.Confidence, (ServerCommunication.Callback) null);
+    Communicator.SaveMatchStats(GetUniqueId(), GetName(), type, rating.Rating, rating.Confidence, null);
   }
 
   public static void UpdateRating(int rating)
   {
     // Sends the combined rating with a confidence of 0.
-    Communicator.SaveMatchStats(GetUniqueId(), GetName(), PlayerRatingType.Combined, rating, 0, (ServerCommunication.Callback) null);
+    Communicator.SaveMatchStats(GetUniqueId(), GetName(), PlayerRatingType.Combined, rating, 0, null);
   }
 
   /// <summary>
@@ -183,7 +183,7 @@ public static class SystemPlayer
     HasErrorWhileRatingUpdate = hasError;
     if (HasErrorWhileRatingUpdate)
     {
-      UnityEngine.Debug.Log((object) "Error while Rating Update: TwoPlayerStat");
+      UnityEngine.Debug.Log("Error while Rating Update: TwoPlayerStat");
     }
     else
     {
@@ -191,7 +191,7 @@ public static class SystemPlayer
       if (Rating == null)
         Rating = new RatingGroup();
       // The server's conf field is ignored; confidence is always set to 80.
-      Rating.Ratings[0] = new PlayerRating(scrSingleStat.elo, 80, scrSingleStat.cnt);
+      Rating.Ratings[0] = new PlayerRating(scrSingleStat.elo, PlayerRating.InitialConfidence, scrSingleStat.cnt);
       Communicator.GetStat(GetUniqueId(), PlayerRatingType.ThreePlayer, new ServerCommunication.Callback(ThreePlayerStat));
     }
   }
@@ -201,13 +201,13 @@ public static class SystemPlayer
     HasErrorWhileRatingUpdate = hasError;
     if (HasErrorWhileRatingUpdate)
     {
-      UnityEngine.Debug.Log((object) "Error while Rating Update: ThreePlayerStat");
+      UnityEngine.Debug.Log("Error while Rating Update: ThreePlayerStat");
     }
     else
     {
       SCR_SingleStat scrSingleStat = result as SCR_SingleStat;
       // Relies on TwoPlayerStat having created Rating first.
-      Rating.Ratings[1] = new PlayerRating(scrSingleStat.elo, 80, scrSingleStat.cnt);
+      Rating.Ratings[1] = new PlayerRating(scrSingleStat.elo, PlayerRating.InitialConfidence, scrSingleStat.cnt);
       Communicator.GetStat(GetUniqueId(), PlayerRatingType.FourPlayer, new ServerCommunication.Callback(FourPlayerStat));
     }
   }
@@ -217,16 +217,16 @@ public static class SystemPlayer
     HasErrorWhileRatingUpdate = hasError;
     if (HasErrorWhileRatingUpdate)
     {
-      UnityEngine.Debug.Log((object) "Error while Rating Update: FourPlayerStat");
+      UnityEngine.Debug.Log("Error while Rating Update: FourPlayerStat");
     }
     else
     {
       SCR_SingleStat scrSingleStat = result as SCR_SingleStat;
-      Rating.Ratings[2] = new PlayerRating(scrSingleStat.elo, 80, scrSingleStat.cnt);
+      Rating.Ratings[2] = new PlayerRating(scrSingleStat.elo, PlayerRating.InitialConfidence, scrSingleStat.cnt);
       // Set only after all three ratings arrive, which keeps later calls from requesting them
       // again.
       PlayerRatingUpToDate = true;
-      UnityEngine.Debug.Log((object) "Player Rating Successfully Downloaded");
+      UnityEngine.Debug.Log("Player Rating Successfully Downloaded");
     }
   }
 }
