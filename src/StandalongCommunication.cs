@@ -36,7 +36,7 @@ public class SCR_CheckNameResult : SCResult
 
   public override string ToString()
   {
-    return string.Format("[found={0}]", (object) found);
+    return string.Format("[found={0}]", found);
   }
 }
 
@@ -46,7 +46,7 @@ public class SCR_Position : SCResult
 
   public override string ToString()
   {
-    return string.Format("[pos={0}]", (object) pos);
+    return string.Format("[pos={0}]", pos);
   }
 }
 
@@ -56,6 +56,6 @@ public class SCR_VideoUrl : SCResult
 
   public override string ToString()
   {
-    return string.Format("[url={0}]", (object) url);
+    return string.Format("[url={0}]", url);
   }
 }
