@@ -53,8 +53,7 @@ public class PlayerTypeSelectState : MonoBehaviour {
     /// </summary>
     public void OnBtn_Clear_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if(OnBtnTapped != null) OnBtnTapped(ePlayerTypeSelectButton.clear);
     }
@@ -62,24 +61,21 @@ public class PlayerTypeSelectState : MonoBehaviour {
 
     public void OnBtn_Comp_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if(OnBtnTapped != null) OnBtnTapped(ePlayerTypeSelectButton.computer);
     }
 
     public void OnBtn_Local_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if(OnBtnTapped != null) OnBtnTapped(ePlayerTypeSelectButton.local);
     }
 
     public void OnBtn_Online_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if(OnBtnTapped != null) OnBtnTapped(ePlayerTypeSelectButton.online);
     }

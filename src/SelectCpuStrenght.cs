@@ -45,24 +45,21 @@ public class SelectCpuStrenght : MonoBehaviour {
     /// </summary>
     public void OnBtn_Beginner_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if(OnCpuLvlSelected != null) OnCpuLvlSelected(eCpuStrenght.beginner);
     }
 
     public void OnBtn_Skilled_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if(OnCpuLvlSelected != null) OnCpuLvlSelected(eCpuStrenght.skilled);
     }
 
     public void OnBtn_Expert_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if(OnCpuLvlSelected != null) OnCpuLvlSelected(eCpuStrenght.expert);
     }

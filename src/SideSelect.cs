@@ -34,32 +34,28 @@ public class SideSelect : MonoBehaviour {
     /// </summary>
     public void OnBtn_F_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if (OnSidePicked != null) OnSidePicked(Factions.Freemen);
     }
 
     public void OnBtn_P_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if (OnSidePicked != null) OnSidePicked(Factions.Pirates);
     }
 
     public void OnBtn_C_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if (OnSidePicked != null) OnSidePicked(Factions.Cartel);
     }
 
     public void OnBtn_E_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if (OnSidePicked != null) OnSidePicked(Factions.Empire);
     }
