@@ -169,7 +169,7 @@ public class FindBattleGui : MonoBehaviour {
             if (int.TryParse(gameOptions[2], out matchTypeValue))
                 mt = (eMatchType)matchTypeValue;
             else if (Enum.IsDefined(typeof(eMatchType), gameOptions[2]))
-                mt = (eMatchType)(int)Enum.Parse(typeof(eMatchType), gameOptions[2]);
+                mt = (eMatchType)Enum.Parse(typeof(eMatchType), gameOptions[2]);
             else
                 return -1;
 
@@ -259,7 +259,7 @@ public class FindBattleGui : MonoBehaviour {
 
     private bool Between(int val, int min, int max)
     {
-        return val >= min && val <= max ? true : false;
+        return val >= min && val <= max;
     }
 
     void OnApplicationQuit()
