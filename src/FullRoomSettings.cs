@@ -40,13 +40,13 @@ public class FullRoomSettings
 
   public int GetNetPlayerCount()
   {
-    int num = 0;
+    int count = 0;
     foreach (Player player in Players)
     {
       if (player != null && player.IsNetwork)
-        ++num;
+        ++count;
     }
-    return num;
+    return count;
   }
 
   public int GetNextFreePlayerPrefIdx()
