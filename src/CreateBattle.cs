@@ -688,7 +688,7 @@ public class CreateBattle : MonoBehaviour {
 			if (!SystemPlayer.PlayerRatingUpToDate) {
 				Debug.Log("!SystemPlayer.PlayerRatingUpToDate");
 			} else if (SystemPlayer.Rating == null) {
-				Debug.Log(string.Format("SystemPlayer.Rating == null"));
+				Debug.Log("SystemPlayer.Rating == null");
 			} else if (SystemPlayer.Rating.Ratings[networkPlayerCount - 1] == null) {
 				Debug.Log(string.Format("SystemPlayer.Rating.Ratings[{0}] == null", networkPlayerCount - 1));
 			}
