@@ -169,16 +169,16 @@ public class FindBattleGui : MonoBehaviour {
             if (int.TryParse(gameOptions[2], out matchTypeValue))
                 mt = (eMatchType)matchTypeValue;
             else if (Enum.IsDefined(typeof(eMatchType), gameOptions[2]))
-                mt = (eMatchType)(int)Enum.Parse(typeof(eMatchType), gameOptions[2]);
+                mt = (eMatchType)Enum.Parse(typeof(eMatchType), gameOptions[2]);
             else
                 return -1;
 
             // number of players check.
-            if (TargetData.MlayerNo != ePlayerNo.any)
+            if (TargetData.PlayerNo != ePlayerNo.any)
             {
                 // ePlayerNo starts counting at two players, so 'two' (0) means playerAmount 2 and
                 // 'four' (2) means 4.
-                if (playerAmount != (int)TargetData.MlayerNo + 2)
+                if (playerAmount != (int)TargetData.PlayerNo + 2)
                     return -1;
             }
 
@@ -259,7 +259,7 @@ public class FindBattleGui : MonoBehaviour {
 
     private bool Between(int val, int min, int max)
     {
-        return val >= min && val <= max ? true : false;
+        return val >= min && val <= max;
     }
 
     void OnApplicationQuit()
