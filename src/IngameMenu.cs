@@ -80,7 +80,7 @@ public class IngameMenu : MonoBehaviour
             // Escape toggles the menu only while the map can pause, no campaign, tutorial or
             // multiplayer-results window is showing, something is visible, the HUD is initialised
             // and no popup is open.
-            if (Map.actualMap.IsPuasable() &&
+            if (Map.actualMap.IsPausable() &&
                 (VisibilityManager.Instance.VisibilityMask & VisibilityManager.vCAMPAIGN_WINDOWS) == 0 &&
                 (VisibilityManager.Instance.VisibilityMask & VisibilityManager.vTUTORIAL_WINDOW) == 0 &&
                 (VisibilityManager.Instance.VisibilityMask & VisibilityManager.vMULTI_RESULT) == 0 &&
@@ -107,7 +107,7 @@ public class IngameMenu : MonoBehaviour
     #region Event Handler
 
     /// <summary>
-    /// Unlike the Escape path, a tap does not check IsPuasable, open popups or the
+    /// Unlike the Escape path, a tap does not check IsPausable, open popups or the
     /// multiplayer-results flag, and it always opens the menu without toggling.
     /// </summary>
     public void OnPauseTapped()

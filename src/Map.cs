@@ -1334,7 +1334,7 @@ public class Map : MonoBehaviour
         FinishAI(AIThread.ActionCount);
     }
 
-    public bool IsPuasable()
+    public bool IsPausable()
     {
         return AIThread == null || !AIThread.IsWorking;
     }
