@@ -4667,7 +4667,7 @@ public class Map : MonoBehaviour
         UpdateWalkerLabel(tile);
     }
 
-    public void SetHarwesterMaterial(Tile tile, bool active)
+    public void SetHarvesterMaterial(Tile tile, bool active)
     {
         if (tile.FactionIndex == FACTION_NEUTRAL || !tile.hasHarvester)
             return;
@@ -4814,7 +4814,7 @@ public class Map : MonoBehaviour
             if (tileState.NumTotalCannons > 0)
                 SetCannonMaterial(tile, true);
             if (tileState.NumTotalHarvesters > 0)
-                SetHarwesterMaterial(tile, true);
+                SetHarvesterMaterial(tile, true);
 
             if (tileState.NumTotalSoldiers > 0)
                 SetWalkerMaterial(tile, true);
