@@ -2649,18 +2649,18 @@ public class Map : MonoBehaviour
                 module.setAction(0, ActionTypes.PowerHarvest, campaignFaction, 0, false, false);
         else
             if (IsActionUseableInMenu(UseableActionMenuItems.BuildHarvester))
-                module.setAction(0, ActionTypes.BuildHarvester, campaignFaction, 5, currentMoney >= 5, currentMoney >= 5);
+                module.setAction(0, ActionTypes.BuildHarvester, campaignFaction, harvesterPrice, currentMoney >= harvesterPrice, currentMoney >= harvesterPrice);
             else
                 module.setAction(0, ActionTypes.BuildHarvester, campaignFaction, 0, false, false);
 
         if (tile.hasBarrack)
             if (IsActionUseableInMenu(UseableActionMenuItems.BuildSoldiers))
-                module.setAction(1, ActionTypes.BuildSoldiers, campaignFaction, 2, tile.activeBarrack && (currentMoney >= 2) && (tile.builtWalkersInTurn < 8) && (tile.walkers < 16), currentMoney >= 2);
+                module.setAction(1, ActionTypes.BuildSoldiers, campaignFaction, walkerPrice, tile.activeBarrack && (currentMoney >= walkerPrice) && (tile.builtWalkersInTurn < 8) && (tile.walkers < 16), currentMoney >= walkerPrice);
             else
                 module.setAction(1, ActionTypes.BuildSoldiers, campaignFaction, 0, false, false);
         else
             if (IsActionUseableInMenu(UseableActionMenuItems.BuildBarrack))
-                module.setAction(1, ActionTypes.BuildBarrack, campaignFaction, 10, currentMoney >= 10, currentMoney >= 10);
+                module.setAction(1, ActionTypes.BuildBarrack, campaignFaction, barrackPrice, currentMoney >= barrackPrice, currentMoney >= barrackPrice);
             else
                 module.setAction(1, ActionTypes.BuildBarrack, campaignFaction, 0, false, false);
 
@@ -2731,7 +2731,7 @@ public class Map : MonoBehaviour
 
             case ActionTypes.BuildSoldiers:
                 maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn);
-                maxCount = Mathf.Min(currentMoney / 2, maxCount);
+                maxCount = Mathf.Min(currentMoney / walkerPrice, maxCount);
                 count = Mathf.Min(1, maxCount);
                 break;
 
@@ -2986,7 +2986,7 @@ public class Map : MonoBehaviour
                     bool fit = sourceTile.FactionIndex == currentFaction && sourceTile.activeBarrack && sourceTile.walkers < 16 && sourceTile.builtWalkersInTurn < 8;
                     ShowBuildWalker(sourceTile, fit);
 
-                    maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn, currentMoney / 2);
+                    maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn, currentMoney / walkerPrice);
 
                     if (fit)
                         ShowSlider(maxCount, 0, 1, sourceTile.position);
@@ -3270,7 +3270,7 @@ public class Map : MonoBehaviour
                     bool fit = sourceTile.FactionIndex == currentFaction && sourceTile.activeBarrack && sourceTile.walkers < 16 && sourceTile.builtWalkersInTurn < 8;
                     ShowBuildWalker(sourceTile, fit);
 
-                    maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn, currentMoney / 2);
+                    maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn, currentMoney / walkerPrice);
 
                     if (fit)
                         ShowSlider(maxCount, 0, 1, sourceTile.position);
