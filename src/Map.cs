@@ -3590,18 +3590,18 @@ public class Map : MonoBehaviour
             return;
 
         int currency = PlayerInfos.Players[playerIdx].GetCurrentState().NumCredits;
-        int totalCannons = WorldTopoQuery.GetQueryResult(QueryTypePerPlayer.TilesOwnedBy, playerIdx).Size;
+        int ownedTileCount = WorldTopoQuery.GetQueryResult(QueryTypePerPlayer.TilesOwnedBy, playerIdx).Size;
 
         int totalCannonCount = WorldTopoQuery.GetQueryResult(ConstructableType.TotalCannons, playerIdx).Size;
         int totalBarrackCount = WorldTopoQuery.GetQueryResult(ConstructableType.TotalBarracks, playerIdx).Size;
         int totalHarvesterCount = WorldTopoQuery.GetQueryResult(ConstructableType.TotalHarvesters, playerIdx).Size;
 
-        ingameHUD.ActionPc.setAction(ActionTypes.BuildHarvester, IsActionUseableInMenu(UseableActionMenuItems.BuildHarvester) && currency >= harvesterPrice && totalCannons > totalHarvesterCount);
+        ingameHUD.ActionPc.setAction(ActionTypes.BuildHarvester, IsActionUseableInMenu(UseableActionMenuItems.BuildHarvester) && currency >= harvesterPrice && ownedTileCount > totalHarvesterCount);
         ingameHUD.ActionPc.setAction(ActionTypes.PowerHarvest, IsActionUseableInMenu(UseableActionMenuItems.PowerHarvest) && GetQueryResultConstructableTypeActiveHarvesters(factionAssignments[playerIdx]).Count > 0);
-        ingameHUD.ActionPc.setAction(ActionTypes.BuildCannon, IsActionUseableInMenu(UseableActionMenuItems.BuildCannon) && currency >= cannonPrice && totalCannons > totalCannonCount);
+        ingameHUD.ActionPc.setAction(ActionTypes.BuildCannon, IsActionUseableInMenu(UseableActionMenuItems.BuildCannon) && currency >= cannonPrice && ownedTileCount > totalCannonCount);
         ingameHUD.ActionPc.setAction(ActionTypes.BuildShells, IsActionUseableInMenu(UseableActionMenuItems.BuildShells) && GetQueryResultConstructableTypeActiveCannons(factionAssignments[playerIdx]).Count > 0 && currency >= shellPrice);
         ingameHUD.ActionPc.setAction(ActionTypes.UseShells, IsActionUseableInMenu(UseableActionMenuItems.UseShells) && GetQueryResultConstructableTypeActiveShells(factionAssignments[playerIdx]).Count > 0);
-        ingameHUD.ActionPc.setAction(ActionTypes.BuildBarrack, IsActionUseableInMenu(UseableActionMenuItems.BuildBarrack) && currency >= barrackPrice && totalCannons > totalBarrackCount);
+        ingameHUD.ActionPc.setAction(ActionTypes.BuildBarrack, IsActionUseableInMenu(UseableActionMenuItems.BuildBarrack) && currency >= barrackPrice && ownedTileCount > totalBarrackCount);
         ingameHUD.ActionPc.setAction(ActionTypes.BuildSoldiers, IsActionUseableInMenu(UseableActionMenuItems.BuildSoldiers) && GetQueryResultConstructableTypeUsableBarracks(factionAssignments[playerIdx]).Count > 0 && currency >= walkerPrice);
         ingameHUD.ActionPc.setAction(ActionTypes.BuildTaxies, CanBuyTaxi());
     }
