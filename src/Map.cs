@@ -1569,7 +1569,7 @@ public class Map : MonoBehaviour
 
         switch (neighbour)
         {
-            case Neighbour.First:
+            case Neighbour.N:
                 return tileIdx - 1;
 
             case Neighbour.NE:
@@ -1618,7 +1618,7 @@ public class Map : MonoBehaviour
         {
             case TileCorner.NE:
                 {
-                    int neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.First);
+                    int neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.N);
                     if (HasNeighbourTile(set, neighbourIdx))
                     {
                         result.Add(map[neighbourIdx]);
@@ -1629,7 +1629,7 @@ public class Map : MonoBehaviour
                         result.Add(map[neighbourIdx]);
                     }
 
-                    neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.First);
+                    neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.N);
                     if (HasNeighbourTile(set, neighbourIdx))
                     {
                         Tile nTile = map[neighbourIdx];
@@ -1647,7 +1647,7 @@ public class Map : MonoBehaviour
                         {
                             Tile nTile = map[neighbourIdx];
                             ResultSet nSet = WorldStateQuery.GetConnectedTiles(nTile.TileIndex);
-                            neighbourIdx = GetNeighbourTileIndex(nTile.TileIndex, Neighbour.First);
+                            neighbourIdx = GetNeighbourTileIndex(nTile.TileIndex, Neighbour.N);
                             if (HasNeighbourTile(nSet, neighbourIdx))
                             {
                                 result.Add(map[neighbourIdx]);
@@ -1828,7 +1828,7 @@ public class Map : MonoBehaviour
 
             case TileCorner.NW:
                 {
-                    int neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.First);
+                    int neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.N);
                     if (HasNeighbourTile(set, neighbourIdx))
                     {
                         result.Add(map[neighbourIdx]);
@@ -1839,7 +1839,7 @@ public class Map : MonoBehaviour
                         result.Add(map[neighbourIdx]);
                     }
 
-                    neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.First);
+                    neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.N);
                     if (HasNeighbourTile(set, neighbourIdx))
                     {
                         Tile nTile = map[neighbourIdx];
@@ -1857,7 +1857,7 @@ public class Map : MonoBehaviour
                         {
                             Tile nTile = map[neighbourIdx];
                             ResultSet nSet = WorldStateQuery.GetConnectedTiles(nTile.TileIndex);
-                            neighbourIdx = GetNeighbourTileIndex(nTile.TileIndex, Neighbour.First);
+                            neighbourIdx = GetNeighbourTileIndex(nTile.TileIndex, Neighbour.N);
                             if (HasNeighbourTile(nSet, neighbourIdx))
                             {
                                 result.Add(map[neighbourIdx]);
