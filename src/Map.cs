@@ -1460,7 +1460,7 @@ public class Map : MonoBehaviour
 
         for (int i = 0; i < 5; ++i)
         {
-            Renderer[] rend = BrokenTiles[i].gameObject.GetComponentsInChildren<Renderer>() as Renderer[];
+            Renderer[] rend = BrokenTiles[i].gameObject.GetComponentsInChildren<Renderer>();
             foreach (Renderer r in rend)
             {
                 r.material = tileMaterials[((int)currentMapInfo.VisualTheme * 2) + 1];
@@ -1911,7 +1911,7 @@ public class Map : MonoBehaviour
         {
             cornerFound = false;
             anim.AnimationType = randomCollapseType;
-            anim.AnimationAssetType = (CollapseAnimationType)((int)randomCollapse + (int)CollapseAnimationType.DisappearAnim_Neutral);
+            anim.AnimationAssetType = (CollapseAnimationType)(randomCollapse + (int)CollapseAnimationType.DisappearAnim_Neutral);
             return anim;
         }
         else
@@ -4263,7 +4263,7 @@ public class Map : MonoBehaviour
             sunColor = renderer.material.GetColor("_SunColor");
             fogColor = renderer.material.GetColor("_FogColor");
         }
-        foreach (Renderer r in brokenTile.gameObject.GetComponentsInChildren<Renderer>() as Renderer[])
+        foreach (Renderer r in brokenTile.gameObject.GetComponentsInChildren<Renderer>())
         {
             r.material = tileMaterials[((int)currentMapInfo.VisualTheme * 2) + 1];
             r.material.shader = sh;
@@ -4281,7 +4281,7 @@ public class Map : MonoBehaviour
             Transform root = Tile.GetChild(brokenTile, "cannonbarrack_TRANSFORM");
             objTransform.parent = root;
             objTransform.localPosition = Vector3.zero;
-            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>() as Renderer[])
+            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>())
             {
                 if (r.gameObject.transform.name == "blob")
                     r.gameObject.active = false;
@@ -4300,7 +4300,7 @@ public class Map : MonoBehaviour
             Transform root = Tile.GetChild(brokenTile, "harvester_TRANSFORM");
             objTransform.parent = root;
             objTransform.localPosition = Vector3.zero;
-            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>() as Renderer[])
+            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>())
             {
                 if (r.gameObject.transform.name == "blob")
                     r.gameObject.active = false;
@@ -4319,7 +4319,7 @@ public class Map : MonoBehaviour
             Transform root = Tile.GetChild(brokenTile, "walker_TRANSFORM");
             objTransform.parent = root;
             objTransform.localPosition = Vector3.zero;
-            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>() as Renderer[])
+            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>())
             {
                 if (r.gameObject.transform.name == "blob")
                     r.gameObject.active = false;
@@ -4777,7 +4777,7 @@ public class Map : MonoBehaviour
         }
         foreach (Transform tr in collapsingTiles)
         {
-            Renderer[] renders = tr.gameObject.GetComponentsInChildren<Renderer>() as Renderer[];
+            Renderer[] renders = tr.gameObject.GetComponentsInChildren<Renderer>();
             foreach (Renderer r in renders)
             {
                 r.material.SetColor("_SunColor", emisColor);
