@@ -2246,7 +2246,7 @@ public class Map : MonoBehaviour
         while (tileQueue.Count > 0)
         {
             triedTile = 0;
-            for (int i = 0; i < tileQueue.Count; i--, i++)
+            for (int i = 0; i < tileQueue.Count; )
             {
                 Tile t = tileQueue[i];
                 //No recursion!
