@@ -3577,7 +3577,7 @@ public class Map : MonoBehaviour
 
     public static bool IsActionUseableInMenu(UseableActionMenuItems action)
     {
-        return !((Map.UseableActionMenus & action) == 0);
+        return (Map.UseableActionMenus & action) != 0;
     }
 
     public void SetupActionPcButtons()
