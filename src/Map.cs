@@ -3759,7 +3759,7 @@ public class Map : MonoBehaviour
         if (Network.isServer && Network.player == removedPlayer)
             return;
 
-        bool haveTodoMoreGame = SystemPlayer.GetPlayerInfo().IsSpectator && PlayerInfos.GetActiveNetPlayerNoSpectatorCount() == 0;
+        bool nothingLeftToWatch = SystemPlayer.GetPlayerInfo().IsSpectator && PlayerInfos.GetActiveNetPlayerNoSpectatorCount() == 0;
 
         int idx = PlayerInfos.GetPlayerPrefWithConnection(removedPlayer);
         Player player = PlayerInfos.Players[idx];
@@ -3777,7 +3777,7 @@ public class Map : MonoBehaviour
 
             if (!isServer || activeNumPlayers == 1)
             {
-                if (!haveTodoMoreGame)
+                if (!nothingLeftToWatch)
                 {
                     if (WorldState.GetActivePlayerIndex() == player.Id)
                     {
@@ -3796,7 +3796,7 @@ public class Map : MonoBehaviour
             }
         }
 
-        if (haveTodoMoreGame)
+        if (nothingLeftToWatch)
         {
             var multiResults = IngameHUD.createMultiResults();
             multiResults.setDataAndShow(GetPlayersSortedByGameOverRank());
