@@ -52,11 +52,11 @@ public class VisibilityManager
 		set 
 		{ 
 			visibilityMask = value;
-			setVisibilites();
+			setVisibilities();
 		}
 	}
 	
-	public void setVisibilites()
+	public void setVisibilities()
 	{
 		foreach(int nodeID in dNodes.Keys)
 		{
