@@ -200,26 +200,25 @@ public class TimeOfDay : MonoBehaviour {
 	
 	private void SetSunRotation()
 	{
-        TimeOfDay tod = this;
         Quaternion newRotation = Quaternion.Euler(40, debugTime * -15 - 45, 0);
         sunTransform.rotation = newRotation;
-        tod.rotation = newRotation;
+        rotation = newRotation;
     }
 	
 	private void setToD(ToD tod1, ToD tod2, float t){
 		color = Color.Lerp(tod1.background, tod2.background, t);
 
-        intensity = this.intensity = Mathf.Lerp(tod1.intensity, tod2.intensity, t) * 0.7f;
+        intensity = Mathf.Lerp(tod1.intensity, tod2.intensity, t) * 0.7f;
         sun.intensity = intensity;
 
-		fogColor = this.fogColor = Color.Lerp(tod1.background, tod2.background, t);
+		fogColor = Color.Lerp(tod1.background, tod2.background, t);
 		RenderSettings.fogColor = fogColor;
 		
 		sun.color = Color.Lerp(tod1.directional, tod2.directional, t) * 0.9f;
 		
 		cloudsColor = Color.Lerp(tod1.xclouds, tod2.xclouds, t);
 		
-		ambientLight = this.ambientLight = Color.Lerp (tod1.ambient, tod2.ambient, t) * 1.3f;
+		ambientLight = Color.Lerp (tod1.ambient, tod2.ambient, t) * 1.3f;
 		RenderSettings.ambientLight = ambientLight;
 		
 		Camera.mainCamera.backgroundColor = fogColor;
