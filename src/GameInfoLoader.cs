@@ -98,9 +98,9 @@ public sealed class CampaignMapInfo : BaseMapInfo
 	/// </summary>
 	public static CampaignMapInfo GetLastCampaign(List<CampaignMapInfo> campaigns)
 	{
-		for (int num = campaigns.Count - 1; num >= 0; num--)
+		for (int i = campaigns.Count - 1; i >= 0; i--)
 		{
-			CampaignMapInfo campaignMapInfo = campaigns[num];
+			CampaignMapInfo campaignMapInfo = campaigns[i];
 			if (SystemPlayer.GetEmoPointsForMap(campaignMapInfo.Id) > 0)
 			{
 				return campaignMapInfo;
@@ -180,17 +180,17 @@ public sealed class GameInfoLoader<T> where T : BaseMapInfo, new()
 	private void LoadFromXml(XmlNode xmlNode, string infoNodeName)
 	{
 		Infos = new List<T>();
-		int num = 0;
+		int index = 0;
 		foreach (XmlNode childNode in xmlNode.ChildNodes)
 		{
-			if (!(childNode.LocalName != infoNodeName))
+			if (childNode.LocalName == infoNodeName)
 			{
-				T val = new T();
-				val.LoadFromXml(childNode);
+				T info = new T();
+				info.LoadFromXml(childNode);
 				// Index counts only matching nodes, so entries are numbered 0, 1, 2 even when
 				// other nodes sit between them.
-				val.Index = num++;
-				Infos.Add(val);
+				info.Index = index++;
+				Infos.Add(info);
 			}
 		}
 	}
