@@ -61,8 +61,8 @@ public class LevelInfo
 			}
 			// Tiles with zero layers, or no Value, are skipped. Their grid slot stays null and
 			// VisibleTileCount does not count them.
-			int attribute = childNode["NrLayers"].GetAttribute("Value", 0);
-			if (attribute > 0)
+			int layers = childNode["NrLayers"].GetAttribute("Value", 0);
+			if (layers > 0)
 			{
 				TileProperty tileProperty = new TileProperty(childNode);
 				// A repeated province name overwrites its slot but still increments
