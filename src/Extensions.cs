@@ -98,8 +98,7 @@ public static class Extensions
 
 	public static void AddAttribute(this XmlNode node, string name, string value)
 	{
-		XmlDocument ownerDocument = node.OwnerDocument;
-		XmlAttribute xmlAttribute = ownerDocument.CreateAttribute(name);
+		XmlAttribute xmlAttribute = node.OwnerDocument.CreateAttribute(name);
 		xmlAttribute.Value = value;
 		node.Attributes.Append(xmlAttribute);
 	}
