@@ -1563,8 +1563,8 @@ public class Map : MonoBehaviour
     public int GetNeighbourTileIndex(int tileIdx, Neighbour neighbour)
     {
         bool tutorial = TileLoader.SelectedMapInfo is TutorialMapInfo;
-        int margin = (tutorial) ? 10 : 11;
-        int intRow = tileIdx / margin;
+        int rowLength = (tutorial) ? 10 : LevelInfo.MaxColumns;
+        int intRow = tileIdx / rowLength;
         int alternate = intRow % 2 == 0 ? 1 : 0;
 
         switch (neighbour)
@@ -1573,19 +1573,19 @@ public class Map : MonoBehaviour
                 return tileIdx - 1;
 
             case Neighbour.NE:
-                return tileIdx + margin - alternate;
+                return tileIdx + rowLength - alternate;
 
             case Neighbour.SE:
-                return tileIdx + margin + 1 - alternate;
+                return tileIdx + rowLength + 1 - alternate;
 
             case Neighbour.S:
                 return tileIdx + 1;
 
             case Neighbour.SW:
-                return tileIdx - margin + 1 - alternate;
+                return tileIdx - rowLength + 1 - alternate;
 
             case Neighbour.NW:
-                return tileIdx - margin - alternate;
+                return tileIdx - rowLength - alternate;
 
             default:
                 return -1;
