@@ -1334,7 +1334,7 @@ public class Map : MonoBehaviour
         FinishAI(AIThread.ActionCount);
     }
 
-    public bool IsPuasable()
+    public bool IsPausable()
     {
         return AIThread == null || !AIThread.IsWorking;
     }
@@ -1460,7 +1460,7 @@ public class Map : MonoBehaviour
 
         for (int i = 0; i < 5; ++i)
         {
-            Renderer[] rend = BrokenTiles[i].gameObject.GetComponentsInChildren<Renderer>() as Renderer[];
+            Renderer[] rend = BrokenTiles[i].gameObject.GetComponentsInChildren<Renderer>();
             foreach (Renderer r in rend)
             {
                 r.material = tileMaterials[((int)currentMapInfo.VisualTheme * 2) + 1];
@@ -1563,29 +1563,29 @@ public class Map : MonoBehaviour
     public int GetNeighbourTileIndex(int tileIdx, Neighbour neighbour)
     {
         bool tutorial = TileLoader.SelectedMapInfo is TutorialMapInfo;
-        int margin = (tutorial) ? 10 : 11;
-        int intRow = tileIdx / margin;
+        int rowLength = (tutorial) ? 10 : LevelInfo.MaxColumns;
+        int intRow = tileIdx / rowLength;
         int alternate = intRow % 2 == 0 ? 1 : 0;
 
         switch (neighbour)
         {
-            case Neighbour.First:
+            case Neighbour.N:
                 return tileIdx - 1;
 
             case Neighbour.NE:
-                return tileIdx + margin - alternate;
+                return tileIdx + rowLength - alternate;
 
             case Neighbour.SE:
-                return tileIdx + margin + 1 - alternate;
+                return tileIdx + rowLength + 1 - alternate;
 
             case Neighbour.S:
                 return tileIdx + 1;
 
             case Neighbour.SW:
-                return tileIdx - margin + 1 - alternate;
+                return tileIdx - rowLength + 1 - alternate;
 
             case Neighbour.NW:
-                return tileIdx - margin - alternate;
+                return tileIdx - rowLength - alternate;
 
             default:
                 return -1;
@@ -1618,7 +1618,7 @@ public class Map : MonoBehaviour
         {
             case TileCorner.NE:
                 {
-                    int neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.First);
+                    int neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.N);
                     if (HasNeighbourTile(set, neighbourIdx))
                     {
                         result.Add(map[neighbourIdx]);
@@ -1629,7 +1629,7 @@ public class Map : MonoBehaviour
                         result.Add(map[neighbourIdx]);
                     }
 
-                    neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.First);
+                    neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.N);
                     if (HasNeighbourTile(set, neighbourIdx))
                     {
                         Tile nTile = map[neighbourIdx];
@@ -1647,7 +1647,7 @@ public class Map : MonoBehaviour
                         {
                             Tile nTile = map[neighbourIdx];
                             ResultSet nSet = WorldStateQuery.GetConnectedTiles(nTile.TileIndex);
-                            neighbourIdx = GetNeighbourTileIndex(nTile.TileIndex, Neighbour.First);
+                            neighbourIdx = GetNeighbourTileIndex(nTile.TileIndex, Neighbour.N);
                             if (HasNeighbourTile(nSet, neighbourIdx))
                             {
                                 result.Add(map[neighbourIdx]);
@@ -1828,7 +1828,7 @@ public class Map : MonoBehaviour
 
             case TileCorner.NW:
                 {
-                    int neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.First);
+                    int neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.N);
                     if (HasNeighbourTile(set, neighbourIdx))
                     {
                         result.Add(map[neighbourIdx]);
@@ -1839,7 +1839,7 @@ public class Map : MonoBehaviour
                         result.Add(map[neighbourIdx]);
                     }
 
-                    neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.First);
+                    neighbourIdx = GetNeighbourTileIndex(tile.TileIndex, Neighbour.N);
                     if (HasNeighbourTile(set, neighbourIdx))
                     {
                         Tile nTile = map[neighbourIdx];
@@ -1857,7 +1857,7 @@ public class Map : MonoBehaviour
                         {
                             Tile nTile = map[neighbourIdx];
                             ResultSet nSet = WorldStateQuery.GetConnectedTiles(nTile.TileIndex);
-                            neighbourIdx = GetNeighbourTileIndex(nTile.TileIndex, Neighbour.First);
+                            neighbourIdx = GetNeighbourTileIndex(nTile.TileIndex, Neighbour.N);
                             if (HasNeighbourTile(nSet, neighbourIdx))
                             {
                                 result.Add(map[neighbourIdx]);
@@ -1911,7 +1911,7 @@ public class Map : MonoBehaviour
         {
             cornerFound = false;
             anim.AnimationType = randomCollapseType;
-            anim.AnimationAssetType = (CollapseAnimationType)((int)randomCollapse + (int)CollapseAnimationType.DisappearAnim_Neutral);
+            anim.AnimationAssetType = (CollapseAnimationType)(randomCollapse + (int)CollapseAnimationType.DisappearAnim_Neutral);
             return anim;
         }
         else
@@ -2246,7 +2246,7 @@ public class Map : MonoBehaviour
         while (tileQueue.Count > 0)
         {
             triedTile = 0;
-            for (int i = 0; i < tileQueue.Count; i--, i++)
+            for (int i = 0; i < tileQueue.Count; )
             {
                 Tile t = tileQueue[i];
                 //No recursion!
@@ -2649,18 +2649,18 @@ public class Map : MonoBehaviour
                 module.setAction(0, ActionTypes.PowerHarvest, campaignFaction, 0, false, false);
         else
             if (IsActionUseableInMenu(UseableActionMenuItems.BuildHarvester))
-                module.setAction(0, ActionTypes.BuildHarvester, campaignFaction, 5, currentMoney >= 5, currentMoney >= 5);
+                module.setAction(0, ActionTypes.BuildHarvester, campaignFaction, harvesterPrice, currentMoney >= harvesterPrice, currentMoney >= harvesterPrice);
             else
                 module.setAction(0, ActionTypes.BuildHarvester, campaignFaction, 0, false, false);
 
         if (tile.hasBarrack)
             if (IsActionUseableInMenu(UseableActionMenuItems.BuildSoldiers))
-                module.setAction(1, ActionTypes.BuildSoldiers, campaignFaction, 2, tile.activeBarrack && (currentMoney >= 2) && (tile.builtWalkersInTurn < 8) && (tile.walkers < 16), currentMoney >= 2);
+                module.setAction(1, ActionTypes.BuildSoldiers, campaignFaction, walkerPrice, tile.activeBarrack && (currentMoney >= walkerPrice) && (tile.builtWalkersInTurn < 8) && (tile.walkers < 16), currentMoney >= walkerPrice);
             else
                 module.setAction(1, ActionTypes.BuildSoldiers, campaignFaction, 0, false, false);
         else
             if (IsActionUseableInMenu(UseableActionMenuItems.BuildBarrack))
-                module.setAction(1, ActionTypes.BuildBarrack, campaignFaction, 10, currentMoney >= 10, currentMoney >= 10);
+                module.setAction(1, ActionTypes.BuildBarrack, campaignFaction, barrackPrice, currentMoney >= barrackPrice, currentMoney >= barrackPrice);
             else
                 module.setAction(1, ActionTypes.BuildBarrack, campaignFaction, 0, false, false);
 
@@ -2731,7 +2731,7 @@ public class Map : MonoBehaviour
 
             case ActionTypes.BuildSoldiers:
                 maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn);
-                maxCount = Mathf.Min(currentMoney / 2, maxCount);
+                maxCount = Mathf.Min(currentMoney / walkerPrice, maxCount);
                 count = Mathf.Min(1, maxCount);
                 break;
 
@@ -2986,7 +2986,7 @@ public class Map : MonoBehaviour
                     bool fit = sourceTile.FactionIndex == currentFaction && sourceTile.activeBarrack && sourceTile.walkers < 16 && sourceTile.builtWalkersInTurn < 8;
                     ShowBuildWalker(sourceTile, fit);
 
-                    maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn, currentMoney / 2);
+                    maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn, currentMoney / walkerPrice);
 
                     if (fit)
                         ShowSlider(maxCount, 0, 1, sourceTile.position);
@@ -3270,7 +3270,7 @@ public class Map : MonoBehaviour
                     bool fit = sourceTile.FactionIndex == currentFaction && sourceTile.activeBarrack && sourceTile.walkers < 16 && sourceTile.builtWalkersInTurn < 8;
                     ShowBuildWalker(sourceTile, fit);
 
-                    maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn, currentMoney / 2);
+                    maxCount = Mathf.Min(16 - sourceTile.walkers, 8 - sourceTile.builtWalkersInTurn, currentMoney / walkerPrice);
 
                     if (fit)
                         ShowSlider(maxCount, 0, 1, sourceTile.position);
@@ -3577,7 +3577,7 @@ public class Map : MonoBehaviour
 
     public static bool IsActionUseableInMenu(UseableActionMenuItems action)
     {
-        return !((Map.UseableActionMenus & action) == 0);
+        return (Map.UseableActionMenus & action) != 0;
     }
 
     public void SetupActionPcButtons()
@@ -3590,18 +3590,18 @@ public class Map : MonoBehaviour
             return;
 
         int currency = PlayerInfos.Players[playerIdx].GetCurrentState().NumCredits;
-        int totalCannons = WorldTopoQuery.GetQueryResult(QueryTypePerPlayer.TilesOwnedBy, playerIdx).Size;
+        int ownedTileCount = WorldTopoQuery.GetQueryResult(QueryTypePerPlayer.TilesOwnedBy, playerIdx).Size;
 
         int totalCannonCount = WorldTopoQuery.GetQueryResult(ConstructableType.TotalCannons, playerIdx).Size;
         int totalBarrackCount = WorldTopoQuery.GetQueryResult(ConstructableType.TotalBarracks, playerIdx).Size;
         int totalHarvesterCount = WorldTopoQuery.GetQueryResult(ConstructableType.TotalHarvesters, playerIdx).Size;
 
-        ingameHUD.ActionPc.setAction(ActionTypes.BuildHarvester, IsActionUseableInMenu(UseableActionMenuItems.BuildHarvester) && currency >= harvesterPrice && totalCannons > totalHarvesterCount);
+        ingameHUD.ActionPc.setAction(ActionTypes.BuildHarvester, IsActionUseableInMenu(UseableActionMenuItems.BuildHarvester) && currency >= harvesterPrice && ownedTileCount > totalHarvesterCount);
         ingameHUD.ActionPc.setAction(ActionTypes.PowerHarvest, IsActionUseableInMenu(UseableActionMenuItems.PowerHarvest) && GetQueryResultConstructableTypeActiveHarvesters(factionAssignments[playerIdx]).Count > 0);
-        ingameHUD.ActionPc.setAction(ActionTypes.BuildCannon, IsActionUseableInMenu(UseableActionMenuItems.BuildCannon) && currency >= cannonPrice && totalCannons > totalCannonCount);
+        ingameHUD.ActionPc.setAction(ActionTypes.BuildCannon, IsActionUseableInMenu(UseableActionMenuItems.BuildCannon) && currency >= cannonPrice && ownedTileCount > totalCannonCount);
         ingameHUD.ActionPc.setAction(ActionTypes.BuildShells, IsActionUseableInMenu(UseableActionMenuItems.BuildShells) && GetQueryResultConstructableTypeActiveCannons(factionAssignments[playerIdx]).Count > 0 && currency >= shellPrice);
         ingameHUD.ActionPc.setAction(ActionTypes.UseShells, IsActionUseableInMenu(UseableActionMenuItems.UseShells) && GetQueryResultConstructableTypeActiveShells(factionAssignments[playerIdx]).Count > 0);
-        ingameHUD.ActionPc.setAction(ActionTypes.BuildBarrack, IsActionUseableInMenu(UseableActionMenuItems.BuildBarrack) && currency >= barrackPrice && totalCannons > totalBarrackCount);
+        ingameHUD.ActionPc.setAction(ActionTypes.BuildBarrack, IsActionUseableInMenu(UseableActionMenuItems.BuildBarrack) && currency >= barrackPrice && ownedTileCount > totalBarrackCount);
         ingameHUD.ActionPc.setAction(ActionTypes.BuildSoldiers, IsActionUseableInMenu(UseableActionMenuItems.BuildSoldiers) && GetQueryResultConstructableTypeUsableBarracks(factionAssignments[playerIdx]).Count > 0 && currency >= walkerPrice);
         ingameHUD.ActionPc.setAction(ActionTypes.BuildTaxies, CanBuyTaxi());
     }
@@ -3759,7 +3759,7 @@ public class Map : MonoBehaviour
         if (Network.isServer && Network.player == removedPlayer)
             return;
 
-        bool haveTodoMoreGame = SystemPlayer.GetPlayerInfo().IsSpectator && PlayerInfos.GetActiveNetPlayerNoSpectatorCount() == 0;
+        bool nothingLeftToWatch = SystemPlayer.GetPlayerInfo().IsSpectator && PlayerInfos.GetActiveNetPlayerNoSpectatorCount() == 0;
 
         int idx = PlayerInfos.GetPlayerPrefWithConnection(removedPlayer);
         Player player = PlayerInfos.Players[idx];
@@ -3777,7 +3777,7 @@ public class Map : MonoBehaviour
 
             if (!isServer || activeNumPlayers == 1)
             {
-                if (!haveTodoMoreGame)
+                if (!nothingLeftToWatch)
                 {
                     if (WorldState.GetActivePlayerIndex() == player.Id)
                     {
@@ -3796,7 +3796,7 @@ public class Map : MonoBehaviour
             }
         }
 
-        if (haveTodoMoreGame)
+        if (nothingLeftToWatch)
         {
             var multiResults = IngameHUD.createMultiResults();
             multiResults.setDataAndShow(GetPlayersSortedByGameOverRank());
@@ -4263,7 +4263,7 @@ public class Map : MonoBehaviour
             sunColor = renderer.material.GetColor("_SunColor");
             fogColor = renderer.material.GetColor("_FogColor");
         }
-        foreach (Renderer r in brokenTile.gameObject.GetComponentsInChildren<Renderer>() as Renderer[])
+        foreach (Renderer r in brokenTile.gameObject.GetComponentsInChildren<Renderer>())
         {
             r.material = tileMaterials[((int)currentMapInfo.VisualTheme * 2) + 1];
             r.material.shader = sh;
@@ -4281,7 +4281,7 @@ public class Map : MonoBehaviour
             Transform root = Tile.GetChild(brokenTile, "cannonbarrack_TRANSFORM");
             objTransform.parent = root;
             objTransform.localPosition = Vector3.zero;
-            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>() as Renderer[])
+            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>())
             {
                 if (r.gameObject.transform.name == "blob")
                     r.gameObject.active = false;
@@ -4300,7 +4300,7 @@ public class Map : MonoBehaviour
             Transform root = Tile.GetChild(brokenTile, "harvester_TRANSFORM");
             objTransform.parent = root;
             objTransform.localPosition = Vector3.zero;
-            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>() as Renderer[])
+            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>())
             {
                 if (r.gameObject.transform.name == "blob")
                     r.gameObject.active = false;
@@ -4319,7 +4319,7 @@ public class Map : MonoBehaviour
             Transform root = Tile.GetChild(brokenTile, "walker_TRANSFORM");
             objTransform.parent = root;
             objTransform.localPosition = Vector3.zero;
-            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>() as Renderer[])
+            foreach (Renderer r in root.gameObject.GetComponentsInChildren<Renderer>())
             {
                 if (r.gameObject.transform.name == "blob")
                     r.gameObject.active = false;
@@ -4667,7 +4667,7 @@ public class Map : MonoBehaviour
         UpdateWalkerLabel(tile);
     }
 
-    public void SetHarwesterMaterial(Tile tile, bool active)
+    public void SetHarvesterMaterial(Tile tile, bool active)
     {
         if (tile.FactionIndex == FACTION_NEUTRAL || !tile.hasHarvester)
             return;
@@ -4777,7 +4777,7 @@ public class Map : MonoBehaviour
         }
         foreach (Transform tr in collapsingTiles)
         {
-            Renderer[] renders = tr.gameObject.GetComponentsInChildren<Renderer>() as Renderer[];
+            Renderer[] renders = tr.gameObject.GetComponentsInChildren<Renderer>();
             foreach (Renderer r in renders)
             {
                 r.material.SetColor("_SunColor", emisColor);
@@ -4814,7 +4814,7 @@ public class Map : MonoBehaviour
             if (tileState.NumTotalCannons > 0)
                 SetCannonMaterial(tile, true);
             if (tileState.NumTotalHarvesters > 0)
-                SetHarwesterMaterial(tile, true);
+                SetHarvesterMaterial(tile, true);
 
             if (tileState.NumTotalSoldiers > 0)
                 SetWalkerMaterial(tile, true);
