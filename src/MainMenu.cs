@@ -330,16 +330,14 @@ public class MainMenu : MonoBehaviour
 
     void OnBtn_Campaign_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Select);
         Application.LoadLevel("CampaignScreen");
     }
 
     void OnBtn_CreateBattle_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         // Lite builds open the buy popup instead of any battle screen.
         if (GfxSettings.isLiteVersion)
         {
@@ -374,8 +372,7 @@ public class MainMenu : MonoBehaviour
 
     void OnBtn_JoinBattle_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         if (GfxSettings.isLiteVersion)
         {
             PlayerCommon.OpenBuyPopup();
@@ -407,51 +404,44 @@ public class MainMenu : MonoBehaviour
 
     void OnBtn_Credits_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         Application.LoadLevel("Credits");
     }
 
     void OnBtn_HowToPlay_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         Application.LoadLevel("HowToPlay");
     }
 
     void OnBtn_Progress_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         Application.LoadLevel("ProgressScene");
     }
 
     void OnBtn_Quit_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         Application.Quit();
     }
 
     void OnBtn_Settings_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         Application.LoadLevel("OptionsScene");
     }
 
     void OnBtn_Tutorial_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Select);
         Application.LoadLevel("TutorialSelectScreen");        
     }
 
     void OnBtn_NewsInput(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         // The news panel is instantiated once and reused afterwards through Show.
         NewsMain go = GameObject.FindObjectOfType(typeof(NewsMain)) as NewsMain;
@@ -471,8 +461,7 @@ public class MainMenu : MonoBehaviour
 
     void OnBtn_DlNowInput(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         PlayerCommon.OpenMarket();
     }
 
