@@ -58,16 +58,14 @@ public class GeneralInfoMenu : MonoBehaviour {
 	/// Every page except Controls first removes the controls panel so only one page is shown.
 	/// </summary>
 	void OnRBtn_0_Input(ref POINTER_INFO ptr){
-		var evt = ptr.evt;
-		if(evt == POINTER_INFO.INPUT_EVENT.TAP) {
+		if(ptr.evt == POINTER_INFO.INPUT_EVENT.TAP) {
 			DestroyHowTo();
 			lbl_Info.Text = Localizer.Localize("Label_HowToPlayBackgroundInformation");
 		}
 	}
 	
 	void OnRBtn_1_Input(ref POINTER_INFO ptr){
-		var evt = ptr.evt;
-		if(evt == POINTER_INFO.INPUT_EVENT.TAP) {
+		if(ptr.evt == POINTER_INFO.INPUT_EVENT.TAP) {
 			if(controlsHowTo == null){
 				// The text is cleared so it does not draw over the controls panel.
 				lbl_Info.Text = string.Empty;
@@ -82,40 +80,35 @@ public class GeneralInfoMenu : MonoBehaviour {
 	}
 	
 	void OnRBtn_2_Input(ref POINTER_INFO ptr){
-		var evt = ptr.evt;
-		if(evt == POINTER_INFO.INPUT_EVENT.TAP) {
+		if(ptr.evt == POINTER_INFO.INPUT_EVENT.TAP) {
 			DestroyHowTo();
 			lbl_Info.Text = Localizer.Localize("Desc_VictoryConditions");
 		}
 	}
 	
 	void OnRBtn_3_Input(ref POINTER_INFO ptr){
-		var evt = ptr.evt;
-		if(evt == POINTER_INFO.INPUT_EVENT.TAP) {
+		if(ptr.evt == POINTER_INFO.INPUT_EVENT.TAP) {
 			DestroyHowTo();
 			lbl_Info.Text = Localizer.Localize("Desc_BuildingCapturing");
 		}
 	}
 	
 	void OnRBtn_4_Input(ref POINTER_INFO ptr){
-		var evt = ptr.evt;
-		if(evt == POINTER_INFO.INPUT_EVENT.TAP) {
+		if(ptr.evt == POINTER_INFO.INPUT_EVENT.TAP) {
 			DestroyHowTo();
 			lbl_Info.Text = Localizer.Localize("Desc_SupportingFunds");
 		}
 	}
 
     void OnRBtn_5_Input(ref POINTER_INFO ptr){
-		var evt = ptr.evt;
-		if(evt == POINTER_INFO.INPUT_EVENT.TAP) {
+		if(ptr.evt == POINTER_INFO.INPUT_EVENT.TAP) {
 			DestroyHowTo();
 			lbl_Info.Text = Localizer.Localize("Desc_ChainReaction");
 		}
 	}
 
     void OnRBtn_6_Input(ref POINTER_INFO ptr){
-		var evt = ptr.evt;
-		if(evt == POINTER_INFO.INPUT_EVENT.TAP) {
+		if(ptr.evt == POINTER_INFO.INPUT_EVENT.TAP) {
 			DestroyHowTo();
 			lbl_Info.Text = Localizer.Localize("Desc_EliminationBonus");
 		}
