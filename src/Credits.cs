@@ -26,8 +26,7 @@ public class Credits : MonoBehaviour {
 
     private void OnBtn_Back_Input(ref POINTER_INFO ptr)
     {
-        var evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Back);
         Application.LoadLevel("MainMenu");
 

@@ -57,8 +57,7 @@ public class CrossPromo : MonoBehaviour
 
     public void OnBtn_CloseInput(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT event_local = ptr.evt;
-        if (event_local != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if (OnClose != null)
         {
