@@ -42,7 +42,6 @@ public class GeneralInfoMenu : MonoBehaviour {
         rBtn_6.Text = Localizer.Localize("Label_EliminationBonus");
 
 		rBtn_0.Value = true;
-		rBtn_0.Value = true;
         lbl_Info.Text = Localizer.Localize("Label_HowToPlayBackgroundInformation");
 
     }
