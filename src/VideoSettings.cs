@@ -16,7 +16,7 @@ public class VideoSettings : MonoBehaviour {
 
     private bool gfxShadows;
     private bool gfxVSync;
-    private bool gfxParticles;
+    private bool gfxDetailedFog;
     private int gfxAAliasing;
     private bool gfxBloom;
     private bool gfxVignetting;
@@ -125,9 +125,9 @@ public class VideoSettings : MonoBehaviour {
         {
             GfxSettings.VSync = gfxVSync;
         }
-        if (GfxSettings.DetailedFog != gfxParticles)
+        if (GfxSettings.DetailedFog != gfxDetailedFog)
         {
-            GfxSettings.DetailedFog = gfxParticles;
+            GfxSettings.DetailedFog = gfxDetailedFog;
         }
         // The bar holds an index (0, 1, 2) and GfxSettings holds the sample count (0, 2, 4), so
         // index 2 becomes 4x.
@@ -187,7 +187,7 @@ public class VideoSettings : MonoBehaviour {
 
     private void particles(int newVal)
     {
-        gfxParticles = newVal == 1;
+        gfxDetailedFog = newVal == 1;
     }
 
     private void aAliasing(int newVal)
@@ -235,7 +235,7 @@ public class VideoSettings : MonoBehaviour {
         //Init video setting
         gfxShadows = GfxSettings.Shadows;
         gfxVSync = GfxSettings.VSync;
-        gfxParticles = GfxSettings.DetailedFog;
+        gfxDetailedFog = GfxSettings.DetailedFog;
         // Stored AA sample count is halved into a bar index, then clamped so an unexpected stored
         // value cannot index outside the three labels.
         gfxAAliasing = GfxSettings.Antialiasing/2;
@@ -257,7 +257,7 @@ public class VideoSettings : MonoBehaviour {
         {
             Localizer.Localize("Label_Off"), "2x", "4x"
         };
-        gfxAAliasing = Mathf.Clamp((int)gfxAAliasing, 0, lAntiAliasing.Count - 1);
+        gfxAAliasing = Mathf.Clamp(gfxAAliasing, 0, lAntiAliasing.Count - 1);
 
         // Language indices follow the order of the Localizer.Locals enum; lLangs must list
         // languages in that same order.
@@ -273,7 +273,7 @@ public class VideoSettings : MonoBehaviour {
                 addSettingsBar(eSettingTypes.vibration, Localizer.Localize("Label_Vibrate"), lOffOn, GfxSettings.Vibrate ? 1 : 0);
                 if (Debug.isDebugBuild)
                 {
-                    addSettingsBar(eSettingTypes.aAliasing, Localizer.Localize("Label_AntiAliasing"), lAntiAliasing, (int)gfxAAliasing);
+                    addSettingsBar(eSettingTypes.aAliasing, Localizer.Localize("Label_AntiAliasing"), lAntiAliasing, gfxAAliasing);
                     // Fog and language are offered only when no map is loaded.
                     if (Map.actualMap == null)
                     {
@@ -283,7 +283,7 @@ public class VideoSettings : MonoBehaviour {
                 break;
             case eGfxPreset.OSX:
                 addSettingsBar(eSettingTypes.postEffects, Localizer.Localize("Label_PostEffects"), lOffOn, GfxSettings.PostEffects ? 1 : 0);
-                addSettingsBar(eSettingTypes.aAliasing, Localizer.Localize("Label_AntiAliasing"), lAntiAliasing, (int)gfxAAliasing);
+                addSettingsBar(eSettingTypes.aAliasing, Localizer.Localize("Label_AntiAliasing"), lAntiAliasing, gfxAAliasing);
                 addSettingsBar(eSettingTypes.shadows, Localizer.Localize("Label_Shadows"), lOffOn, GfxSettings.Shadows ? 1 : 0);
                 addSettingsBar(eSettingTypes.vSync, Localizer.Localize("Label_VerticalSync"), lOffOn, GfxSettings.VSync ? 1 : 0);
                 break;
@@ -292,7 +292,7 @@ public class VideoSettings : MonoBehaviour {
             case eGfxPreset.Ipad2:
                 if (GfxSettings.IOSVersion >= 5)
                 {
-                    addSettingsBar(eSettingTypes.aAliasing, Localizer.Localize("Label_AntiAliasing"), lAntiAliasing, (int)gfxAAliasing);
+                    addSettingsBar(eSettingTypes.aAliasing, Localizer.Localize("Label_AntiAliasing"), lAntiAliasing, gfxAAliasing);
                 }
                 break;
         }
