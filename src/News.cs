@@ -373,13 +373,13 @@ public class NewsService : MonoBehaviour
     protected string GetUrl(NewsList list)
     {
         string osType = "android-tablet";
-        bool isTablet = false;
+        bool isPhone = false;
 
         // Mobile builds request the "android-phone" feed without "-hd"; other builds request
         // "android-tablet" with "-hd".
-        isTablet = PlayerCommon.IsMobileBuild;
-        osType = isTablet ? "android-phone" : "android-tablet";        
-        return string.Format(BaseUrl, list.Abreviation, isTablet?String.Empty: "-hd", osType, list.LoadCount == 0 ? "all" : list.LoadCount.ToString());
+        isPhone = PlayerCommon.IsMobileBuild;
+        osType = isPhone ? "android-phone" : "android-tablet";        
+        return string.Format(BaseUrl, list.Abreviation, isPhone?String.Empty: "-hd", osType, list.LoadCount == 0 ? "all" : list.LoadCount.ToString());
     }
 
 
