@@ -9,11 +9,11 @@ public class NewsLine : MonoBehaviour
 	public UIButton btn_Forward;
 	public GameObject line;
 
-	private News new_;
+	private News news;
 
-	public News New_
+	public News News
 	{
-		get { return new_; }
+		get { return news; }
 	}
 
 	/// <summary>
@@ -25,10 +25,10 @@ public class NewsLine : MonoBehaviour
 		btn_Forward.SetInputDelegate(OnBtn_ForwardInput);
 	}
 
-	public void SetNew(News new_)
+	public void SetNews(News news)
 	{
-		this.new_ = new_;
-		SetHeadline(new_.Title);
+		this.news = news;
+		SetHeadline(news.Title);
 	}
 
 	private void SetHeadline(string s)
@@ -55,12 +55,12 @@ public class NewsLine : MonoBehaviour
 	/// Every line is subscribed to the same list event, so each ignores images that belong to other
 	/// news items.
 	/// </summary>
-	public void OnImageLoaded(NewsList result, News thisNew)
+	public void OnImageLoaded(NewsList result, News loadedNews)
 	{
-		if (thisNew.Id == new_.Id)
-			if (thisNew.Image != null)
+		if (loadedNews.Id == news.Id)
+			if (loadedNews.Image != null)
 			{
-				SetIcon(thisNew.Image);
+				SetIcon(loadedNews.Image);
 			}
 	}
 
@@ -70,7 +70,7 @@ public class NewsLine : MonoBehaviour
 		{
 			case POINTER_INFO.INPUT_EVENT.TAP:
 				if (OnForwardTap != null)
-					OnForwardTap(new_);
+					OnForwardTap(news);
 				break;
 			default:
 				break;

@@ -72,13 +72,13 @@ public class NewsMain : MonoBehaviour
 
 	}
 
-	private void ShowArticle(News new_)
+	private void ShowArticle(News news)
 	{
 		this.isInArticle = true;
-		if (new_ != null)
+		if (news != null)
 		{
-			article.ShowArticle(new_);
-			PlayerCommon.TrackPageView(string.Format("/News/{0} - {1}", new_.Id, new_.Title));
+			article.ShowArticle(news);
+			PlayerCommon.TrackPageView(string.Format("/News/{0} - {1}", news.Id, news.Title));
 		}
 		foreach (NewsLine each in lNewsLines)
 		{
@@ -93,7 +93,7 @@ public class NewsMain : MonoBehaviour
 		foreach (NewsLine each in lNewsLines)
 		{
 
-			if (each.New_ != null)
+			if (each.News != null)
 			{
 				each.Show(true);
 			}
@@ -126,7 +126,7 @@ public class NewsMain : MonoBehaviour
 		int i = 0;
 		for (; i < result.News.Count && i < lNewsLines.Count; i++)
 		{
-			lNewsLines[i].SetNew(result.News[i]);
+			lNewsLines[i].SetNews(result.News[i]);
 			lNewsLines[i].Show(true);
 
 			// Subscribing before StartLoadImages lets each line receive its image when loading
