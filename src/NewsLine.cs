@@ -40,9 +40,9 @@ public class NewsLine : MonoBehaviour
 	/// <summary>
 	/// Visibility is done by z position: -0.01 in front, 1 behind.
 	/// </summary>
-	public void Show(bool param)
+	public void Show(bool show)
 	{
-		transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, param ? -0.01f : 1);
+		transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, show ? -0.01f : 1);
 	}
 
 	private void SetIcon(Texture2D tex)

@@ -54,15 +54,15 @@ public class NewsMain : MonoBehaviour
 
 	private void FillNews()
 	{
-		NewsList demo = new NewsList("greed-corp", 0);
+		NewsList newsList = new NewsList("greed-corp", 0);
 
 
-		NewsService.Instance.StartGetNews(demo, NewsCallback);
+		NewsService.Instance.StartGetNews(newsList, NewsCallback);
 	}
 
-	public void Show(bool param)
+	public void Show(bool show)
 	{
-		if (!param)
+		if (!show)
 			gameObject.transform.localPosition = new Vector3(-10000, 0, gameObject.transform.localPosition.z);
 		else
 		{
