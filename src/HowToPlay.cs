@@ -15,8 +15,8 @@ public class HowToPlay : MonoBehaviour {
 
 	private enum eHtpModes {
 		main,
-		gi,
-		sub2
+		generalInfo,
+		tileOptions
 	}
 
 	/// <summary>
@@ -107,7 +107,7 @@ public class HowToPlay : MonoBehaviour {
 				if(gim != null) {gim.gameObject.transform.localPosition = new Vector3(-10000,0,-1);}
 				if(tom != null) {tom.gameObject.transform.localPosition = new Vector3(-10000,0,-1);}
 				break;
-			case eHtpModes.gi:
+			case eHtpModes.generalInfo:
 				// Sub-pages sit at z -1, in front of Main, which stays at z 0 while hidden.
 				Main.transform.localPosition = new Vector3(-10000,0,0);
 				OnBtn_BackTapped = btn_BackTappedInSubMode;
@@ -121,7 +121,7 @@ public class HowToPlay : MonoBehaviour {
 					gim.transform.localPosition = new Vector3(0,0,-1);
 				}
 				break;
-			case eHtpModes.sub2:
+			case eHtpModes.tileOptions:
 				Main.transform.localPosition = new Vector3(-10000,0,0);
 				OnBtn_BackTapped = btn_BackTappedInSubMode;
 				if(tom == null) {
@@ -171,7 +171,7 @@ public class HowToPlay : MonoBehaviour {
 		
 		SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Back);
 
-		changeMode(eHtpModes.gi);
+		changeMode(eHtpModes.generalInfo);
 	}
 
 	void OnBtn_TileOptions_Input(ref POINTER_INFO ptr) {
@@ -179,7 +179,7 @@ public class HowToPlay : MonoBehaviour {
 		
 		SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Back);
 
-		changeMode(eHtpModes.sub2);
+		changeMode(eHtpModes.tileOptions);
 	}
 
 	//***********************************************************************//
