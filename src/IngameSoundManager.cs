@@ -307,7 +307,7 @@ public class IngameSoundManager : MonoBehaviour
 				return;
 			}
 			else
-				clip = IngameSounds[29 + (int) effect];
+				clip = IngameSounds[(int) IngameEffectSounds.Pirates_Cannon_Fire_Side + (int) effect];
 			break;
 		}
 		
