@@ -388,7 +388,7 @@ public class GfxSettings : MonoBehaviour
 	private static void EnableBloom(bool enabled)
 	{
 		GameObject gameObject = GameObject.Find("Main Camera");
-		if ((bool)gameObject)
+		if (gameObject)
 		{
 		}
 		PlayerPrefs.SetInt("GfxBloom", enabled ? 1 : 0);
@@ -397,7 +397,7 @@ public class GfxSettings : MonoBehaviour
 	private static void EnableNoise(bool enabled)
 	{
 		GameObject gameObject = GameObject.Find("Main Camera");
-		if ((bool)gameObject)
+		if (gameObject)
 		{
 		}
 		PlayerPrefs.SetInt("GfxNoise", enabled ? 1 : 0);
@@ -406,7 +406,7 @@ public class GfxSettings : MonoBehaviour
 	private static void EnableVignetting(bool enabled)
 	{
 		GameObject gameObject = GameObject.Find("Main Camera");
-		if ((bool)gameObject)
+		if (gameObject)
 		{
 		}
 		PlayerPrefs.SetInt("GfxVignetting", enabled ? 1 : 0);
@@ -426,10 +426,10 @@ public class GfxSettings : MonoBehaviour
 		{
 			return;
 		}
-		UIManager uIManager = Object.FindObjectOfType(typeof(UIManager)) as UIManager;
-		if (uIManager != null)
+		UIManager uiManager = Object.FindObjectOfType(typeof(UIManager)) as UIManager;
+		if (uiManager != null)
 		{
-			uIManager.dragThreshold = (uIManager.rayDragThreshold = Screen.width / 16);
+			uiManager.dragThreshold = (uiManager.rayDragThreshold = Screen.width / 16);
 		}
 	}
 }
