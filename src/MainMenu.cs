@@ -444,8 +444,8 @@ public class MainMenu : MonoBehaviour
         if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         // The news panel is instantiated once and reused afterwards through Show.
-        NewsMain go = GameObject.FindObjectOfType(typeof(NewsMain)) as NewsMain;
-        if (go == null)
+        NewsMain newsMain = GameObject.FindObjectOfType(typeof(NewsMain)) as NewsMain;
+        if (newsMain == null)
         {
             GameObject pNewsSec = Instantiate(pNewsSection) as GameObject;
             pNewsSec.transform.parent = newsParent.transform;
@@ -455,7 +455,7 @@ public class MainMenu : MonoBehaviour
         }
         else
         {
-            go.Show(true);
+            newsMain.Show(true);
         }
     }
 
