@@ -82,7 +82,7 @@ public class CameraMoveControl : MonoBehaviour
 
 	private float Between(float min, float max, float val)
 	{
-		return (!(val < min)) ? ((!(val > max)) ? val : max) : min;
+		return (val < min) ? min : ((val > max) ? max : val);
 	}
 
 	private void OnInputEvent(POINTER_INFO ptr)
@@ -114,8 +114,8 @@ public class CameraMoveControl : MonoBehaviour
 				pressed = false;
 				// A tap is an undragged release on the same object that was pressed. An undragged
 				// press whose pointer went inactive also counts as a tap.
-				bool flag = !dragged && ((touchedObject != null && touchedObject == ptr.hitInfo.transform) || !ptr.active);
-				if (flag && this.OnClickedOnObject != null)
+				bool isTap = !dragged && ((touchedObject != null && touchedObject == ptr.hitInfo.transform) || !ptr.active);
+				if (isTap && this.OnClickedOnObject != null)
 				{
 					if (animControl != null)
 					{
@@ -128,7 +128,7 @@ public class CameraMoveControl : MonoBehaviour
 				}
 				// Every other release starts coasting, including an undragged press released over
 				// a different object.
-				if (!flag)
+				if (!isTap)
 				{
 					// Velocity since the last sample, divided by 100. For example, 50 px in 0.1 s
 					// gives 50 / 10 = 5 units. Screen y becomes world z.
@@ -170,8 +170,8 @@ public class CameraMoveControl : MonoBehaviour
 		else if (ptr.evt == POINTER_INFO.INPUT_EVENT.MOVE && this.OnMoved != null && (animControl == null || !animControl.IsInStartCamAnim))
 		{
 			touchedObject = ptr.hitInfo.transform;
-			bool flag2 = ptr.hitInfo.transform != null && (touchedObject.GetComponent<AutoSpriteControlBase>() == null && touchedObject.GetComponentInChildren<AutoSpriteControlBase>() == null);
-			if (touchedObject != null && (animControl == null || (!animControl.IsInAnimation && !animControl.IsPaused)) && flag2)
+			bool isMapObject = ptr.hitInfo.transform != null && (touchedObject.GetComponent<AutoSpriteControlBase>() == null && touchedObject.GetComponentInChildren<AutoSpriteControlBase>() == null);
+			if (touchedObject != null && (animControl == null || (!animControl.IsInAnimation && !animControl.IsPaused)) && isMapObject)
 			{
 				this.OnMoved(ptr, ptr.hitInfo.transform);
 			}
