@@ -231,7 +231,7 @@ public class CameraAnimControl : MonoBehaviour {
                 // The shake is an offset from startAnimPos. Any other code that moves the parent
                 // during a shake must also update startAnimPos, or the shake pulls the camera
                 // back.
-                this.transform.parent.position = startAnimPos + (Vector3)(animationsNode.position * CameraShakeMultiplier);
+                this.transform.parent.position = startAnimPos + animationsNode.position * CameraShakeMultiplier;
             }
             else
             {
@@ -251,8 +251,7 @@ public class CameraAnimControl : MonoBehaviour {
 		// go slightly above 1.
 		if ( TileCurrentTime > 0 )
 		{
-            float tempCurrentTime = TileCurrentTime;	
-			this.transform.parent.position = Vector3.Lerp( TileStartPos, TileTargetPosition, 1.0f- (TileCurrentTime = tempCurrentTime - Time.deltaTime * TileMoveTimeFactor));
+			this.transform.parent.position = Vector3.Lerp( TileStartPos, TileTargetPosition, 1.0f- (TileCurrentTime -= Time.deltaTime * TileMoveTimeFactor));
 		    if(CameraShaking) {
 		       startAnimPos = this.transform.parent.position;
 		    }
