@@ -262,8 +262,7 @@ public partial class ActionHudPc : MonoBehaviour
 	/// </summary>
 	public void OnBuildHarvester_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		if (evt != POINTER_INFO.INPUT_EVENT.RELEASE)
+		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
 			return;
 		}
@@ -293,8 +292,7 @@ public partial class ActionHudPc : MonoBehaviour
 	
 	public void OnPowerHarvest_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		if (evt != POINTER_INFO.INPUT_EVENT.RELEASE)
+		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
 			return;
 		}
@@ -322,8 +320,7 @@ public partial class ActionHudPc : MonoBehaviour
 	
 	public void OnBuildCannon_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		if (evt != POINTER_INFO.INPUT_EVENT.RELEASE)
+		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
 			return;
 		}
@@ -351,8 +348,7 @@ public partial class ActionHudPc : MonoBehaviour
 	
 	public void OnBuildShells_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		if (evt != POINTER_INFO.INPUT_EVENT.RELEASE)
+		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
 			return;
 		}
@@ -380,8 +376,7 @@ public partial class ActionHudPc : MonoBehaviour
 	
 	public void OnUseShells_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		if (evt != POINTER_INFO.INPUT_EVENT.RELEASE)
+		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
 			return;
 		}
@@ -409,8 +404,7 @@ public partial class ActionHudPc : MonoBehaviour
 	
 	public void OnBuildBarrack_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		if (evt != POINTER_INFO.INPUT_EVENT.RELEASE)
+		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
 			return;
 		}
@@ -438,8 +432,7 @@ public partial class ActionHudPc : MonoBehaviour
 	
 	public void OnBuildSoldiers_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		if (evt != POINTER_INFO.INPUT_EVENT.RELEASE)
+		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
 			return;
 		}
@@ -470,8 +463,7 @@ public partial class ActionHudPc : MonoBehaviour
 	/// </summary>
 	public void OnBuildTaxies_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		if (evt != POINTER_INFO.INPUT_EVENT.RELEASE)
+		if (ptr.evt != POINTER_INFO.INPUT_EVENT.RELEASE)
 		{
 			return;
 		}

@@ -205,8 +205,7 @@ public class IngameMenu : MonoBehaviour
     /// <param name="ptr">Parameter mit dem Type des ausgeführten Events</param>
     public void On_Btn_Continue_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
         {
             return;
         }
@@ -220,8 +219,7 @@ public class IngameMenu : MonoBehaviour
     /// <param name="ptr">Parameter mit dem Type des ausgeführten Events</param>
     public void On_Btn_HowToPlay_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
         {
             return;
         }
@@ -235,8 +233,7 @@ public class IngameMenu : MonoBehaviour
     /// <param name="ptr">Parameter mit dem Type des ausgeführten Events</param>
     public void On_Btn_Settings_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
         {
             return;
         }
@@ -250,8 +247,7 @@ public class IngameMenu : MonoBehaviour
     /// <param name="ptr">Parameter mit dem Type des ausgeführten Events</param>
     public void On_Btn_Progress_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
         {
             return;
         }
@@ -265,8 +261,7 @@ public class IngameMenu : MonoBehaviour
     /// <param name="ptr">Parameter mit dem Type des ausgeführten Events</param>
     public void On_Btn_Quit_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
         {
             return;
         }

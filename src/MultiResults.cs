@@ -116,8 +116,7 @@ public class MultiResults : MonoBehaviour
 
     public void OnBtn_RtM_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
         {
             return;
         }
@@ -127,8 +126,7 @@ public class MultiResults : MonoBehaviour
 
     public void OnBtn_JQ_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
         {
             return;
         }
@@ -148,8 +146,7 @@ public class MultiResults : MonoBehaviour
 
     public void OnSpectate_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
         {
             return;
         }

@@ -144,8 +144,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 
 	public void OnBtn_Cancel_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		switch(evt)
+		switch(ptr.evt)
 		{
 		case POINTER_INFO.INPUT_EVENT.TAP:
 			
@@ -157,8 +156,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 
 	public void OnBtn_Ok_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		switch(evt)
+		switch(ptr.evt)
 		{
 		case POINTER_INFO.INPUT_EVENT.TAP:
 
@@ -174,8 +172,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 
 	public void OnBtn_BuyTaxi_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		switch(evt)
+		switch(ptr.evt)
 		{
 		case POINTER_INFO.INPUT_EVENT.TAP:
 
@@ -187,8 +184,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 
 	public void OnBtn_CannonRange_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		switch(evt)
+		switch(ptr.evt)
 		{
 		case POINTER_INFO.INPUT_EVENT.TAP:
 			
