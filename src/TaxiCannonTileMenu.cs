@@ -108,7 +108,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 		{
 			goBtn_BuyTaxi = Instantiate(buyBtns[(int)faction]) as UnityEngine.GameObject;
 			goBtn_BuyTaxi.transform.localScale = new Vector3(1.5f,1.5f,1.5f);
-			btn_BuyTaxi = goBtn_BuyTaxi.GetComponent<UIButton>() as UIButton;
+			btn_BuyTaxi = goBtn_BuyTaxi.GetComponent<UIButton>();
 			btn_BuyTaxi.gameObject.transform.parent = pS_TaxiBgr.transform;
 			btn_BuyTaxi.gameObject.transform.localPosition = new Vector3( 51, 57, -1);
 			
