@@ -54,7 +54,7 @@ public class FloatingNumberPicker : MonoBehaviour
         GameObject obj;
         if (isItReal) {
             obj = Instantiate(pPickerItem) as GameObject;            
-            UIListItem li = obj.gameObject.GetComponent<UIListItem>();
+            UIListItem li = obj.GetComponent<UIListItem>();
             li.Data = idx;
             li.SetInputDelegate(OnSL_Element_Input);
             // Numbers below the count needed to win are shown in red.
@@ -113,7 +113,7 @@ public class FloatingNumberPicker : MonoBehaviour
         // check if number have to be increased
         float tmp = scrollPos/SCROLLER_STEP;
         // Rounds up only past 0.6 of a step, which favors the lower number.
-        if (tmp - (float)selectedItem > 0.6f) selectedItem++;
+        if (tmp - selectedItem > 0.6f) selectedItem++;
 
         // clamp for positions 0 (= 1) and maxunits(=maxnumber)
         selectedItem = Mathf.Clamp(selectedItem, 0, maxNumber-1);
