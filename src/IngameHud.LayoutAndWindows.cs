@@ -271,7 +271,7 @@ public partial class IngameHud : MonoBehaviour
         campaignMatchResults = Instantiate(pCampaignMatchResults) as GameObject;
         // The match results are parented under the window, so destroying the window also removes
         // them.
-        campaignMatchResults.transform.parent = campaignWindow.transform.transform;
+        campaignMatchResults.transform.parent = campaignWindow.transform;
         if (GfxSettings.HudMode == eHudMode.mobile)
         {
             campaignMatchResults.transform.localScale = Vector3.one;

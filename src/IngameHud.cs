@@ -29,8 +29,7 @@ public partial class IngameHud : MonoBehaviour
         campaignResult.AddComponent<CampaignWindow>();
         campaignResult.GetComponent<CampaignWindow>().setDescriptionAndOpen(desc, (int)playingFaction);
 
-        Object col;
-        col = Resources.Load(GOTO_PREFAB);
+        Object col = Resources.Load(GOTO_PREFAB);
 
         Transform _button = (Instantiate(col) as GameObject).transform;
         _button.parent = transform;
