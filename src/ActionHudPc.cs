@@ -39,20 +39,19 @@ public partial class ActionHudPc : MonoBehaviour
         inactive = GameObject.Find("inactive");
         unavailable = GameObject.Find("unavailable");
         selected = GameObject.Find("selected");
-        int i = 0;
 
         gamesObjects.Add(ActionTypes.EnumEnd, selected);
-        gamesObjects.Add(ActionTypes.BuildBarrack, GameObject.Find("button" + i));
-        gamesObjects.Add(ActionTypes.BuildCannon, GameObject.Find("button" + (i + 1)));
-        gamesObjects.Add(ActionTypes.BuildHarvester, GameObject.Find("button" + (i + 10)));
-        gamesObjects.Add(ActionTypes.BuildShells, GameObject.Find("button" + (i + 5)));
+        gamesObjects.Add(ActionTypes.BuildBarrack, GameObject.Find("button0"));
+        gamesObjects.Add(ActionTypes.BuildCannon, GameObject.Find("button1"));
+        gamesObjects.Add(ActionTypes.BuildHarvester, GameObject.Find("button10"));
+        gamesObjects.Add(ActionTypes.BuildShells, GameObject.Find("button5"));
 
-        gamesObjects.Add(ActionTypes.UseShells, GameObject.Find("button" + (i + 7)));
-        gamesObjects.Add(ActionTypes.BuildSoldiers, GameObject.Find("button" + (i + 3)));
-        gamesObjects.Add(ActionTypes.BuildTaxies, GameObject.Find("button" + (i + 4)));
-        gamesObjects.Add(ActionTypes.MoveSoldiers, GameObject.Find("button" + (i + 2)));
-        gamesObjects.Add(ActionTypes.Cancel, GameObject.Find("button" + (i + 8)));
-        gamesObjects.Add(ActionTypes.PowerHarvest, GameObject.Find("button" + (i + 6)));
+        gamesObjects.Add(ActionTypes.UseShells, GameObject.Find("button7"));
+        gamesObjects.Add(ActionTypes.BuildSoldiers, GameObject.Find("button3"));
+        gamesObjects.Add(ActionTypes.BuildTaxies, GameObject.Find("button4"));
+        gamesObjects.Add(ActionTypes.MoveSoldiers, GameObject.Find("button2"));
+        gamesObjects.Add(ActionTypes.Cancel, GameObject.Find("button8"));
+        gamesObjects.Add(ActionTypes.PowerHarvest, GameObject.Find("button6"));
 
             foreach (var gamesObject in gamesObjects.Values)
             {
