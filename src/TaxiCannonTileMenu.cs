@@ -108,7 +108,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 		{
 			goBtn_BuyTaxi = Instantiate(buyBtns[(int)faction]) as UnityEngine.GameObject;
 			goBtn_BuyTaxi.transform.localScale = new Vector3(1.5f,1.5f,1.5f);
-			btn_BuyTaxi = goBtn_BuyTaxi.GetComponent<UIButton>() as UIButton;
+			btn_BuyTaxi = goBtn_BuyTaxi.GetComponent<UIButton>();
 			btn_BuyTaxi.gameObject.transform.parent = pS_TaxiBgr.transform;
 			btn_BuyTaxi.gameObject.transform.localPosition = new Vector3( 51, 57, -1);
 			
@@ -144,8 +144,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 
 	public void OnBtn_Cancel_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		switch(evt)
+		switch(ptr.evt)
 		{
 		case POINTER_INFO.INPUT_EVENT.TAP:
 			
@@ -157,8 +156,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 
 	public void OnBtn_Ok_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		switch(evt)
+		switch(ptr.evt)
 		{
 		case POINTER_INFO.INPUT_EVENT.TAP:
 
@@ -174,8 +172,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 
 	public void OnBtn_BuyTaxi_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		switch(evt)
+		switch(ptr.evt)
 		{
 		case POINTER_INFO.INPUT_EVENT.TAP:
 
@@ -187,8 +184,7 @@ public class TaxiCannonTileMenu : MonoBehaviour
 
 	public void OnBtn_CannonRange_Input(ref POINTER_INFO ptr)
 	{
-		POINTER_INFO.INPUT_EVENT evt = ptr.evt;
-		switch(evt)
+		switch(ptr.evt)
 		{
 		case POINTER_INFO.INPUT_EVENT.TAP:
 			
