@@ -45,7 +45,7 @@ public static class PlayerInfos
       }
     }
     if (playerList.Count <= 0)
-      return (Player) null;
+      return null;
     return playerList[0];
   }
 
@@ -63,63 +63,63 @@ public static class PlayerInfos
 
   public static Player GetNextPlayer()
   {
-    Player player1 = (Player) null;
-    int num = WorldState.GetActivePlayerIndex() + 1;
+    Player player = null;
+    int start = WorldState.GetActivePlayerIndex() + 1;
     // Walks all slots once, wrapping with modulo and starting after the active one. Example:
     // active 4 checks 0, 1, 2, 3, 4.
-    for (int index = num; index < Players.Length + num; ++index)
+    for (int index = start; index < Players.Length + start; ++index)
     {
-      Player player2 = Players[index % Players.Length];
-      if (player2 != null)
+      Player candidate = Players[index % Players.Length];
+      if (candidate != null)
       {
-        player1 = player2;
+        player = candidate;
         break;
       }
     }
-    return player1;
+    return player;
   }
 
   public static Player GetNextLocalPlayer()
   {
-    Player player = (Player) null;
+    Player player = null;
     int activePlayerIndex = WorldState.GetActivePlayerIndex();
     // The scan stops at the first local human seat in the wrap order.
     for (int index = activePlayerIndex; index < Players.Length + activePlayerIndex && player == null; ++index)
     {
-      Player player1 = Players[index % Players.Length];
-      if (player1 != null && player1.IsLocal && !player1.IsAi)
-        player = player1;
+      Player candidate = Players[index % Players.Length];
+      if (candidate != null && candidate.IsLocal && !candidate.IsAi)
+        player = candidate;
     }
     return player;
   }
 
   public static Player GetNextAlivePlayer()
   {
-    Player player = (Player) null;
-    int num = WorldState.GetActivePlayerIndex() + 1;
+    Player player = null;
+    int start = WorldState.GetActivePlayerIndex() + 1;
     // Only an active index below -1 is caught; -1 starts the scan at slot 0.
-    if (num < 0)
+    if (start < 0)
       return player;
-    for (int index = num; index < Players.Length + num && player == null; ++index)
+    for (int index = start; index < Players.Length + start && player == null; ++index)
     {
-      Player player1 = Players[index % Players.Length];
-      if (player1 != null && player1.IsAlive)
-        player = player1;
+      Player candidate = Players[index % Players.Length];
+      if (candidate != null && candidate.IsAlive)
+        player = candidate;
     }
     return player;
   }
 
   public static Player GetNextAliveLocalPlayer()
   {
-    Player player = (Player) null;
+    Player player = null;
     int activePlayerIndex = WorldState.GetActivePlayerIndex();
     if (activePlayerIndex < 0)
       return player;
     for (int index = activePlayerIndex; index < Players.Length + activePlayerIndex && player == null; ++index)
     {
-      Player player1 = Players[index % Players.Length];
-      if (player1 != null && player1.IsLocal && (!player1.IsAi && player1.IsAlive))
-        player = player1;
+      Player candidate = Players[index % Players.Length];
+      if (candidate != null && candidate.IsLocal && (!candidate.IsAi && candidate.IsAlive))
+        player = candidate;
     }
     return player;
   }
@@ -144,7 +144,7 @@ public static class PlayerInfos
       if (player.Faction == faction)
         return player;
     }
-    return (Player) null;
+    return null;
   }
 
   public static int GetNetPlayerCount()
@@ -222,41 +222,38 @@ public static class PlayerInfos
 
   public static void SetupForCampaign(CampaignMapInfo info)
   {
-    // If no seat is Human, num is -1 and the faction lookup throws.
-    int num = info.PlayerTypes.FindIndex((Predicate<DifficultyLevel>) (pt => pt == DifficultyLevel.Human));
-    SystemPlayer.PlayerId = num + 1;
-    SystemPlayer.Faction = info.FactionAssignments[num];
+    // If no seat is Human, humanIdx is -1 and the faction lookup throws.
+    int humanIdx = info.PlayerTypes.FindIndex(pt => pt == DifficultyLevel.Human);
+    SystemPlayer.PlayerId = humanIdx + 1;
+    SystemPlayer.Faction = info.FactionAssignments[humanIdx];
     for (int index = 1; index < Players.Length; ++index)
     {
-      Player player1 = Players[index] = new Player(index);
-      Factions factions1;
+      Player player = Players[index] = new Player(index);
+      Factions faction;
       // Seats beyond the listed assignments get Freemen and are marked neither played nor alive.
       if (info.FactionAssignments.Count < index)
-        factions1 = Factions.Freemen;
+        faction = Factions.Freemen;
       else
-        factions1 = info.FactionAssignments[index - 1];
-      player1.Faction = factions1;
-      Player player2 = Players[index];
-      string str1;
+        faction = info.FactionAssignments[index - 1];
+      player.Faction = faction;
+      string name;
       if (index != SystemPlayer.PlayerId)
-        str1 = Localizer.Localize("Label_CpuPlayer");
+        name = Localizer.Localize("Label_CpuPlayer");
       else
-        str1 = SystemPlayer.GetName();
-      player2.Name = str1;
-      Player player3 = Players[index];
+        name = SystemPlayer.GetName();
+      player.Name = name;
       DifficultyLevel difficultyLevel;
       if (info.PlayerTypes.Count < index)
         difficultyLevel = DifficultyLevel.Beginner;
       else
         difficultyLevel = info.PlayerTypes[index - 1];
-      player3.Difficulty = difficultyLevel;
-      Player player4 = Players[index];
-      string str2;
+      player.Difficulty = difficultyLevel;
+      string title;
       if (index != SystemPlayer.PlayerId)
-        str2 = Localizer.Localize(string.Format("Button_{0}", (object) player4.Difficulty));
+        title = Localizer.Localize(string.Format("Button_{0}", player.Difficulty));
       else
-        str2 = SystemPlayer.GetTitle();
-      player4.Title = str2;
+        title = SystemPlayer.GetTitle();
+      player.Title = title;
       Players[index].IsPlayed = info.FactionAssignments.Count >= index;
       Players[index].IsLocal = true;
       Players[index].IsNetwork = false;
@@ -274,29 +271,27 @@ public static class PlayerInfos
     SystemPlayer.Faction = info.FactionAssignments[0];
     for (int index = 1; index < Players.Length; ++index)
     {
-      Player player1 = Players[index] = new Player(index);
-      Factions factions1;
+      Player player = Players[index] = new Player(index);
+      Factions faction;
       if (info.FactionAssignments.Count < index)
-        factions1 = Factions.Freemen;
+        faction = Factions.Freemen;
       else
-        factions1 = info.FactionAssignments[index - 1];
-      player1.Faction = factions1;
-      Player player2 = Players[index];
-      string str1;
+        faction = info.FactionAssignments[index - 1];
+      player.Faction = faction;
+      string name;
       if (index != SystemPlayer.PlayerId)
-        str1 = Localizer.Localize("Label_CpuPlayer");
+        name = Localizer.Localize("Label_CpuPlayer");
       else
-        str1 = SystemPlayer.GetName();
-      player2.Name = str1;
-      // The system player gets difficulty 3 and the others get 0.
-      Players[index].Difficulty = (DifficultyLevel) (index != SystemPlayer.PlayerId ? 0 : 3);
-      Player player3 = Players[index];
-      string str2;
+        name = SystemPlayer.GetName();
+      player.Name = name;
+      // The system player is Human and the others are Beginner.
+      Players[index].Difficulty = index != SystemPlayer.PlayerId ? DifficultyLevel.Beginner : DifficultyLevel.Human;
+      string title;
       if (index != SystemPlayer.PlayerId)
-        str2 = Localizer.Localize(string.Format("Button_{0}", (object) player3.Difficulty));
+        title = Localizer.Localize(string.Format("Button_{0}", player.Difficulty));
       else
-        str2 = SystemPlayer.GetTitle();
-      player3.Title = str2;
+        title = SystemPlayer.GetTitle();
+      player.Title = title;
       Players[index].IsPlayed = info.FactionAssignments.Count >= index;
       Players[index].IsLocal = true;
       Players[index].IsNetwork = false;
@@ -318,11 +313,11 @@ public static class PlayerInfos
   /// </summary>
   public static int Shuffle(Factions systemPlayerFaction, int count)
   {
-    float num1 = 0.25f;
+    float keepChance = 0.25f;
     for (int index1 = 1; index1 < count + 1; ++index1)
     {
-      num1 += 0.25f;
-      if (count > 1 && UnityEngine.Random.Range(0.0f, 1f) >= (double) num1)
+      keepChance += 0.25f;
+      if (count > 1 && UnityEngine.Random.Range(0.0f, 1f) >= keepChance)
       {
         int index3;
         // Draws again until the target differs from index1, so a lone seat is never swapped.
