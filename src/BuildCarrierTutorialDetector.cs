@@ -131,14 +131,13 @@ public class BuildCarrierTutorialDetector : TutorialDetectorBase
 				Manager.tutModule.setUpperHeadline(Localizer.Localize("Label_Task"));
 				Manager.tutModule.setUpperDesc(Localizer.Localize("Label_TaskBuildCarrierText"));
 				Manager.tutModule.setLowerHeadline(Localizer.Localize("Label_TaskBuildCarrierHowToTitle"));
-				string[] array = Localizer.Localize("Label_TaskBuildCarrierHowToSteps").Split(new char[]
+				string[] steps = Localizer.Localize("Label_TaskBuildCarrierHowToSteps").Split(new char[]
 				{
 					'\n'
 				});
-				for (int i = 0; i < array.Length; i++)
+				foreach (string step in steps)
 				{
-					string item = array[i];
-					Manager.tutModule.addHowTo(item);
+					Manager.tutModule.addHowTo(step);
 				}
 			}
 		}

@@ -149,14 +149,13 @@ public class BuildHarvesterTutorialDetector : TutorialDetectorBase
 			Manager.tutModule.setUpperHeadline(Localizer.Localize("Label_Task"));
 			Manager.tutModule.setUpperDesc(Localizer.Localize("Label_TaskActionUseHarvesters1Text"));
 			Manager.tutModule.setLowerHeadline(Localizer.Localize("Label_TaskActionUseHarvestersHowToTitle"));
-			string[] array = Localizer.Localize("Label_TaskActionUseHarvestersHowToSteps").Split(new char[]
+			string[] steps = Localizer.Localize("Label_TaskActionUseHarvestersHowToSteps").Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++)
+			foreach (string step in steps)
 			{
-				string item = array[i];
-				Manager.tutModule.addHowTo(item);
+				Manager.tutModule.addHowTo(step);
 			}
 			Manager.tutModule.setProgessAndPlayAnim(string.Format("Credits earned by harvester: {0}/50", this.creditsEarned));
 		}

@@ -125,14 +125,13 @@ public class BuildWalkerTutorialDetector : TutorialDetectorBase
 			Manager.tutModule.setUpperHeadline(Localizer.Localize("Label_Task"));
 			Manager.tutModule.setUpperDesc(Localizer.Localize("Label_TaskCaptureAllEnemyTilesText"));
 			Manager.tutModule.setLowerHeadline(Localizer.Localize("Label_TaskCaptureAllEnemyTilesHowToTitle"));
-			string[] array = Localizer.Localize("Label_TaskCaptureAllEnemyTilesHowToSteps").Split(new char[]
+			string[] steps = Localizer.Localize("Label_TaskCaptureAllEnemyTilesHowToSteps").Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++)
+			foreach (string step in steps)
 			{
-				string item = array[i];
-				Manager.tutModule.addHowTo(item);
+				Manager.tutModule.addHowTo(step);
 			}
 		}
 	}

@@ -125,14 +125,13 @@ public class FireCannonTutorialDetector : TutorialDetectorBase
 			Manager.tutModule.setUpperHeadline(Localizer.Localize("Label_Task"));
 			Manager.tutModule.setUpperDesc(Localizer.Localize("Label_TaskFireCannonText"));
 			Manager.tutModule.setLowerHeadline(Localizer.Localize("Label_TaskFireCannonHowToTitle"));
-			string[] array = Localizer.Localize("Label_TaskFireCannonHowToSteps").Split(new char[]
+			string[] steps = Localizer.Localize("Label_TaskFireCannonHowToSteps").Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++)
+			foreach (string step in steps)
 			{
-				string item = array[i];
-				Manager.tutModule.addHowTo(item);
+				Manager.tutModule.addHowTo(step);
 			}
 		}
 	}

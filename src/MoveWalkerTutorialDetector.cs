@@ -97,14 +97,13 @@ public class MoveWalkerTutorialDetector : TutorialDetectorBase
 			Manager.tutModule.setUpperHeadline(Localizer.Localize("Label_Task"));
 			Manager.tutModule.setUpperDesc(Localizer.Localize("Label_TaskActionMoveWalkerText"));
 			Manager.tutModule.setLowerHeadline(Localizer.Localize("Label_TaskActionMoveWalkerHowToTitle"));
-			string[] array = Localizer.Localize("Label_TaskActionMoveWalkerHowToSteps").Split(new char[]
+			string[] steps = Localizer.Localize("Label_TaskActionMoveWalkerHowToSteps").Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++)
+			foreach (string step in steps)
 			{
-				string item = array[i];
-				Manager.tutModule.addHowTo(item);
+				Manager.tutModule.addHowTo(step);
 			}
 		}
 	}

@@ -96,14 +96,13 @@ public class MoveWalkersWithCarrierDetector : TutorialDetectorBase
 		Manager.tutModule.setUpperHeadline(Localizer.Localize("Label_Task"));
 		Manager.tutModule.setUpperDesc(Localizer.Localize("Label_TaskActionMoveWalkersWithCarrierTitle"));
 		Manager.tutModule.setLowerHeadline(Localizer.Localize("Label_TaskActionMoveWalkersWithCarrierHowToTitle"));
-		string[] array = Localizer.Localize("Label_TaskActionMoveWalkersWithCarrierHowToSteps").Split(new char[]
+		string[] steps = Localizer.Localize("Label_TaskActionMoveWalkersWithCarrierHowToSteps").Split(new char[]
 		{
 			'\n'
 		});
-		for (int i = 0; i < array.Length; i++)
+		foreach (string step in steps)
 		{
-			string item = array[i];
-			Manager.tutModule.addHowTo(item);
+			Manager.tutModule.addHowTo(step);
 		}
 		// Sets the HUD display to three carriers with 0 as the second count, matching the three
 		// granted in OnInited.
