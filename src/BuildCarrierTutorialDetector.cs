@@ -35,12 +35,12 @@ public class BuildCarrierTutorialDetector : TutorialDetectorBase
 		{
 		case 0:
 		{
-			Dictionary<int, TileNumSoldierInfo> dictionary = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary, ActionTypes.BuildBarrack, 1, 87, 87);
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildBarrack, 1, 87, 87);
 			// Soldier counts are read from the snapshot taken above, so the move takes every
 			// soldier on the tile as it stood before this turn's actions.
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary, ActionTypes.MoveSoldiers, dictionary[25].NumTotalSoldiers, 25, 35);
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary, ActionTypes.MoveSoldiers, dictionary[23].NumTotalSoldiers, 23, 34);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.MoveSoldiers, soldiers[25].NumTotalSoldiers, 25, 35);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.MoveSoldiers, soldiers[23].NumTotalSoldiers, 23, 34);
 			break;
 		}
 		case 1:
@@ -54,15 +54,15 @@ public class BuildCarrierTutorialDetector : TutorialDetectorBase
 			break;
 		default:
 		{
-			Dictionary<int, TileNumSoldierInfo> dictionary2 = AI.CreateNumSoldierInfoPerTileContainer();
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
 			// Random.Range with int bounds excludes the upper bound; with 10 soldiers on tile 87
 			// this yields 2 to 5. The bound falls to 2 or below once that tile holds 14 or more.
-			int num = UnityEngine.Random.Range(2, 16 - dictionary2[87].NumTotalSoldiers);
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary2, ActionTypes.BuildSoldiers, num, 87, 87);
+			int num = UnityEngine.Random.Range(2, 16 - soldiers[87].NumTotalSoldiers);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildSoldiers, num, 87, 87);
 			// The second draw still reads tile 87 from the same snapshot, even though the order
 			// targets tile 81.
-			num = UnityEngine.Random.Range(2, 16 - dictionary2[87].NumTotalSoldiers);
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary2, ActionTypes.BuildSoldiers, num, 81, 81);
+			num = UnityEngine.Random.Range(2, 16 - soldiers[87].NumTotalSoldiers);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildSoldiers, num, 81, 81);
 			break;
 		}
 		}

@@ -38,11 +38,11 @@ public class BuildHarvesterTutorialDetector : TutorialDetectorBase
 		case 0:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper aIActionHelper = new AIActionHelper(ActionTypes.MoveSoldiers, dictionary[25].NumActiveSoldiers, 25, 26);
-			if (aIActionHelper.IsValidAIActionForCurrentPlayer(dictionary))
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper moveHelper = new AIActionHelper(ActionTypes.MoveSoldiers, soldiers[25].NumActiveSoldiers, 25, 26);
+			if (moveHelper.IsValidAIActionForCurrentPlayer(soldiers))
 			{
-				list.Add(aIActionHelper.CreateAIActionForCurrentPlayer(dictionary));
+				list.Add(moveHelper.CreateAIActionForCurrentPlayer(soldiers));
 				// The harvester is built on the tile the soldiers just moved to, so it is only
 				// added when that move is valid.
 				list.Add(Action.CreateActionBuildHarvester(26));
@@ -52,11 +52,11 @@ public class BuildHarvesterTutorialDetector : TutorialDetectorBase
 		case 1:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary2 = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper aIActionHelper2 = new AIActionHelper(ActionTypes.MoveSoldiers, dictionary2[23].NumActiveSoldiers, 23, 22);
-			if (aIActionHelper2.IsValidAIActionForCurrentPlayer(dictionary2))
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper moveHelper = new AIActionHelper(ActionTypes.MoveSoldiers, soldiers[23].NumActiveSoldiers, 23, 22);
+			if (moveHelper.IsValidAIActionForCurrentPlayer(soldiers))
 			{
-				list.Add(aIActionHelper2.CreateAIActionForCurrentPlayer(dictionary2));
+				list.Add(moveHelper.CreateAIActionForCurrentPlayer(soldiers));
 				list.Add(Action.CreateActionBuildHarvester(22));
 			}
 			break;

@@ -35,31 +35,31 @@ public class BuildWalkerTutorialDetector : TutorialDetectorBase
 		case 0:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary = AI.CreateNumSoldierInfoPerTileContainer();
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
 			// Barrack orders pass -1 as the second tile, while soldier builds repeat the source
 			// tile.
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary, ActionTypes.BuildBarrack, 1, 74, -1);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildBarrack, 1, 74, -1);
 			break;
 		}
 		case 1:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary2 = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary2, ActionTypes.BuildSoldiers, 5, 74, 74);
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildSoldiers, 5, 74, 74);
 			break;
 		}
 		case 2:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary3 = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary3, ActionTypes.BuildBarrack, 1, 73, -1);
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildBarrack, 1, 73, -1);
 			break;
 		}
 		case 3:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary4 = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary4, ActionTypes.BuildSoldiers, 5, 73, 73);
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildSoldiers, 5, 73, 73);
 			break;
 		}
 		default:

@@ -33,26 +33,26 @@ public class FireCannonTutorialDetector : TutorialDetectorBase
 		case 0:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary = AI.CreateNumSoldierInfoPerTileContainer();
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
 			// The opponent fires first, at tile 65 from tile 92, showing the player the shell
 			// action before they use it.
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary, ActionTypes.UseShells, 1, 92, 65);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.UseShells, 1, 92, 65);
 			break;
 		}
 		case 1:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary2 = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary2, ActionTypes.BuildBarrack, 1, 83, -1);
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildBarrack, 1, 83, -1);
 			break;
 		}
 		case 2:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary3 = AI.CreateNumSoldierInfoPerTileContainer();
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
 			// Eight soldiers go into the barrack built the previous turn on tile 83; if that build
 			// failed, validation is expected to drop this order.
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary3, ActionTypes.BuildSoldiers, 8, 83, 83);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildSoldiers, 8, 83, 83);
 			break;
 		}
 		default:

@@ -66,32 +66,32 @@ public class SelfDestructTutorialDetector : TutorialDetectorBase
 			actions = new List<Action>();
 			// Snapshot of soldier counts per tile; each accepted move updates it, so later checks
 			// in the same turn see the counts left after earlier moves.
-			var actionTemplateA_1 = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, actionTemplateA_1, ActionTypes.BuildHarvester, 0, 41, -1);
+			var firstTurnSoldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, firstTurnSoldiers, ActionTypes.BuildHarvester, 0, 41, -1);
 			// The snapshot may lack tile 41, and indexing a missing key would throw, so the move
 			// is only attempted when the key exists.
-			if (actionTemplateA_1.ContainsKey(41))
+			if (firstTurnSoldiers.ContainsKey(41))
 			{
 				// Moves all active soldiers off the tile; a count of zero is rejected by the
 				// validity check, so nothing is added then.
-				AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, actionTemplateA_1, ActionTypes.MoveSoldiers, actionTemplateA_1[41].NumActiveSoldiers, 41, 61);
+				AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, firstTurnSoldiers, ActionTypes.MoveSoldiers, firstTurnSoldiers[41].NumActiveSoldiers, 41, 61);
 			}
-			if (actionTemplateA_1.ContainsKey(51))
+			if (firstTurnSoldiers.ContainsKey(51))
 			{
-				AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, actionTemplateA_1, ActionTypes.MoveSoldiers, actionTemplateA_1[51].NumActiveSoldiers, 51, 71);
+				AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, firstTurnSoldiers, ActionTypes.MoveSoldiers, firstTurnSoldiers[51].NumActiveSoldiers, 51, 71);
 			}
 			break;
 		case 1:
 			actions = new List<Action>();
-			var actionTemplateB_1 = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, actionTemplateB_1, ActionTypes.BuildHarvester, 0, 101, -1);
-			if (actionTemplateB_1.ContainsKey(101))
+			var secondTurnSoldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, secondTurnSoldiers, ActionTypes.BuildHarvester, 0, 101, -1);
+			if (secondTurnSoldiers.ContainsKey(101))
 			{
-				AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, actionTemplateB_1, ActionTypes.MoveSoldiers, actionTemplateB_1[101].NumActiveSoldiers, 101, 81);
+				AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, secondTurnSoldiers, ActionTypes.MoveSoldiers, secondTurnSoldiers[101].NumActiveSoldiers, 101, 81);
 			}
-			if (actionTemplateB_1.ContainsKey(91))
+			if (secondTurnSoldiers.ContainsKey(91))
 			{
-				AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, actionTemplateB_1, ActionTypes.MoveSoldiers, actionTemplateB_1[91].NumActiveSoldiers, 91, 71);
+				AIActionHelper.AddAIActionForCurrentPlayerIfValid(actions, secondTurnSoldiers, ActionTypes.MoveSoldiers, secondTurnSoldiers[91].NumActiveSoldiers, 91, 71);
 			}
 			break;
 		default:
