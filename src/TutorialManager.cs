@@ -18,7 +18,7 @@ public class TutorialManager : MonoBehaviour
   {
     // Fails on purpose at startup, because every later callback goes through LocalDetector.
     if (TutorialManager.CurrentDetector == null)
-      throw new NullReferenceException(string.Format("CurrentDetector == null"));
+      throw new NullReferenceException("CurrentDetector == null");
 
     LocalDetector = TutorialManager.CurrentDetector;
     LocalDetector.Manager = this;

@@ -81,7 +81,7 @@ public class TutorialScreen : MonoBehaviour {
 		
 		if(btn_Introduction != null)
 		{
-			btn_Introduction.SetInputDelegate(new EZInputDelegate(OnBbn_Introduction_Input));
+			btn_Introduction.SetInputDelegate(new EZInputDelegate(OnBtn_Introduction_Input));
 		}
 		
 		if(btn_MoveWalker != null)
@@ -218,7 +218,7 @@ public class TutorialScreen : MonoBehaviour {
 
 	public void addCompletedIndicator(TutorialIDs whichTut)
 	{
-		GameObject ps_Ready = (GameObject)Instantiate(pPS_Ready) as GameObject;
+		GameObject ps_Ready = Instantiate(pPS_Ready) as GameObject;
 		
 		ps_Ready.transform.parent = dButtons[whichTut].gameObject.transform;
 			
@@ -335,7 +335,7 @@ public class TutorialScreen : MonoBehaviour {
 		LoadTutorial(TutorialIDs.FireCannon);
 	}
 	
-	public void OnBbn_Introduction_Input (ref POINTER_INFO ptr) {
+	public void OnBtn_Introduction_Input (ref POINTER_INFO ptr) {
 		
 		if(ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
 		{
