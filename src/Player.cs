@@ -72,6 +72,6 @@ public class Player : IComparable<Player>, ICloneable
   /// </summary>
   public object Clone()
   {
-    return (object) new Player(Id) { Faction = Faction, Name = Name, Title = Title, Difficulty = Difficulty, IsPlayed = IsPlayed, IsLocal = IsLocal, IsNetwork = IsNetwork, IsAlive = IsAlive, IsSpectator = IsSpectator, IsAi = IsAi, Rank = Rank, Rating = Rating, HasPlayer = HasPlayer, NetPlayer = NetPlayer, IsReady = IsReady };
+    return new Player(Id) { Faction = Faction, Name = Name, Title = Title, Difficulty = Difficulty, IsPlayed = IsPlayed, IsLocal = IsLocal, IsNetwork = IsNetwork, IsAlive = IsAlive, IsSpectator = IsSpectator, IsAi = IsAi, Rank = Rank, Rating = Rating, HasPlayer = HasPlayer, NetPlayer = NetPlayer, IsReady = IsReady };
   }
 }
