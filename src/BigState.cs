@@ -47,8 +47,8 @@ public class BigState : MonoBehaviour {
     obj.transform.localPosition = new Vector3(obj.transform.localPosition.x, obj.transform.localPosition.y, -6);
   }
 
-  public void SetToLocalSlot(Factions wichOne, bool isCpu) {
-    CreateObject(dFactions[wichOne], basicParent);
+  public void SetToLocalSlot(Factions faction, bool isCpu) {
+    CreateObject(dFactions[faction], basicParent);
     CreateObject(isCpu ? pPS_Cpu : pPS_Local, basicParent);
   }
 
