@@ -176,7 +176,7 @@ public class BuildArmoryTutorialDetector : TutorialDetectorBase
 	{
 		bool enoughArmories = false;
 		int myLockedArmoryLand = 0;
-		int reachableForPlayer = 0;
+		int myLandWithoutArmory = 0;
 		bool hasSoldiers = false;
 
 		// 121 tiles are scanned; the loop stops early once four owned tiles are counted.
@@ -189,14 +189,14 @@ public class BuildArmoryTutorialDetector : TutorialDetectorBase
 			if (tile.NumTotalBarracks > 0)
 				myLockedArmoryLand++;
 			else
-				reachableForPlayer++;
+				myLandWithoutArmory++;
 			
 			if (tile.NumTotalSoldiers > 0)
 				hasSoldiers = true;
 			
 			// Owned tiles, with or without an armory, count toward four; e.g. 2 with armories and
 			// 2 free gives true.
-			enoughArmories = myLockedArmoryLand + reachableForPlayer == 4;
+			enoughArmories = myLockedArmoryLand + myLandWithoutArmory == 4;
 		}
 		
 		// Reachable tiles are only counted when the player still has soldiers to move.
