@@ -33,26 +33,26 @@ public class FireCannonTutorialDetector : TutorialDetectorBase
 		case 0:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary = AI.CreateNumSoldierInfoPerTileContainer();
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
 			// The opponent fires first, at tile 65 from tile 92, showing the player the shell
 			// action before they use it.
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary, ActionTypes.UseShells, 1, 92, 65);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.UseShells, 1, 92, 65);
 			break;
 		}
 		case 1:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary2 = AI.CreateNumSoldierInfoPerTileContainer();
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary2, ActionTypes.BuildBarrack, 1, 83, -1);
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildBarrack, 1, 83, -1);
 			break;
 		}
 		case 2:
 		{
 			list = new List<Action>();
-			Dictionary<int, TileNumSoldierInfo> dictionary3 = AI.CreateNumSoldierInfoPerTileContainer();
+			Dictionary<int, TileNumSoldierInfo> soldiers = AI.CreateNumSoldierInfoPerTileContainer();
 			// Eight soldiers go into the barrack built the previous turn on tile 83; if that build
 			// failed, validation is expected to drop this order.
-			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, dictionary3, ActionTypes.BuildSoldiers, 8, 83, 83);
+			AIActionHelper.AddAIActionForCurrentPlayerIfValid(list, soldiers, ActionTypes.BuildSoldiers, 8, 83, 83);
 			break;
 		}
 		default:
@@ -125,14 +125,13 @@ public class FireCannonTutorialDetector : TutorialDetectorBase
 			Manager.tutModule.setUpperHeadline(Localizer.Localize("Label_Task"));
 			Manager.tutModule.setUpperDesc(Localizer.Localize("Label_TaskFireCannonText"));
 			Manager.tutModule.setLowerHeadline(Localizer.Localize("Label_TaskFireCannonHowToTitle"));
-			string[] array = Localizer.Localize("Label_TaskFireCannonHowToSteps").Split(new char[]
+			string[] steps = Localizer.Localize("Label_TaskFireCannonHowToSteps").Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++)
+			foreach (string step in steps)
 			{
-				string item = array[i];
-				Manager.tutModule.addHowTo(item);
+				Manager.tutModule.addHowTo(step);
 			}
 		}
 	}
