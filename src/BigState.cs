@@ -77,9 +77,7 @@ public class BigState : MonoBehaviour {
   }
 
   public void OnBtn_BigState_Input(ref POINTER_INFO ptr) {
-    POINTER_INFO.INPUT_EVENT evt = ptr.evt; //Store current Event
-
-    if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+    if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
       return;
     if (OnBtnTapped != null) {
       OnBtnTapped();
