@@ -180,9 +180,7 @@ public class CampaignScreen : MonoBehaviour
 
     private void OnBtn_NextSide_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt; //Store current Event
-        
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
             return;
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Forward);
         SideChanged(eSideDir.next);
@@ -190,9 +188,7 @@ public class CampaignScreen : MonoBehaviour
 
     private void OnBtn_PrevSide_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt; //Stored actual Event
-   
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
             return;
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Back);
         SideChanged(eSideDir.prev);
@@ -200,9 +196,7 @@ public class CampaignScreen : MonoBehaviour
 
     private void OnBtn_Back_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt; //Stored actual Event
-   
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
             return;
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Back);
         Application.LoadLevel("MainMenu");

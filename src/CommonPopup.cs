@@ -19,9 +19,8 @@ public class CommonPopup : MonoBehaviour
 
     public void OnBtn_Background_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT event_local = ptr.evt;
         // Press, release and drag events are dropped so only one callback fires per tap.
-        if (event_local != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         if (OnTapInputEaten != null)
         {

@@ -54,8 +54,7 @@ public class Cp_Confirm : MonoBehaviour
 
     private void OnBtn_Ok_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT event_local = ptr.evt;
-        if (event_local != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Select);
         if (OnOkPressed != null)
@@ -65,8 +64,7 @@ public class Cp_Confirm : MonoBehaviour
     }
     private void OnBtn_Cancel_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT event_local = ptr.evt;
-        if (event_local != POINTER_INFO.INPUT_EVENT.TAP) return;
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP) return;
 
         SoundManager.Instance.PlayGUI(GeneralGUISounds.Menu_Select);
         if (OnCancelPressed != null)

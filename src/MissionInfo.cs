@@ -51,9 +51,7 @@ public class MissionInfo : MonoBehaviour
     //btn_TouchArea Press
     private void OnBtn_Input(ref POINTER_INFO ptr)
     {
-        POINTER_INFO.INPUT_EVENT evt = ptr.evt; //Store current Event
-
-        if (evt != POINTER_INFO.INPUT_EVENT.TAP)
+        if (ptr.evt != POINTER_INFO.INPUT_EVENT.TAP)
             return;
         // Null check, since nothing may be subscribed; CampaignScreen subscribes when it builds
         // the map.
